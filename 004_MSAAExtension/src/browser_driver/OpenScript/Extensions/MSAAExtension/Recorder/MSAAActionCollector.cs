@@ -1,0 +1,531 @@
+using System;
+using System.Collections.Generic;
+using Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Hook;
+using Accessibility;
+using Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Actions;
+using Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper;
+using System.Drawing;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Extensions;
+using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
+
+namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
+{
+    public class MSAAActionCollector
+    {
+        private static WindowsMonitor _winMonitor;
+        private static MSAAEventHook _msaaHook;
+        private MSAAActionCreator _actionCreator;
+        private static bool _handleClick = true;
+        private static object _lockObj = new object();
+        private static int _lastMouseDownX = 0;
+        private static int _lastMouseDownY = 0;
+        private static long _lastMouseDownTime = 0;
+        private static int _lastMouseClickX = 0;
+        private static int _lastMouseClickY = 0;
+        private static long _lastMouseClickTime = 0;
+        private static MSAAObject _focusedText = null;
+        private static IntPtr _ignoredHandle = IntPtr.Zero;
+        private static MSAAObject _pointObj = null;
+        private static MSAAMouseClick _lastMouseClickAction = null;
+
+        public MSAAActionCollector()
+        {
+            _actionCreator = new MSAAActionCreator(this);
+        }
+
+        public void AttachEvent()
+        {
+            if (_msaaHook == null)
+            {
+                _msaaHook = new MSAAEventHook();
+                _msaaHook.OnWindowsEvent += new MSAAEventHook.WindowsEventHandler(OnEvent);
+                _msaaHook.InstallEventHook();
+            }
+            if (_winMonitor == null)
+            {
+                _winMonitor = WindowsMonitor.GetInstance();
+                _winMonitor.OnMouseClick += new WindowsMonitor.MouseClickHandler(CheckMouseClick);
+                _winMonitor.OnMouseDown += new WindowsMonitor.MouseDownHandler(CheckMouseDown);
+                _winMonitor.OnMouseUp += new WindowsMonitor.MouseUpHandler(CheckMouseUp);
+                _winMonitor.OnKeyUp += new WindowsMonitor.KeyUpHandler(CheckKeyUp);
+            }
+        }
+
+        private void OnEvent(IntPtr hwnd, Int32 dwObjectID, Int32 dwChildID, UInt32 eventType)
+        {
+            if (dwObjectID == -8 || dwChildID == -9)
+            {
+                return;
+            }
+            if (eventType == 0x8005)
+            {
+                MSAAObject obj = new MSAAObject(hwnd, dwObjectID, dwChildID);
+                if (obj.GetRole() == MSAARole.RoleType.Text)
+                {
+                    _focusedText = obj;
+                }
+            }
+        }
+
+        public static bool IgnoreEvent(IntPtr handle, int x, int y, bool isCapture)
+        {
+            if (handle != IntPtr.Zero)
+            {
+                if (IsHTMLEvent(handle, x, y))
+                {
+                    return true;
+                }
+                if (IsBrowserUIEvent(handle))
+                {
+                    return true;
+                }
+                string windowClass = WinAPI.GetWindowClass(handle);
+                if (String.Compare("MacromediaFlashPlayerActiveX", windowClass, true) == 0
+                    && ExtensionManager.IsFlexSupportEnabled())
+                {
+                    return true;
+                }
+                IntPtr rootHandle = WinAPI.GetRootHandle(handle);
+                string rootClass = WinAPI.GetWindowClass(rootHandle);
+                if (!String.IsNullOrEmpty(rootClass))
+                {
+                    if (rootClass.IndexOf("SunAwtFrame") >= 0 || rootClass.IndexOf("JBufferedFrame") >= 0)
+                    {
+                        return true;
+                    }
+                }
+                if (!isCapture && String.Compare("#32770", rootClass, true) == 0)
+                {
+                    return true;
+                }
+                return false;
+            }
+            return true;
+        }
+
+        public static bool IgnoreEvent(IntPtr handle, bool isCapture)
+        {
+            return IgnoreEvent(handle, -1, -1, isCapture);
+        }
+
+        public static bool IsHTMLEvent(IntPtr handle, int x, int y)
+        {
+            if (handle != IntPtr.Zero)
+            {
+                string windowClass = WinAPI.GetWindowClass(handle);
+                if (String.Compare("Internet Explorer_Server", windowClass, true) == 0)
+                {
+                    if (x >= 0 && y >= 0)
+                    {
+                        MSAAObject obj = new MSAAObject(x, y);
+                        string description = obj.GetDescription();
+                        if (!String.IsNullOrEmpty(description)
+                            && description.IndexOf("PLUGIN: type=Object", StringComparison.OrdinalIgnoreCase) >= 0)
+                        {
+                            return false;
+                        }
+                    }
+                    
+                    IntPtr parentHandle = WinAPI.GetParent(handle);
+                    string parentClass = WinAPI.GetWindowClass(parentHandle);
+                    if (parentHandle == IntPtr.Zero)
+                    {
+                        return true;
+                    }
+                    else if (String.Compare("Shell DocObject View", parentClass, true) == 0)
+                    {
+                        parentHandle = WinAPI.GetParent(parentHandle);
+                        parentClass = WinAPI.GetWindowClass(parentHandle);
+                        if (String.Compare("TabWindowClass", parentClass, true) == 0)
+                        {
+                            return true;
+                        }
+                        else if (String.Compare("Shell Embedding", parentClass, true) == 0)
+                        {
+                            IntPtr rootHandle = WinAPI.GetRootHandle(parentHandle);
+                            if (Oracle.GALDELIX.OpenScript.IEToolBar.Util.BrowserUtil.IsExternalDialog(rootHandle))
+                            {
+                                return true;
+                            }
+                        }
+                    }
+                    else if (String.Compare("Internet Explorer_TridentCmboBx", windowClass, true) == 0
+                        || String.Compare("Internet Explorer_TridentLstBox", windowClass, true) == 0)
+                    {
+                        return true;
+                    }
+                    else if (String.Compare("ComboLBox", windowClass, true) == 0)
+                    {
+                        Rectangle rect = WinAPI.GetWindowRect(handle);
+                        int x1 = rect.Left + 2;
+                        int y1 = rect.Top - 2;
+                        handle = WinAPI.WindowFromPoint(x1, y1);
+                        windowClass = WinAPI.GetWindowClass(handle);
+                        if (String.Compare("Internet Explorer_TridentCmboBx", windowClass, true) == 0)
+                        {
+                            return true;
+                        }
+                    }
+                    else if (String.Compare("#32768", windowClass, true) == 0)
+                    {
+                        return true;
+                    }
+                    else if (String.Compare("Auto-Suggest Dropdown", windowClass, true) == 0)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        public static bool IsBrowserUIEvent(IntPtr handle)
+        {
+            if (handle != IntPtr.Zero)
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    IntPtr rootHandle = WinAPI.GetRootHandle(handle);
+                    string className = WinAPI.GetWindowClass(rootHandle);
+                    if (String.Compare(className, "IEFrame", true) == 0)
+                    {
+                        for (IntPtr aHandle = handle; aHandle != IntPtr.Zero; aHandle = WinAPI.GetParent(aHandle))
+                        {
+                            string windowClass = WinAPI.GetWindowClass(aHandle);
+                            if (String.Compare("Internet Explorer_Server", windowClass, true) == 0)
+                            {
+                                return false;
+                            }
+                            if (String.Compare("Frame Notification Bar", windowClass, true) == 0)
+                            {
+                                return false;
+                            }
+                        }
+                        return true;
+                    }
+                    else if (WinAPI.IsPopupMenu(ref handle))
+                    {
+                        Rectangle rect = WinAPI.GetWindowRect(handle);
+                        int x = rect.Left + 2;
+                        int y = rect.Top - 2;
+                        handle = WinAPI.WindowFromPoint(x, y);
+                        if (handle != IntPtr.Zero)
+                        {
+                            continue;
+                        }
+                    }
+                    break;
+                }
+            }
+            return false;
+        }
+
+        private bool CheckMenuClick(MSAAObject msaaObj)
+        {
+            if (msaaObj != null)
+            {
+                if (msaaObj.Role == MSAARole.RoleType.MenuItem)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private bool CheckButtonClick(MSAAObject msaaObj)
+        {
+            if (msaaObj != null)
+            {
+                if (msaaObj.Role == MSAARole.RoleType.PushButton || msaaObj.Role == MSAARole.RoleType.SplitButton
+                    || msaaObj.Role == MSAARole.RoleType.SpinButton)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private bool CheckRadioButtonSelect(MSAAObject msaaObj)
+        {
+            if (msaaObj != null)
+            {
+                if (msaaObj.Role == MSAARole.RoleType.RadioButton)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private bool CheckSetText(MSAAObject msaaObj)
+        {
+            if (msaaObj != null)
+            {
+                if (msaaObj.GetRole() == MSAARole.RoleType.Text)
+                {
+                    MSAAObject parentObj = msaaObj.GetParent();
+                    if (parentObj != null)
+                    {
+                        if (!IsInComboBox(parentObj))
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
+
+        private bool CheckCheckBoxCheck(MSAAObject msaaObj)
+        {
+            if (msaaObj != null)
+            {
+                if (msaaObj.Role == MSAARole.RoleType.CheckButton)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private bool CheckSelect(MSAAObject msaaObj)
+        {
+            if (msaaObj != null)
+            {
+                if (msaaObj.GetRole() == MSAARole.RoleType.ListItem)
+                {
+                    MSAAObject parentObj = msaaObj.GetParent();
+                    if (parentObj != null)
+                    {
+                        if (parentObj.GetRole() == MSAARole.RoleType.List || parentObj.GetRole() == MSAARole.RoleType.ComboBox)
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
+
+        private void CheckMouseDown(int x, int y, int button)
+        {
+            lock (_lockObj)
+            {
+                if (button != 0)
+                {
+                    return;
+                }
+                //Is not recording
+                if (!MSAAToolbarExtension.IsRecording)
+                {
+                    return;
+                }
+
+                if (IgnoreDuplicateMessage(x, y, true))
+                {
+                    return;
+                }
+
+                _handleClick = false;
+                IntPtr handle = WinAPI.WindowFromPoint(x, y);
+                if (IgnoreEvent(handle, x, y, false))
+                {
+                    return;
+                }
+                MSAAObject msaaObj = new MSAAObject(x, y);
+                if (CheckSelect(msaaObj))
+                {
+                    MSAAObject comboBox;
+                    if (TryGetComboBox(msaaObj, out comboBox))
+                    {
+                        _actionCreator.CreateSelectAction(msaaObj, comboBox);
+                    }
+                    else
+                    {
+                        _actionCreator.CreateSelectAction(msaaObj, msaaObj.GetParent());
+                    }
+                }
+                else if (CheckMenuClick(msaaObj))
+                {
+                    _actionCreator.CreateSelectNodeAction(msaaObj);
+                }
+                else
+                {
+                    _pointObj = msaaObj;
+                    _lastMouseClickAction = _actionCreator.GetMouseClickAction(msaaObj, x, y);
+                    _handleClick = true;
+                }
+            }
+        }
+
+        private void CheckMouseClick(int x, int y, int button)
+        {
+            lock (_lockObj)
+            {
+                if (button != 0)
+                {
+                    return;
+                }
+
+                //Is not recording
+                if (!MSAAToolbarExtension.IsRecording)
+                {
+                    return;
+                }
+
+                if (IgnoreDuplicateMessage(x, y, false))
+                {
+                    return;
+                }
+
+                if (!_handleClick)
+                {
+                    return;
+                }
+                MSAAObject msaaObj = _pointObj;
+                if (_pointObj == null)
+                {
+                    msaaObj = new MSAAObject(x, y);
+                }
+
+                if (CheckRadioButtonSelect(msaaObj))
+                {
+                    _actionCreator.CreateCheckAction(msaaObj);
+                }
+                else if (CheckCheckBoxCheck(msaaObj))
+                {
+                    _actionCreator.CreateCheckAction(msaaObj);
+                }
+                else if (CheckButtonClick(msaaObj))
+                {
+                    _actionCreator.CreateClickAction(msaaObj);
+                }
+                else
+                {
+                    ObjectPath.FlushLastIndexBuffer();
+                    _actionCreator.SendAction(_lastMouseClickAction);
+                }
+            }
+        }
+
+        private void CheckMouseUp(int x, int y, int button)
+        {
+            lock (_lockObj)
+            {
+                if (button != 0)
+                {
+                    return;
+                }
+
+                //Is not recording
+                if (!MSAAToolbarExtension.IsRecording)
+                {
+                    return;
+                }
+
+                if (!_handleClick)
+                {
+                    return;
+                }
+
+                if (_lastMouseDownX == x && _lastMouseDownY == y)
+                {
+                    return;
+                }
+                if (_pointObj != null)
+                {
+                    _actionCreator.CreateDragDropAction(_pointObj, _lastMouseDownX, _lastMouseDownY, x, y);
+                }
+            }
+        }
+
+        private void CheckKeyUp(int keyCode)
+        {
+            //Is not recording
+            if (!MSAAToolbarExtension.IsRecording)
+            {
+                return;
+            }
+
+            if (_focusedText == null || !_focusedText.IsFocused())
+            {
+                IntPtr handle = WinAPI.GetFocus();
+                int processID = WinAPI.GetWindowProcessId(handle);
+                if (handle != IntPtr.Zero && Oracle.GALDELIX.OpenScript.IEToolBar.Util.ToolBarUtil.IsRelaventProcess(processID))
+                {
+                    _focusedText = new MSAAObject(handle);
+                }
+            }
+            if (_focusedText != null && !_focusedText.IsReadOnly() && _focusedText.IsFocused())
+            {
+                IntPtr handle = _focusedText.GetHandle();
+                if (_ignoredHandle == handle || IgnoreEvent(handle, false))
+                {
+                    _ignoredHandle = handle;
+                    return;
+                }
+                if (CheckSetText(_focusedText))
+                {
+                    _actionCreator.CreateSetTextAction(_focusedText);
+                }
+            }
+        }
+
+        private bool IsInComboBox(MSAAObject obj)
+        {
+            MSAAObject temp = null;
+            return TryGetComboBox(obj, out temp);
+        }
+
+        private bool TryGetComboBox(MSAAObject obj, out MSAAObject combobox)
+        {
+            combobox = null;
+            for (int i = 0; i < 5; i++)
+            {
+                if (obj == null)
+                {
+                    return false;
+                }
+                if (obj.GetRole() == MSAARole.RoleType.ComboBox)
+                {
+                    combobox = obj;
+                    return true;
+                }
+                obj = obj.GetParent();
+            }
+            return false;
+        }
+
+        private bool IgnoreDuplicateMessage(int x, int y, bool isMouseDown)
+        {
+            long currentTime = DateTime.Now.Ticks;
+            long lastTime = 0;
+            int lastX = 0, lastY = 0;
+            if (isMouseDown)
+            {
+                lastTime = _lastMouseDownTime;
+                lastX = _lastMouseDownX;
+                lastY = _lastMouseDownY;
+                _lastMouseDownTime = currentTime;
+                _lastMouseDownX = x;
+                _lastMouseDownY = y;
+            }
+            else
+            {
+                lastTime = _lastMouseClickTime;
+                lastX = _lastMouseClickX;
+                lastY = _lastMouseClickY;
+                _lastMouseClickTime = currentTime;
+                _lastMouseClickX = x;
+                _lastMouseClickY = y;
+            }
+            long dt = currentTime - lastTime;
+            if (x == lastX && y == lastY && dt < 20000000)
+            {
+                return true;
+            }
+            return false;
+        }
+    }
+}

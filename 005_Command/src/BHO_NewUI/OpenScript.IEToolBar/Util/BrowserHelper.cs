@@ -1,0 +1,7 @@
+namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
+{
+	public struct RECT
+	{
+		public int Left, Top, Right, Bottom;
+	}
+}
