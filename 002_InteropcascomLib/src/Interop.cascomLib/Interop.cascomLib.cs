@@ -178,6 +178,8 @@ namespace cascomLib {
         [DispIdAttribute(4)]
         public virtual extern void OnAppReady([In, MarshalAs(UnmanagedType.IDispatch)] object pDisp);
         
+        public virtual extern event _ISSCASEvents_RecordEventHandler Record;
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern int SetSubmitTimeout([In] int timeOut, [MarshalAs(UnmanagedType.BStr)] out string errMsg);
 
@@ -356,7 +358,8 @@ namespace cascomLib {
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         
-        public void add_Record(_ISSCASEvents_RecordEventHandler a) {
+        public event _ISSCASEvents_RecordEventHandler Record {
+        add {
             System.Threading.Monitor.Enter(this);
             try {
                 if ((m_ConnectionPoint == null)) {
@@ -366,7 +369,7 @@ namespace cascomLib {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(sinkHelper, out cookie);
                 sinkHelper.m_dwCookie = cookie;
-                sinkHelper.m_RecordDelegate = a;
+                sinkHelper.m_RecordDelegate = value;
                 m_aEventSinkHelpers.Add(sinkHelper);
             }
             finally {
@@ -374,7 +377,7 @@ namespace cascomLib {
             }
         }
         
-        public void remove_Record(_ISSCASEvents_RecordEventHandler a) {
+        remove {
             System.Threading.Monitor.Enter(this);
             try {
                 if ((m_aEventSinkHelpers != null)) {
@@ -382,7 +385,7 @@ namespace cascomLib {
                     for (int index = 0; (index < count); index = (index + 1)) {
                         _ISSCASEvents_SinkHelper sinkHelper = ((_ISSCASEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                         if (((sinkHelper.m_RecordDelegate != null) 
-                                    && sinkHelper.m_RecordDelegate.Equals(a))) {
+                                    && sinkHelper.m_RecordDelegate.Equals(value))) {
                             m_aEventSinkHelpers.RemoveAt(index);
                             m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if ((count == 1)) {
@@ -398,6 +401,7 @@ namespace cascomLib {
             finally {
                 System.Threading.Monitor.Exit(this);
             }
+        }
         }
         
         public _ISSCASEvents_EventProvider(object container) {

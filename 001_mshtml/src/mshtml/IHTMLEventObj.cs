@@ -1,0 +1,12 @@
+namespace mshtml
+{
+    using System.Runtime.InteropServices;
+
+    [ComImport]
+    [Guid("3050F32D-98B5-11CF-BB82-00AA00BDCE0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
+    public interface IHTMLEventObj
+    {
+    }
+}
