@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using XmlUtil = Oracle.GALDELIX.OpenScript.IEToolBar.Util.XmlUtil;
 
 namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 {

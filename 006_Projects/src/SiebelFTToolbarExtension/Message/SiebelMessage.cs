@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Xml;
 using System.Web;
+using XmlUtil = Oracle.GALDELIX.OpenScript.IEToolBar.Util.XmlUtil;
 
 namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 {

@@ -1,3 +1,4 @@
+using XmlUtil = Oracle.GALDELIX.OpenScript.IEToolBar.Util.XmlUtil;
 namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 {
     public class SMAgentPid : SiebelMessage

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using XmlUtil = Oracle.GALDELIX.OpenScript.IEToolBar.Util.XmlUtil;
 namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 {
     public class SMProperties : SiebelMessage

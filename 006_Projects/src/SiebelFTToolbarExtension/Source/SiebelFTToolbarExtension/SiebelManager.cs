@@ -9,6 +9,7 @@ using cascomLib;
 using mshtml;
 using SHDocVw;
 using log4net;
+using XmlUtil = Oracle.GALDELIX.OpenScript.IEToolBar.Util.XmlUtil;
 
 namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 {

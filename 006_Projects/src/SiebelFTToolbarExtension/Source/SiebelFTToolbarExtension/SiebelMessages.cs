@@ -1,6 +1,7 @@
 using System;
 using log4net;
 using System.Xml;
+using XmlUtil = Oracle.GALDELIX.OpenScript.IEToolBar.Util.XmlUtil;
 
 namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 {

@@ -1,10 +1,10 @@
-namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
+namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
 {
     using System;
     using System.Text;
     using System.Xml;
 
-    class XmlUtil
+    public class XmlUtil
     {
         public const string AND = "&";
         public const string Return = "\r";
