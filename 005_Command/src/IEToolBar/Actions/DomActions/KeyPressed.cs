@@ -50,5 +50,16 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
         
         }
     }
+
+    class TabPressed : KeyPressed
+    {
+        public const string ActionName = "TabPressed";
+        public const int KeyCode = 9;
+
+        public override string Name
+        {
+            get { return ActionName; }
+        }
+    }
     
 }

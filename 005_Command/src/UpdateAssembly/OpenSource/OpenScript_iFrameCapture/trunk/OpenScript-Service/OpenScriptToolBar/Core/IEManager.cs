@@ -35,7 +35,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
 
         private static ILog _logger = LogManager.GetLogger(typeof(IEManager));
         public const string Openscript_WebDom_ElementId = "Openscript_WebDom_ElementId";
-        private static List<ContainerControl> _UIContainers = new List<ContainerControl>();
+        private static UIContainerList _UIContainers = new UIContainerList();
         private static long _openscriptWebdomElementId = 10;
         public const string MODULE_WEB = "web";
         public const string MODULE_JET = "jet";
@@ -63,7 +63,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
 
         #region Properties
 
-        public static List<ContainerControl> UIContainers
+        public static UIContainerList UIContainers
         {
             get { return _UIContainers; }
         }
