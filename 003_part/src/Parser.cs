@@ -93,7 +93,7 @@ namespace DotNetParser
             {
                 Trace.WriteLine("File not found", m_sdkPath + "wsdl.exe");
             }
-            regKey.Close();
+            if (regKey != null) regKey.Close();
         }
         #endregion
 
@@ -304,9 +304,9 @@ namespace DotNetParser
             string servicePath = outDir + Path.DirectorySeparatorChar + serviceName;
             string outputDll = servicePath + ".dll";
             string command = m_dotNetPath + Path.DirectorySeparatorChar + "csc.exe";
-            string arg = "/nologo /out:%OUTLIB% /target:library /r:System.XML.dll /r:System.dll /r:System.Web.Services.dll %INDIR%\\*.cs";
+            string arg = "/nologo /out:%OUTLIB% /target:library /r:System.Xml.dll /r:System.dll /r:System.Web.Services.dll %INDIR%\\*.cs";
             arg = arg.Replace("%OUTLIB%", outputDll);
-            arg = arg.Replace("%INDIR%", outDir);
+            arg = arg.Replace("%INDIR%\\", outDir + Path.DirectorySeparatorChar);
 
             Process p = UtilProcess.LaunchProcess(command, arg);
             p.WaitForExit();
