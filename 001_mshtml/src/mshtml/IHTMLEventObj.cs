@@ -8,5 +8,11 @@ namespace mshtml
     [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
     public interface IHTMLEventObj
     {
+        IHTMLElement srcElement { get; }
+        IHTMLElement fromElement { get; }
+        IHTMLElement toElement { get; }
+        int keyCode { get; }
+        int button { get; }
+        string type { get; }
     }
 }
