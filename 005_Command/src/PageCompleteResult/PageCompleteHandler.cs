@@ -2,7 +2,6 @@ using System;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Core;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Settings;
 using Oracle.GALDELIX.OpenScript.IEToolBar.FramePath;
-using Oracle.GALDELIX.OpenScript.IEToolBar.HTMLSemanticsHandlers;
 using mshtml;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 using SHDocVw;

@@ -2,7 +2,6 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Result;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Core;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Attributes;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
 {

@@ -12,7 +12,6 @@ using log4net;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Extensions;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Generate;
 using Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop;
 using  Oracle.GALDELIX.OpenScript.IEToolBar.Dialogs;
 
@@ -41,7 +40,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
 
         private static int _focusedWindowIndex = 0;
 
-        private static DOMActions.HTTPWebAction _lastUserAction = null;
+        private static Actions.DOMActions.HTTPWebAction _lastUserAction = null;
 
         private static IntPtr _lastRemovedPopuphandle = IntPtr.Zero;
 
@@ -124,7 +123,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         /// This is used as a way to transfer the http web action for a user initiated action (i.e. clicking a hyperlink, submitting a form,
         /// typing a url into the address bar)
         /// </summary>
-        public DOMActions.HTTPWebAction LastUserAction
+        public Actions.DOMActions.HTTPWebAction LastUserAction
         {
             get { return _lastUserAction; }
             set { _lastUserAction = value; }
@@ -920,7 +919,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
             }
             else
             {
-                request = DOMActions.HTTPWebAction.CreateWindowNavigation(pDisp, isRootBrowserEvent, BrowserIndex, doc2,
+                request = Actions.DOMActions.HTTPWebAction.CreateWindowNavigation(pDisp, isRootBrowserEvent, BrowserIndex, doc2,
                     url, targetFrame, isUserTyped);
             }
 

@@ -14,7 +14,6 @@ using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
 using log4net;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DomPath;
 using System.Runtime.InteropServices;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Exception;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
 {

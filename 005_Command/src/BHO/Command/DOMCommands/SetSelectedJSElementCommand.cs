@@ -5,7 +5,6 @@ using Oracle.GALDELIX.OpenScript.IEToolBar.Result;
 using Oracle.GALDELIX.OpenScript.IEToolBar;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Core;
 using Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Attributes;
 using log4net;
 using mshtml;
 using SHDocVw;

@@ -14,7 +14,7 @@ using Oracle.GALDELIX.OpenScript.IEToolBar.Core;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Record;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
-using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject.Identifications;
+using static Oracle.GALDELIX.OpenScript.IEToolBar.DataObject.Identifications;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
 {

@@ -7,7 +7,6 @@ using log4net;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Core;
 using mshtml;
 using Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Exception;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
 {

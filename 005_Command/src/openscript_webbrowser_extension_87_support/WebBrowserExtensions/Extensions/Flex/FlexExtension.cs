@@ -1,7 +1,6 @@
 using mshtml;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DomPath;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Remote;
-using Oracle.GALDELIX.OpenScript.IEToolBar.HTML;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.Extensions

@@ -224,7 +224,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Extensions
 			}
 		}
 		
-		public static string getDocumentPathXml(IHTMLDocument2 doc)
+		public static string getDocumentPathXml(mshtml.IHTMLDocument2 doc)
 		{
 			if (doc == null)
 				return null;

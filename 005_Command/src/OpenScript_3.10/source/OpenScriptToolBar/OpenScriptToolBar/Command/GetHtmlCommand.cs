@@ -10,7 +10,6 @@ using mshtml;
 
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
 
-using Oracle.GALDELIX.OpenScript.IEToolBar.Api;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Core;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Playback;
 

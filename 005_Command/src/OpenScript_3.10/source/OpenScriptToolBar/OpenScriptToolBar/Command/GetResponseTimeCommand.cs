@@ -7,7 +7,6 @@ using mshtml;
 
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
 
-using Oracle.GALDELIX.OpenScript.IEToolBar.Api;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
 {

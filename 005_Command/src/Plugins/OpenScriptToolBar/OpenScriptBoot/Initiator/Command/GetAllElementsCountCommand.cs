@@ -10,7 +10,7 @@ using Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop;
 using log4net;
 using mshtml;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
-using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject.Identifications;
+using static Oracle.GALDELIX.OpenScript.IEToolBar.DataObject.Identifications;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Record;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject.Identifications;
+using static Oracle.GALDELIX.OpenScript.IEToolBar.DataObject.Identifications;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Result;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Result;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions;
-using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject.Identifications;
+using static Oracle.GALDELIX.OpenScript.IEToolBar.DataObject.Identifications;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DomPath;
 using mshtml;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Record;
 using System.Threading;
 using log4net;
-using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject.Identifications.Properties;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands
 {

@@ -5,7 +5,6 @@ using mshtml;
 
 using Oracle.GALDELIX.OpenScript.IEToolBar.Result;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
-using Oracle.GALDELIX.OpenScript.IEToolBar.UI;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DomPath;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Record;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Oracle.GALDELIX.OpenScript.IEToolBar.RuntimeData;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Spy;
 using System.Text.RegularExpressions;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util

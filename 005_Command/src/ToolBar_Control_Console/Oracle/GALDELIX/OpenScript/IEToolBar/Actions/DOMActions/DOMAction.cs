@@ -7,14 +7,9 @@ using Oracle.GALDELIX.OpenScript.IEToolBar.Playback;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DomPath;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper;
-using Oracle.GALDELIX.OpenScript.IEToolBar.CompositeDownloadFile;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Timers;
-using IEToolBar;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Logging;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Actions.Toolbar;
-using Oracle.GALDELIX.OpenScript.IEToolBar.ButtonHandler;
 using log4net;
 using mshtml;
 

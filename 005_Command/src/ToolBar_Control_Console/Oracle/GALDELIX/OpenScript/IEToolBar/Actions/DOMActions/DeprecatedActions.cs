@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using IEToolBar;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
 using Microsoft.Win32;
 using Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop;
