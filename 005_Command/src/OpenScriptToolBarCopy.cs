@@ -405,7 +405,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar
             if ((dbi.dwMask & DBIM.BKCOLOR) != 0)
             {
                 //Use the default background color by removing this flag.
-                uint valDel = DBIM.BKCOLOR;
+                DBIM valDel = DBIM.BKCOLOR;
                 dbi.dwMask &= ~valDel;
             }
 

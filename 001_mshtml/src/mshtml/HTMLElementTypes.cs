@@ -111,7 +111,7 @@ namespace mshtml
     public interface IHTMLInputElement
     {
         string type { get; }
-        string value { get; }
+        string value { get; set; }
         IHTMLFormElement form { get; }
         bool @checked { get; set; }
         string src { get; }
@@ -251,7 +251,7 @@ namespace mshtml
     [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
     public interface IHTMLTextAreaElement
     {
-        string value { get; }
+        string value { get; set; }
     }
 
     [ComImport]

@@ -25,7 +25,7 @@ namespace mshtml
         int offsetWidth { get; }
         int offsetHeight { get; }
         IHTMLElement offsetParent { get; }
-        string innerHTML { get; }
+        string innerHTML { get; set; }
         string innerText { get; }
         string outerHTML { get; }
         void click();
@@ -57,6 +57,7 @@ namespace mshtml
     public interface IHTMLElement3
     {
         bool FireEvent(string bstrEventName, ref object pvarEventObject);
+        bool isContentEditable { get; }
     }
 
     [ComImport]

@@ -32,6 +32,7 @@ namespace mshtml
     [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
     public interface IDOMEvent
     {
+        IEventTarget currentTarget { get; }
         IEventTarget target { get; }
         string type { get; }
         void initEvent(string eventType, bool canBubble, bool cancelable);

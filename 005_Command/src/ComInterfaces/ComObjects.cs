@@ -38,7 +38,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.ComInterfaces
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct DESKBANDINFO
     {
-        public uint dwMask;
+        public DBIM dwMask;
         public System.Drawing.Point ptMinSize;
         public System.Drawing.Point ptMaxSize;
         public System.Drawing.Point ptIntegral;

@@ -44,6 +44,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
 
         private delegate void UIJob();
         private IntPtr _tabHandle = IntPtr.Zero;
+        private SHDocVw.WebBrowserClass _registeredBrowser;
 
         #endregion //Private Variables
 
@@ -123,6 +124,47 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
             monitor.OnObjectCreate -= Win32OnObjectCreateHandler;
             monitor.OnObjectDestroy -= Win32ObjectDestroyHandler;
             monitor.OnObjectFocus -= Win32OnObjectFocusHandler;
+        }
+
+        /// <summary>
+        /// Hooks the events of the browser and the windows monitor, and registers the players of the page already loaded.
+        /// </summary>
+        public void RegisterBrowserEvents()
+        {
+            _registeredBrowser = Browser;
+            if (_registeredBrowser != null)
+            {
+                _registeredBrowser.BeforeNavigate2 += new DWebBrowserEvents2_BeforeNavigate2EventHandler(WebBrowserBeforeNavigate);
+                _registeredBrowser.NavigateComplete2 += new DWebBrowserEvents2_NavigateComplete2EventHandler(WebBrowserNavigateComplete2);
+                _registeredBrowser.DocumentComplete += new DWebBrowserEvents2_DocumentCompleteEventHandler(WebBrowserDocumentComplete);
+                _registeredBrowser.DownloadBegin += new DWebBrowserEvents2_DownloadBeginEventHandler(WebBrowserDownloadBegin);
+                _registeredBrowser.DownloadComplete += new DWebBrowserEvents2_DownloadCompleteEventHandler(WebBrowserDownloadComplete);
+                _registeredBrowser.DWebBrowserEvents_Event_Quit += new DWebBrowserEvents_QuitEventHandler(WebBrowserQuit);
+            }
+            RegisterObjectChangeHandler();
+            if (_registeredBrowser != null && _registeredBrowser.Document is IHTMLDocument2)
+            {
+                RegisterDOMActionPlayer(_registeredBrowser);
+            }
+        }
+
+        /// <summary>
+        /// Unhooks the events hooked by RegisterBrowserEvents and the scripts of the players.
+        /// </summary>
+        public void UnregisterBrowserEvents()
+        {
+            if (_registeredBrowser != null)
+            {
+                _registeredBrowser.BeforeNavigate2 -= new DWebBrowserEvents2_BeforeNavigate2EventHandler(WebBrowserBeforeNavigate);
+                _registeredBrowser.NavigateComplete2 -= new DWebBrowserEvents2_NavigateComplete2EventHandler(WebBrowserNavigateComplete2);
+                _registeredBrowser.DocumentComplete -= new DWebBrowserEvents2_DocumentCompleteEventHandler(WebBrowserDocumentComplete);
+                _registeredBrowser.DownloadBegin -= new DWebBrowserEvents2_DownloadBeginEventHandler(WebBrowserDownloadBegin);
+                _registeredBrowser.DownloadComplete -= new DWebBrowserEvents2_DownloadCompleteEventHandler(WebBrowserDownloadComplete);
+                _registeredBrowser.DWebBrowserEvents_Event_Quit -= new DWebBrowserEvents_QuitEventHandler(WebBrowserQuit);
+                _registeredBrowser = null;
+            }
+            UnRegisterObjectChangeHandler();
+            UnRegisterDOMActionPlayers();
         }
 
         #region BHO Event

@@ -4,6 +4,7 @@ using log4net.Core;
 using log4net.Repository.Hierarchy;
 using log4net;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
+using Logger = Oracle.GALDELIX.OpenScript.IEToolBar.Util.Logger;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.Settings
 {

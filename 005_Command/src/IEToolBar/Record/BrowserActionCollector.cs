@@ -52,6 +52,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
 
         private bool _isDownloading = false;
 
+        private WebBrowserClass _registeredBrowser;
+
         /// <summary>
         /// constructor
         /// </summary>
@@ -172,6 +174,44 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
             monitor.OnMouseClick -= new WindowsMonitor.MouseClickHandler(_browserActionCreator.Win32MouseClickHandler);
             monitor.OnMouseDown -= new WindowsMonitor.MouseDownHandler(_browserActionCreator.Win32MouseDownHandler);
             monitor.OnSelectChange -= new WindowsMonitor.SelectChangeHandler(_browserActionCreator.Win32SelectChangeHandler);
+        }
+
+        /// <summary>
+        /// This method hooks the events of the browser and the interesting windows events
+        /// </summary>
+        public void RegisterBrowserEvents()
+        {
+            _registeredBrowser = Browser;
+            if (_registeredBrowser != null)
+            {
+                _registeredBrowser.BeforeNavigate2 += new DWebBrowserEvents2_BeforeNavigate2EventHandler(WebBrowserBeforeNavigate);
+                _registeredBrowser.NavigateComplete2 += new DWebBrowserEvents2_NavigateComplete2EventHandler(WebBrowserNavigateComplete2);
+                _registeredBrowser.DocumentComplete += new DWebBrowserEvents2_DocumentCompleteEventHandler(WebBrowserDocumentComplete);
+                _registeredBrowser.DownloadBegin += new DWebBrowserEvents2_DownloadBeginEventHandler(WebBrowserDownloadBegin);
+                _registeredBrowser.DownloadComplete += new DWebBrowserEvents2_DownloadCompleteEventHandler(WebBrowserDownloadComplete);
+                _registeredBrowser.WindowClosing += new DWebBrowserEvents2_WindowClosingEventHandler(WebBrowserWindowClosing);
+                _registeredBrowser.DWebBrowserEvents_Event_Quit += new DWebBrowserEvents_QuitEventHandler(WebBrowserQuit);
+            }
+            RegisterWindowsActions();
+        }
+
+        /// <summary>
+        /// This method unhooks the events hooked by RegisterBrowserEvents
+        /// </summary>
+        public void UnregisterBrowserEvents()
+        {
+            if (_registeredBrowser != null)
+            {
+                _registeredBrowser.BeforeNavigate2 -= new DWebBrowserEvents2_BeforeNavigate2EventHandler(WebBrowserBeforeNavigate);
+                _registeredBrowser.NavigateComplete2 -= new DWebBrowserEvents2_NavigateComplete2EventHandler(WebBrowserNavigateComplete2);
+                _registeredBrowser.DocumentComplete -= new DWebBrowserEvents2_DocumentCompleteEventHandler(WebBrowserDocumentComplete);
+                _registeredBrowser.DownloadBegin -= new DWebBrowserEvents2_DownloadBeginEventHandler(WebBrowserDownloadBegin);
+                _registeredBrowser.DownloadComplete -= new DWebBrowserEvents2_DownloadCompleteEventHandler(WebBrowserDownloadComplete);
+                _registeredBrowser.WindowClosing -= new DWebBrowserEvents2_WindowClosingEventHandler(WebBrowserWindowClosing);
+                _registeredBrowser.DWebBrowserEvents_Event_Quit -= new DWebBrowserEvents_QuitEventHandler(WebBrowserQuit);
+                _registeredBrowser = null;
+            }
+            UnRegisterWindowsActions();
         }
 
 #region DOM

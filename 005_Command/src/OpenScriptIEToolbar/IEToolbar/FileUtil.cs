@@ -138,7 +138,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
         {
             string assemblyDirectory = GetAssemblyDirectory();
             //Set log path to session result folder.
-            if (LogInfoSettings.LogLevel != Level.Emergency &&
+            if (LogInfoSettings.LogLevel != LogInfoSettings.LogLevels.NONE &&
                 !LogInfoSettings.LogPath.Equals("") &&
                 IEManager.Status == IEManager.BHOStatus.PLAYBACK)
             {

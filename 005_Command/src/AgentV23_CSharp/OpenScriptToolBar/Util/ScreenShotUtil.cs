@@ -54,7 +54,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             return bmp;
         }
 
-        public static String SaveSnapshot(Bitmap bmp, String screenShotFilePath)
+        public static String SaveSnapshot(Bitmap bmp, String screenShotFilePath = null)
         {
             if (screenShotFilePath == null)
             {

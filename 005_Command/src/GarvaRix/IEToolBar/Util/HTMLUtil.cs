@@ -448,7 +448,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             return selectedItemsCount;
         }
 
-        public static String SavePageContent(Frame root,FileStream propertiesFile)
+        public static String SavePageContent(Frame root,FileStream propertiesFile = null)
         {
             Boolean isMain = false;
             string main_propertiesFileName = null;

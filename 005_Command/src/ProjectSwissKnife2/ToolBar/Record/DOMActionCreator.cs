@@ -688,7 +688,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                 if (GlobalJS.hasModule("oracle.galdelix.scripting.modules.enterpriseOne"))
                 {
                     IHTMLDocument2 doc = src.document as IHTMLDocument2;
-                    result = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(doc, "OATSEOneAdapter_SupportedByEOne", src, actionType.Name);
+                    result = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(doc, "OATSEOneAdapter_SupportedByEOne", new object[] { src, actionType.Name });
 
                     ComUtil.SafeReleaseComObject(doc);
                 }
@@ -963,7 +963,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                         if (o != null)
                         {
                             _logger.Debug("parameter before unescape:" + o);
-                            string str = JavaScriptExecutionUtil.ExecJavaScriptFunction(src.document as IHTMLDocument2, "ADFUnescapeString", o.ToString());
+                            string str = JavaScriptExecutionUtil.ExecJavaScriptFunction(src.document as IHTMLDocument2, "ADFUnescapeString", new object[] { o.ToString() });
                             _logger.Debug("parameter After unescape:" + str);
                             action.Attributes.Add(str);
                         }
@@ -1607,7 +1607,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                         case "mouseup":
                             if (_lastEOneMouseDownElement != null)
                             {
-                                handled = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(_document, "OATSEOneAdapter_HandledByEOne", _lastEOneMouseDownElement, e);
+                                handled = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(_document, "OATSEOneAdapter_HandledByEOne", new object[] { _lastEOneMouseDownElement, e });
                                 _lastEOneMouseDownElement = null;
                             }
                             break;
@@ -1621,14 +1621,14 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                         case "keyup":
                             if (src == _lastEOneKeyDownElement)
                             {
-                                handled = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(_document, "OATSEOneAdapter_HandledByEOne", src, e);
+                                handled = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(_document, "OATSEOneAdapter_HandledByEOne", new object[] { src, e });
                                 _lastEOneKeyDownElement = null;
                             }
                             break;
                         case "change":
                             if (src == _lastEOneSelectElement)
                             {
-                                handled = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(_document, "OATSEOneAdapter_HandledByEOne", src, e);
+                                handled = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(_document, "OATSEOneAdapter_HandledByEOne", new object[] { src, e });
                                 _lastEOneSelectElement = null;
                             }
                             break;
@@ -1638,7 +1638,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                             {
                                 if (src == _lastEOneFocusElement)
                                 {
-                                    handled = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(_document, "OATSEOneAdapter_HandledByEOne", src, e);
+                                    handled = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(_document, "OATSEOneAdapter_HandledByEOne", new object[] { src, e });
                                     _lastEOneFocusElement = null;
                                 }
                             }
@@ -1662,7 +1662,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
             {
                 if (GlobalJS.hasModule("oracle.galdelix.scripting.modules.jet"))
                 {
-                    handled = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(_document, "OATSJETAdapter_HandledByJET", src, e);
+                    handled = JavaScriptExecutionUtil.ExecJavaScriptFunctionReturnBool(_document, "OATSJETAdapter_HandledByJET", new object[] { src, e });
                 }
             }
             catch (Exception e1)

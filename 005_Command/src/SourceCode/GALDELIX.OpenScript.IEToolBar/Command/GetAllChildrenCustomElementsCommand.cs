@@ -261,7 +261,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                             {
                                 string eOneControlName = eOneControl.Name;
                                 string eOneControlIndex = eOneControl.Value.ToString();
-                                object attributesObj = JavaScriptExecutionUtil.ExecJavaScriptFunctionForObject(document, "OATSEOneAdapter_GetEOneControlAttributes", eOneControlName, eOneControlIndex);
+                                object attributesObj = JavaScriptExecutionUtil.ExecJavaScriptFunctionForObject(document, "OATSEOneAdapter_GetEOneControlAttributes", new object[] { eOneControlName, eOneControlIndex });
                                 if (attributesObj != null && ArrayUtil.IsArray(attributesObj))
                                 {
                                     object[] attributeValuePairs = ArrayUtil.GetObjectArrayFromCOMObjectArray(attributesObj);

@@ -487,8 +487,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
             try
             {
                 String srcID = src.id;
-                String oRows = JavaScriptExecutionUtil.ExecJavaScriptFunction(src.document as IHTMLDocument2, "GetCustomTableFetchSize", srcID);
-                String headerColumns = JavaScriptExecutionUtil.ExecJavaScriptFunction(src.document as IHTMLDocument2, "GetCustomTableColumnHeaderAttribute", srcID);
+                String oRows = JavaScriptExecutionUtil.ExecJavaScriptFunction(src.document as IHTMLDocument2, "GetCustomTableFetchSize", new object[] { srcID });
+                String headerColumns = JavaScriptExecutionUtil.ExecJavaScriptFunction(src.document as IHTMLDocument2, "GetCustomTableColumnHeaderAttribute", new object[] { srcID });
 
                 _logger.Debug("oRows:" + oRows);
 
@@ -500,7 +500,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                 {
                     for (int column = 0; column < columnLength; column++)
                     {
-                        String cellValue = JavaScriptExecutionUtil.ExecJavaScriptFunction(src.document as IHTMLDocument2, "GetCustomTableCellValue", srcID, row.ToString(), column.ToString());
+                        String cellValue = JavaScriptExecutionUtil.ExecJavaScriptFunction(src.document as IHTMLDocument2, "GetCustomTableCellValue", new object[] { srcID, row.ToString(), column.ToString() });
 
                         Dictionary<String, String> cell = new Dictionary<String, String>();
                         cell.Add(ColomnAttribute, column.ToString());

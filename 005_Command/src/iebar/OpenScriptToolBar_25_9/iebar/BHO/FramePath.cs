@@ -27,7 +27,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.FramePath
             _frameName = frameName;
         }
 
-        public static Frame getFramePath(IHTMLDocument2 doc2,Frame parentFrame)
+        public static Frame getFramePath(IHTMLDocument2 doc2,Frame parentFrame = null)
         {
 			if (doc2 == null)
 				return null;
