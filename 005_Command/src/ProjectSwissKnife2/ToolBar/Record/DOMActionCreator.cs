@@ -781,7 +781,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
             
             return false;
         }
-        private bool IsHandledByWin32Hook(IHTMLElement el)
+        public bool IsHandledByWin32Hook(IHTMLElement el)
         {
             if (el != null)
             {
