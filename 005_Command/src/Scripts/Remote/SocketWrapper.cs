@@ -109,8 +109,15 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
             }
             Close();
             DisconnectedHandler disconnected = OnDisconnected;
-            if (disconnected != null)
-                disconnected();
+            try
+            {
+                if (disconnected != null)
+                    disconnected();
+            }
+            catch (Exception e)
+            {
+                _logger.Error("Disconnection handling failed.", e);
+            }
         }
     }
 }
