@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using Microsoft.JScript;
-using JSVSA = Microsoft.JScript.Vsa;
 
 using mshtml;
 using SHDocVw;
