@@ -152,7 +152,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
                 {
                     handle = WinAPI.WindowFromPoint(p.X, p.Y);
                 }
-                IHTMLDocument2 doc = COMUtil.GetDocumentFromHandle(handle) as IHTMLDocument2;
+                IHTMLDocument2 doc = ComUtil.GetDocumentFromHandle(handle) as IHTMLDocument2;
                 if (_lastActiveXDoc !=null && _lastActiveXDoc == doc && _lastActiveX != null)
                 {
                     Rectangle pos = Position.GetElementPosition(_lastActiveX);

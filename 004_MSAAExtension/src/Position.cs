@@ -2,6 +2,7 @@ using System.Drawing;
 using mshtml;
 using SHDocVw;
 using Accessibility;
+using Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop;
 
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
@@ -12,7 +13,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
         {
             if (doc != null)
             {
-                IAccessible msaa = MSAAAPI.IHTMLDocumentToMSAA(doc);
+                IAccessible msaa = ComUtil.IHTMLDocumentToMSAA(doc);
                 if (msaa != null)
                 {
                     int x = 0, y = 0, width = 0, height = 0;                    

@@ -7,6 +7,7 @@ using Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util;
 
 using Accessibility;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
+using Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop;
 
 using mshtml;
 using System;
@@ -154,7 +155,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
         {
             if (element != null)
             {
-                IAccessible iAcc = MSAAAPI.IHTMLElementToMSAA(element);
+                IAccessible iAcc = ComUtil.IHTMLElementToMSAA(element);
                 _htmlElement = element;
 
                 if (iAcc != null)
@@ -175,7 +176,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
         {
             if (document != null)
             {
-                IAccessible iAcc = MSAAAPI.IHTMLDocumentToMSAA(document);
+                IAccessible iAcc = ComUtil.IHTMLDocumentToMSAA(document);
                 _htmlElement = (document as IHTMLDocument2).body;
                 if (iAcc != null)
                 {
@@ -232,9 +233,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
             try
             {
                 _initPoint = new Point(x, y);
-                WinAPI.POINT pt = new WinAPI.POINT(x, y);
+                Shared.POINT pt = new Shared.POINT(x, y);
                 object accObj = 0;
-                MSAAAPI.AccessibleObjectFromPoint(pt, out _iAcc, out accObj);
+                Win32API.AccessibleObjectFromPoint(pt, out _iAcc, out accObj);
                 _childID = Convert.ToInt32(accObj);
             }
             catch
@@ -251,9 +252,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
             try
             {
                 if (handle != IntPtr.Zero)
-                    MSAAAPI.AccessibleObjectFromWindow(
+                    Win32API.AccessibleObjectFromWindow(
                       handle, OBJID_CLIENT,
-                      ref MSAAAPI.IACCUID, ref _iAcc);
+                      ref Win32API.IACCUID, ref _iAcc);
             }
             catch
             {
@@ -281,7 +282,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                 try
                 {
                     object accObj = new object();
-                    MSAAAPI.AccessibleObjectFromEvent(
+                    Win32API.AccessibleObjectFromEvent(
                         hwnd, (UInt32)dwObjectID, (UInt32)dwChildID,
                         out _iAcc, out accObj);
 
@@ -509,7 +510,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                 {
                     object[] childrenAcc = new object[childCount];
                     int childCountReturn = 0;
-                    MSAAAPI.AccessibleChildren(_iAcc, 0, childCount, childrenAcc, out childCountReturn);
+                    Win32API.AccessibleChildren(_iAcc, 0, childCount, childrenAcc, out childCountReturn);
 
                     if (childCountReturn > 0)
                     {
@@ -875,7 +876,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
         {
             if (_handle == IntPtr.Zero)
             {
-                MSAAAPI.WindowFromAccessibleObject(_iAcc, ref _handle);
+                Win32API.WindowFromAccessibleObject(_iAcc, ref _handle);
             }
         }
 
