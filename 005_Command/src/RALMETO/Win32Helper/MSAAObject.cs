@@ -10,7 +10,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
     /// <summary>
     /// Provide a object encapsulation for IAccessible
     /// </summary>
-    public class MSAAObject
+    public class MSAAObject : IDisposable
     {
         private static log4net.ILog _logger = log4net.LogManager.GetLogger(typeof(MSAAObject));
 

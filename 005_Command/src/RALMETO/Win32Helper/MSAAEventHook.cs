@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 
-using Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Hook
@@ -12,7 +11,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Hook
     {      
         private const int WINEVENT_OUTOFCONTEXT = 0x0000;
         private List<IntPtr> _eventHooks = new List<IntPtr>();
-        private WinAPI.WinEventDelegate _eventHandler;
+        private Win32API.WinEventDelegate _eventHandler;
 
         private UInt32 _startEvent = 0x0006;
         private UInt32 _endEvent = 0x800E;
@@ -60,7 +59,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Hook
                         return true;
                     }
 
-                    _eventHandler = new WinAPI.WinEventDelegate(WinEvent);
+                    _eventHandler = new Win32API.WinEventDelegate(WinEvent);
 
                     //find all relevant processes
                     List<Process> processList = ToolBarUtil.GetAllRelaventProcess();
@@ -68,7 +67,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Hook
                     IntPtr eventHookHandler;
                     foreach (Process p in processList)
                     {
-                        eventHookHandler = WinAPI.SetWinEventHook(startEvent, endEvent, IntPtr.Zero, _eventHandler, (UInt32)p.Id, 0, 0);
+                        eventHookHandler = Win32API.SetWinEventHook(startEvent, endEvent, IntPtr.Zero, _eventHandler, (UInt32)p.Id, 0, 0);
                         if (eventHookHandler != IntPtr.Zero)
                         {
                             _eventHooks.Add(eventHookHandler);
