@@ -12,7 +12,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.ComInterfaces
     {
         void SetSite([In, MarshalAs(UnmanagedType.IUnknown)] object pUnkSite);
 
-        void GetSite(ref Guid riid, [MarshalAs(UnmanagedType.IUnknown)] out object ppvSite);
+        void GetSite(ref Guid riid, out IntPtr ppvSite);
     }
 
     [ComImport]
