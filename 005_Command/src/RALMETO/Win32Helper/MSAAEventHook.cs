@@ -62,7 +62,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Hook
                     _eventHandler = new Win32API.WinEventDelegate(WinEvent);
 
                     //find all relevant processes
-                    List<Process> processList = ToolBarUtil.GetAllRelaventProcess();
+                    IList<Process> processList = ToolBarUtil.GetAllRelaventProcess();
 
                     IntPtr eventHookHandler;
                     foreach (Process p in processList)
