@@ -22,6 +22,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
         private const int EVENT_OBJECT_VALUECHANGE = 0x800E;
         private const int EVENT_OBJECT_INVOKED = 0x8013;
 
+        private static log4net.ILog _logger = log4net.LogManager.GetLogger(typeof(WindowsMonitor));
         private static readonly object _lock = new object();
         private static WindowsMonitor _instance;
 
@@ -105,8 +106,20 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
             if (!_objectEventsOnly)
             {
                 IntPtr toolbarWindow = GetToolbarWindow();
-                if (toolbarWindow != IntPtr.Zero)
-                    WindowsHook.Install(toolbarWindow);
+                try
+                {
+                    if (toolbarWindow != IntPtr.Zero)
+                        WindowsHook.Install(toolbarWindow);
+                }
+                catch (DllNotFoundException e)
+                {
+                    // no user32 (Linux): recording goes on with the page's own events
+                    _logger.Debug("No mouse and keyboard hooks: " + e.Message);
+                }
+                catch (EntryPointNotFoundException e)
+                {
+                    _logger.Debug("No mouse and keyboard hooks: " + e.Message);
+                }
             }
         }
 
