@@ -7,7 +7,12 @@ using System.Net.Sockets;
 using System.Resources;
 using System.Text;
 using System.Threading;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands;
+using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Remote;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Result;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Settings;
 using Xunit;
 
@@ -16,6 +21,35 @@ namespace OpenScriptToolBar.Tests
     // The toolbar's core: the settings the IDE sends, the line framing of its sockets, its resources.
     public class ToolBarCoreTests
     {
+        [Fact]
+        public void IdeMessageBecomesItsCommandOrActionWithItsFields()
+        {
+            var command = Assert.IsType<GetAttributeCommand>(MessageBuilder.LoadMessageFromString(
+                "<Message name=\"GetAttribute\"><Parameter WindowIndex=\"1\" DocumentIndex=\"2\" tag=\"INPUT\" type=\"text\" index=\"3\" AttrName=\"value\"/></Message>"));
+            Assert.Equal(1, command.WindowIndex);
+            Assert.Equal(2, command.DocumentIndex);
+            Assert.Equal("INPUT", command.Tag);
+            Assert.Equal("text", command.Type);
+            Assert.Equal(3, command.INDEX);
+            Assert.False(command.Async);
+
+            var setText = Assert.IsType<SetText>(MessageBuilder.LoadMessageFromString(
+                "<Message name=\"SetText\"><Parameter WindowIndex=\"0\" DocumentIndex=\"0\" tag=\"INPUT\" index=\"0\" value=\"abc\"/></Message>"));
+            Assert.Equal("abc", setText.Value);
+
+            Assert.Null(MessageBuilder.LoadMessageFromString("<Message name=\"NoSuchCommand\"/>"));
+        }
+
+        [Fact]
+        public void ResultGoesOnTheWireWithItsSourceAndValues()
+        {
+            var command = (GetAttributeCommand)MessageBuilder.LoadMessageFromString("<Message name=\"GetAttribute\"><Parameter WindowIndex=\"0\"/></Message>");
+            var result = new ResultBase { Source = command };
+            result.Result.Add("GetAttribute", "abc");
+            Assert.Equal("<Message name=\"Result\"><Parameter AppType=\"HTML\" /><Parameter Source=\"GetAttribute\" /><Parameter IsSuccess=\"True\" /><Parameter GetAttribute=\"abc\" /></Message>",
+                MessageXMLSerializer.Save(MessageData.Create(result)));
+        }
+
         [Fact]
         public void SettingsMessageSetsFlagsAndBugWorkaroundsAndIsHandedOn()
         {
@@ -71,6 +105,39 @@ namespace OpenScriptToolBar.Tests
                 Assert.Equal(new[] { "ACTION_RECORD", "<Message name=\"GetAttribute\"/>" }, received);
             }
             listener.Stop();
+        }
+
+        [Fact]
+        public void ControllerSendsAResultAsOneLineAndRaisesEachLineItReceives()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var controller = OpenScriptController.Instance;
+            var received = new List<string>();
+            var got = new ManualResetEvent(false);
+            OpenScriptController.MessageHandler handler = msg => { received.Add(msg); got.Set(); };
+            controller.OnMessage += handler;
+            try
+            {
+                controller.ConnectOpenScript(((IPEndPoint)listener.LocalEndpoint).Port);
+                using (TcpClient ide = listener.AcceptTcpClient())
+                {
+                    Assert.True(controller.IsConnected);
+                    var reader = new StreamReader(ide.GetStream(), Encoding.UTF8);
+                    controller.SendMessage(new ResultBase { IsSuccess = false, ErrorMessage = "line 1\nline 2" });
+                    Assert.Equal("<Message name=\"Result\"><Parameter AppType=\"HTML\" /><Parameter IsSuccess=\"False\" /><Parameter ErrorMessage=\"line 1&#xA;line 2\" /></Message>", reader.ReadLine());
+
+                    byte[] line = Encoding.UTF8.GetBytes("QUERY_BROWSER\n");
+                    ide.GetStream().Write(line, 0, line.Length);
+                    Assert.True(got.WaitOne(5000));
+                    Assert.Equal(new[] { "QUERY_BROWSER" }, received);
+                }
+            }
+            finally
+            {
+                controller.OnMessage -= handler;
+                listener.Stop();
+            }
         }
 
         [Fact]
