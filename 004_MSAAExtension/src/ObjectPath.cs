@@ -6,6 +6,7 @@ using Oracle.GALDELIX.OpenScript.IEToolBar.DomPath;
 using System.Drawing;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper;
 using System.Security;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
 {
@@ -14,11 +15,11 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
         private static int _lastIndex = -1;
         private static int _lastIndexBuffer = -1;
         private static mshtml.IHTMLElement _lastActiveX = null;
-        private static MSAARole.RoleType _lastObjectRole;
+        private static AccRole.RoleType _lastObjectRole;
         private static Rectangle _lastObjectRect = new Rectangle();
 
         private static Rectangle _lastObjectRectBuffer = new Rectangle();
-        private static MSAARole.RoleType _lastObjectRoleBuffer;
+        private static AccRole.RoleType _lastObjectRoleBuffer;
 
         private static DOMPathNode _activeXPath = null;
         private static System.Threading.Thread _pathThread;
@@ -112,8 +113,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
                 attrs.Add("name", obj.GetName());                
                 switch (obj.GetRole())
                 {
-                    case MSAARole.RoleType.Text:
-                    case MSAARole.RoleType.ComboBox:
+                    case AccRole.RoleType.Text:
+                    case AccRole.RoleType.ComboBox:
                         break;
                     default:
                         attrs.Add("value", obj.GetValue());
@@ -151,7 +152,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
                         separate = true;
                     }
                 }
-                return state.Length > 0 ? state.ToString() : MSAAState.GetStateText(0);
+                return state.Length > 0 ? state.ToString() : AccState.GetStateText(0);
             }
             return null;
         }
@@ -162,7 +163,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
             public Rectangle targetObjectRect;
             public Rectangle currentRect;
             public int index;            
-            public Dictionary<MSAARole.RoleType, int> indexTable;
+            public Dictionary<AccRole.RoleType, int> indexTable;
         }
         public static MSAAObject GetValidObject(MSAAObject obj,out int index, bool useLastObject)
         {
@@ -183,7 +184,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
                 }
                 else
                 {
-                    IntPtr root = WinAPI.GetRootHandle(child.Handle);
+                    IntPtr root = Win32API.GetRoot(child.Handle);
                     parent = new MSAAObject(root);
                 }
             }
@@ -191,7 +192,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
             MSAAIndexInfo indexInfo = new MSAAIndexInfo();
             indexInfo.targetObjectRect = child.GetRect();
             indexInfo.currentRect = new Rectangle(0, 0, 9999, 9999);
-            indexInfo.indexTable = new Dictionary<MSAARole.RoleType, int>();
+            indexInfo.indexTable = new Dictionary<AccRole.RoleType, int>();
             int last = GetChildIndexByRole(parent, child, ref index, ref indexInfo, true);
             if (last < 0)
             {
@@ -226,8 +227,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
                 {
                     return -1;
                 }
-                MSAARole.RoleType pRole = parent.GetRole();
-                MSAARole.RoleType cRole = child.GetRole();
+                AccRole.RoleType pRole = parent.GetRole();
+                AccRole.RoleType cRole = child.GetRole();
                 if (pRole == cRole)
                 {
                     curIndex++;

@@ -150,7 +150,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
             {
                 if (handle == IntPtr.Zero)
                 {
-                    handle = WinAPI.WindowFromPoint(p.X, p.Y);
+                    handle = Win32API.WindowFromPoint(p.X, p.Y);
                 }
                 IHTMLDocument2 doc = ComUtil.GetDocumentFromHandle(handle) as IHTMLDocument2;
                 if (_lastActiveXDoc !=null && _lastActiveXDoc == doc && _lastActiveX != null)

@@ -12,6 +12,7 @@ using Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop;
 using mshtml;
 using System;
 using log4net;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
 {
@@ -26,7 +27,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
         protected MSAAObject _parent = null;
         protected int _childCount;
         protected string _roleString = "None";
-        protected MSAARole.RoleType _role = MSAARole.RoleType.None;
+        protected AccRole.RoleType _role = AccRole.RoleType.None;
         protected IntPtr _handle = IntPtr.Zero;
         protected string _msaaObjType;
 
@@ -96,7 +97,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
         /// <summary>
         /// Role of acc object.
         /// </summary>
-        public MSAARole.RoleType Role
+        public AccRole.RoleType Role
         {
             get { return this.GetRole(); }
             set
@@ -338,14 +339,14 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
         /// Role of acc object.
         /// </summary>
         /// <returns></returns>
-        public MSAARole.RoleType GetRole()
+        public AccRole.RoleType GetRole()
         {
             try
             {
-                if (_role == MSAARole.RoleType.None)
+                if (_role == AccRole.RoleType.None)
                 {
                     int role = (int)_iAcc.get_accRole(_childID);
-                    _role = MSAARole.GetRole(role);
+                    _role = AccRole.GetRole(role);
                 }
             }
             catch
@@ -365,7 +366,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                 if (string.IsNullOrEmpty(_roleString) || _roleString == "None")
                 {
                     int role = (int)_iAcc.get_accRole(_childID);
-                    _roleString = MSAARole.GetRoleStr(role);
+                    _roleString = AccRole.GetRoleStr(role);
                 }
             }
             catch
@@ -442,7 +443,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                 if (_iAcc != null)
                 {
                     int state = (int)_iAcc.get_accState(_childID);
-                    return MSAAState.GetStateText(state);
+                    return AccState.GetStateText(state);
                 }
             }
             catch
@@ -675,7 +676,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                 if (_handle == IntPtr.Zero)
                 {
                     Point pt = this.GetCenterPoint();
-                    _handle = WinAPI.WindowFromPoint(pt.X, pt.Y);
+                    _handle = Win32API.WindowFromPoint(pt.X, pt.Y);
                 }
             }
             return _handle;
@@ -687,9 +688,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
         /// <returns></returns>
         public static MSAAObject GetObjectFromCursor()
         {
-            WinAPI.POINT pt;
-            pt = new WinAPI.POINT();
-            WinAPI.GetCursorPos(ref pt);
+            Shared.POINT pt;
+            pt = new Shared.POINT();
+            Win32API.GetCursorPos(ref pt);
             return new MSAAObject(pt.x, pt.y);
         }
 
@@ -785,8 +786,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                 if (this._htmlElement == null)
                 {
                     IntPtr handle = this.GetHandle();
-                    IntPtr parentHandle = WinAPI.GetRootHandle(handle);
-                    string parentClassName = WinAPI.GetWindowClass(parentHandle);
+                    IntPtr parentHandle = Win32API.GetRoot(handle);
+                    string parentClassName = Win32API.GetWindowClass(parentHandle);
                     if (String.Compare(parentClassName, Constant.IEFRAME, true) == 0)
                     {
                         Point pt = new Point();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
 {
@@ -38,7 +39,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
 
         public List<List<MSAAObject>> GetCells()
         {
-            if (GetRole() != MSAARole.RoleType.Table)
+            if (GetRole() != AccRole.RoleType.Table)
                 return null;
 
             //-------if not null, return directly-------------------

@@ -126,8 +126,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
 
         public void OnStatusChanged(IEManager.BHOStatus status)
         {
-            _isRecording = (status == IEManager.BHOStatus.Record);
-            _isCapture = (status == IEManager.BHOStatus.Capture);
+            _isRecording = (status == IEManager.BHOStatus.RECORD);
+            _isCapture = (status == IEManager.BHOStatus.CAPTURE);
         }
 
         public void Terminate()
@@ -145,7 +145,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                 {
                     try
                     {
-                        CommandBase accCmd = MessageBuilder.CreateMessageInstance(command.Message) as CommandBase;
+                        CommandBase accCmd = Util.MessageBuilder.CreateMessageInstance(command.Message) as CommandBase;
                         result = accCmd.Execute();
                     }
                     catch (Exception ex)
@@ -159,7 +159,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                 //capture object
                 if (String.Compare(command.Name, "CaptureObject", true) == 0)
                 {
-                    CaptureObjectCommand capObjCmd = MessageBuilder.CreateMessageInstance(command.Message) as CaptureObjectCommand;
+                    CaptureObjectCommand capObjCmd = Util.MessageBuilder.CreateMessageInstance(command.Message) as CaptureObjectCommand;
                     if (capObjCmd.IsSupported())
                     {
                         try

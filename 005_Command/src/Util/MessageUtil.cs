@@ -65,7 +65,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 XmlElement node = doc.CreateElement("Node");
                 node.SetAttribute("type", p.Type.ToString());
 
-                if (p.Type == DOMPathNode.NodeType.unknown)
+                if (p.Type == DOMPathNode.NodeType.unknown || p.Type == DOMPathNode.NodeType.CustomizedMSAA)
                 {
                     if (!string.IsNullOrEmpty(p.CustomType))
                     {

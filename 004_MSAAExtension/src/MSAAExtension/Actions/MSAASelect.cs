@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Threading;
 
 using Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Actions
 {
@@ -67,7 +68,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Actions
             if (this._targetObj != null)
             {
                 MSAAObject myList = this._targetObj;
-                if (this._targetObj.GetRole() == MSAARole.RoleType.ComboBox)
+                if (this._targetObj.GetRole() == AccRole.RoleType.ComboBox)
                 {
                     myList = GetDropList(this._targetObj);
                 }
@@ -127,7 +128,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Actions
                     for (int i = 0; i < children.Length; i++)
                     {
                         MSAAObject child = children[i];
-                        if (child.GetRole() == MSAARole.RoleType.PushButton)
+                        if (child.GetRole() == AccRole.RoleType.PushButton)
                         {
                             child.DoDefaultAction();
                         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Actions
 {
@@ -114,7 +115,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Actions
                     result = obj;
                     break;
                 }
-                else if (obj.GetRole() != MSAARole.RoleType.MenuItem)
+                else if (obj.GetRole() != AccRole.RoleType.MenuItem)
                 {
                     break;
                 }
@@ -149,7 +150,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Actions
             {
                 if (IsNodeMatch(parentItem, clickedMenu))
                 {
-                    if (parentItem.GetRole() == MSAARole.RoleType.MenuItem)
+                    if (parentItem.GetRole() == AccRole.RoleType.MenuItem)
                     {
                         sb.Append(parentItem.Name);
                     }
@@ -171,7 +172,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Actions
                                     parentItem = child;
                                 }
                                 else if (parentItem.GetRole() ==
-                                    MSAARole.RoleType.MenuItem)
+                                    AccRole.RoleType.MenuItem)
                                 {
                                     sb.Append(parentItem.Name);
                                     sb.Append(Splitter);
@@ -190,8 +191,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Actions
 
         private static bool IsMenu(MSAAObject obj)
         {
-            return (obj != null && obj.GetRole() == MSAARole.RoleType.MenuPopup ||
-                    obj.GetRole() == MSAARole.RoleType.MenuBar);
+            return (obj != null && obj.GetRole() == AccRole.RoleType.MenuPopup ||
+                    obj.GetRole() == AccRole.RoleType.MenuBar);
         }
 
         private static bool IsNodeMatch(MSAAObject obj1, MSAAObject obj2)

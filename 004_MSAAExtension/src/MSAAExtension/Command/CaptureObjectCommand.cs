@@ -78,9 +78,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Command
 
                 bool isInNotification = false;
                 for (IntPtr hwnd = _lastSupportedHandle;
-                    hwnd != IntPtr.Zero; hwnd = WinAPI.GetParent(hwnd))
+                    hwnd != IntPtr.Zero; hwnd = Win32API.GetParent(hwnd))
                 {
-                    string className = WinAPI.GetWindowClass(hwnd);
+                    string className = Win32API.GetWindowClass(hwnd);
                     if (string.Compare("Frame Notification Bar",
                         className, true) == 0)
                     {
@@ -97,7 +97,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Command
                 }
                 else if (isInNotification)
                 {
-                    IntPtr rootHandle = WinAPI.GetRootHandle(_lastSupportedHandle);
+                    IntPtr rootHandle = Win32API.GetRoot(_lastSupportedHandle);
                     _logger.Debug(BrowserUtil.GetActiveTabIndex(rootHandle));
                     result.DOMPath = ObjectPath.GenerateWindowPath(
                         BrowserUtil.GetActiveWindowIndex(rootHandle));
@@ -145,14 +145,14 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Command
 
             bool isSameObject = false;
             Point point = MouseOp.GetMousePos();
-            IntPtr handle = WinAPI.WindowFromPoint(point.X, point.Y);
+            IntPtr handle = Win32API.WindowFromPoint(point.X, point.Y);
             if (_lastSupportedHandle == handle)
             {
                 isSameObject = true;
             }
             else
             {
-                int pid = WinAPI.GetWindowProcessId(handle);
+                int pid = Win32API.GetWindowProcessId(handle);
                 if (WindowsHook.IsProcessHooked(pid) && !MSAAActionCollector.IgnoreEvent(handle, true))
                 {
                     _lastSupportedHandle = handle;
@@ -165,8 +165,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Command
                 this._captureObject = new MSAAObject(point.X, point.Y);
                 this._captureObject.Handle = handle;
 
-                IntPtr rootHandle = WinAPI.GetRootHandle(handle);
-                string browserClass = WinAPI.GetWindowClass(rootHandle);
+                IntPtr rootHandle = Win32API.GetRoot(handle);
+                string browserClass = Win32API.GetWindowClass(rootHandle);
 
                 if (string.Compare(browserClass, "IEFrame", true) == 0)
                 {
@@ -181,9 +181,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Command
                     }
 
                     for (IntPtr hwnd = handle;
-                        hwnd != IntPtr.Zero; hwnd = WinAPI.GetParent(hwnd))
+                        hwnd != IntPtr.Zero; hwnd = Win32API.GetParent(hwnd))
                     {
-                        string className = WinAPI.GetWindowClass(hwnd);
+                        string className = Win32API.GetWindowClass(hwnd);
                         if (string.Compare("Frame Notification Bar",
                             className, true) == 0)
                         {

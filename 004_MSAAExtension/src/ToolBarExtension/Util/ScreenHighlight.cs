@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Threading;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
 {
@@ -265,36 +266,36 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
 
                  
 
-                    IntPtr hDcMain = (System.IntPtr)WinAPI.GetDC((System.IntPtr)0);
-                    IntPtr hDcMem = (System.IntPtr)WinAPI.CreateCompatibleDC(hDcMain);
+                    IntPtr hDcMain = (System.IntPtr)Win32API.GetDC((System.IntPtr)0);
+                    IntPtr hDcMem = (System.IntPtr)Win32API.CreateCompatibleDC(hDcMain);
                     IntPtr hBitmap = (System.IntPtr)dibitmap.GetHbitmap(System.Drawing.Color.FromArgb(0));
-                    IntPtr hBitmapOld = (System.IntPtr)WinAPI.SelectObject(hDcMem, hBitmap);
+                    IntPtr hBitmapOld = (System.IntPtr)Win32API.SelectObject(hDcMem, hBitmap);
 
-                    WinAPI.SIZE sizeWindow;
+                    Win32API.SIZE sizeWindow;
                     sizeWindow.cx = Size.Width;
                     sizeWindow.cy = Size.Height;
 
-                    WinAPI.POINT pointSource;
+                    Shared.POINT pointSource;
                     pointSource.x = Location.X;
                     pointSource.y = Location.Y;
 
-                    WinAPI.POINT pointZero;
+                    Shared.POINT pointZero;
                     pointZero.x = 0;
                     pointZero.y = 0;
 
                     //Make Surface Floating
-                    WinAPI.BLENDFUNCTION blendFunction = new WinAPI.BLENDFUNCTION();
-                    blendFunction.BlendOp = (byte)WinAPI.BlendOperation.AC_SRC_OVER;
+                    Win32API.BLENDFUNCTION blendFunction = new Win32API.BLENDFUNCTION();
+                    blendFunction.BlendOp = (byte)Win32API.BlendOperation.AC_SRC_OVER;
                     blendFunction.BlendFlags = (byte)0;
                     blendFunction.SourceConstantAlpha = _alpha;
-                    blendFunction.AlphaFormat = (byte)WinAPI.BlendOperation.AC_SRC_ALPHA;
+                    blendFunction.AlphaFormat = (byte)Win32API.BlendOperation.AC_SRC_ALPHA;
 
-                    WinAPI.UpdateLayeredWindow(Handle, hDcMain, ref pointSource, ref sizeWindow, hDcMem, ref pointZero, 0, ref blendFunction, (uint)WinAPI.BlendOperation.ULW_ALPHA);
+                    Win32API.UpdateLayeredWindow(Handle, hDcMain, ref pointSource, ref sizeWindow, hDcMem, ref pointZero, 0, ref blendFunction, (uint)Win32API.BlendOperation.ULW_ALPHA);
 
-                    WinAPI.SelectObject(hDcMem, hBitmapOld);
-                    WinAPI.ReleaseDC(System.IntPtr.Zero, hDcMain);
-                    WinAPI.DeleteObject(hBitmap);
-                    WinAPI.DeleteDC(hDcMem);
+                    Win32API.SelectObject(hDcMem, hBitmapOld);
+                    Win32API.ReleaseDC(System.IntPtr.Zero, hDcMain);
+                    Win32API.DeleteObject(hBitmap);
+                    Win32API.DeleteDC(hDcMem);
 
 
 
@@ -313,7 +314,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
                     CreateWindowOnly();
                 }
 
-                WinAPI.ShowWindow(Handle, (uint)WinAPI.WindowShowStyle.ShowNoActivate);
+                Win32API.ShowWindow(Handle, (int)Win32API.WindowShowStyle.ShowNoActivate);
 
 
             }
@@ -339,7 +340,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
                 }
                 _rect.Width = 0;
 
-                WinAPI.ShowWindow(Handle, (uint)WinAPI.WindowShowStyle.Hide);
+                Win32API.ShowWindow(Handle, (int)Win32API.WindowShowStyle.Hide);
                 DestroyHandle();
 
             }
@@ -393,11 +394,11 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
 
             private void PerformWmPaint_WmPrintClient(ref Message m, bool isPaintMessage)
             {
-                WinAPI.PAINTSTRUCT ps = new WinAPI.PAINTSTRUCT();
-                IntPtr hdc = isPaintMessage ? WinAPI.BeginPaint(m.HWnd, ref ps) : m.WParam;
+                Win32API.PAINTSTRUCT ps = new Win32API.PAINTSTRUCT();
+                IntPtr hdc = isPaintMessage ? Win32API.BeginPaint(m.HWnd, ref ps) : m.WParam;
 
-                var formrectangle = new WinAPI.Rect();
-                WinAPI.GetWindowRect(Handle, ref formrectangle);
+                var formrectangle = new Win32API.Rect();
+                Win32API.GetWindowRect(Handle, ref formrectangle);
                 var printBounds = new System.Drawing.Rectangle(0, 0, formrectangle.right - formrectangle.left, formrectangle.bottom - formrectangle.top);
 
                 using (System.Drawing.Graphics g = System.Drawing.Graphics.FromHdc(hdc))
@@ -413,7 +414,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
 
                 if (isPaintMessage)
                 {
-                    WinAPI.EndPaint(m.HWnd, ref ps);
+                    Win32API.EndPaint(m.HWnd, ref ps);
                 }
             }
 
@@ -442,19 +443,19 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
                     if (Handle != System.IntPtr.Zero)
                     {
                         uint defFlags =
-                                    (uint)WinAPI.SetWindowPosFlags.SWP_NOACTIVATE |
-                                    (uint)WinAPI.SetWindowPosFlags.SWP_NOZORDER;
+                                    (uint)Win32API.SetWindowPosFlags.SWP_NOACTIVATE |
+                                    (uint)Win32API.SetWindowPosFlags.SWP_NOZORDER;
 
                         uint flags = defFlags;
                         if (X == x && Y == y)
                         {
-                            flags |= (uint)WinAPI.SetWindowPosFlags.SWP_NOMOVE;
+                            flags |= (uint)Win32API.SetWindowPosFlags.SWP_NOMOVE;
                         }
                         if (Width == width && Height == height)
                         {
-                            flags |= (uint)WinAPI.SetWindowPosFlags.SWP_NOSIZE;
+                            flags |= (uint)Win32API.SetWindowPosFlags.SWP_NOSIZE;
                         }
-                        WinAPI.SetWindowPos(Handle, System.IntPtr.Zero, x, y, width, height, flags);
+                        Win32API.SetWindowPos(Handle, 0, x, y, width, height, (int)flags);
                     }
                     else
                     {
@@ -473,8 +474,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
                     {
 
                         SetBoundsCore(value.X, value.Y, _size.Width, _size.Height);
-                        WinAPI.Rect r = new WinAPI.Rect();
-                        WinAPI.GetWindowRect(Handle, ref r);
+                        Win32API.Rect r = new Win32API.Rect();
+                        Win32API.GetWindowRect(Handle, ref r);
                         _location = new System.Drawing.Point(r.left, r.top);
                         UpdateLayeredWindow();
 
@@ -494,8 +495,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
                     if (Handle != System.IntPtr.Zero)
                     {
                         SetBoundsCore(_location.X, _location.Y, value.Width, value.Height);
-                        WinAPI.Rect r = new WinAPI.Rect();
-                        WinAPI.GetWindowRect(Handle, ref r);
+                        Win32API.Rect r = new Win32API.Rect();
+                        Win32API.GetWindowRect(Handle, ref r);
                         _size = new System.Drawing.Size(r.right - r.left, r.bottom - r.top);
                         UpdateLayeredWindow();
                     }

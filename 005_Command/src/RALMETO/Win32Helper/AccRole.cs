@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Forms;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
 {
@@ -34,6 +35,14 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
         public static RoleType GetRole(int role)
         {
             return Enum.IsDefined(typeof(RoleType), role) ? (RoleType)role : RoleType.None;
+        }
+
+        /// <summary>
+        /// The name of an accRole value (the names of AccessibleRole: "PushButton", "ListItem", ...).
+        /// </summary>
+        public static string GetRoleStr(int role)
+        {
+            return ((AccessibleRole)role).ToString();
         }
     }
 }

@@ -8,11 +8,11 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
     public class AccState
     {
         /// <summary>
-        /// The names of the states set in the mask, joined by ", " (e.g. "Focused, Focusable"); "None" for no state.
+        /// The names of the states set in the mask, joined by "," (e.g. "Focused,Focusable"); "None" for no state.
         /// </summary>
         public static string GetStateText(int state)
         {
-            return ((AccessibleStates)state).ToString();
+            return ((AccessibleStates)state).ToString().Replace(", ", ",");
         }
     }
 }

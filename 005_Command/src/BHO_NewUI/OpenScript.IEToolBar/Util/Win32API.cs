@@ -69,6 +69,59 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             public int Height { get { return bottom - top; } }
         }
 
+        [StructLayout(LayoutKind.Sequential)]
+        public struct SIZE
+        {
+            public int cx;
+            public int cy;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct BLENDFUNCTION
+        {
+            public byte BlendOp;
+            public byte BlendFlags;
+            public byte SourceConstantAlpha;
+            public byte AlphaFormat;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct PAINTSTRUCT
+        {
+            public IntPtr hdc;
+            public bool fErase;
+            public Rect rcPaint;
+            public bool fRestore;
+            public bool fIncUpdate;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+            public byte[] rgbReserved;
+        }
+
+        // AC_SRC_OVER and AC_SRC_ALPHA of BLENDFUNCTION, ULW_ALPHA of UpdateLayeredWindow
+        public enum BlendOperation
+        {
+            AC_SRC_OVER = 0x00,
+            AC_SRC_ALPHA = 0x01,
+            ULW_ALPHA = 0x02
+        }
+
+        // SW_* of ShowWindow
+        public enum WindowShowStyle
+        {
+            Hide = 0,
+            ShowNoActivate = 4
+        }
+
+        // SWP_* of SetWindowPos
+        [Flags]
+        public enum SetWindowPosFlags
+        {
+            SWP_NOSIZE = 0x0001,
+            SWP_NOMOVE = 0x0002,
+            SWP_NOZORDER = 0x0004,
+            SWP_NOACTIVATE = 0x0010
+        }
+
         public static class RegHive
         {
             public static UIntPtr HKEY_CURRENT_USER = new UIntPtr(0x80000001u);
@@ -184,6 +237,43 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
 
         [DllImport("user32.dll")]
         public static extern bool SystemParametersInfo(uint uiAction, int uiParam, ref uint pvParam, uint fWinIni);
+
+        #endregion
+
+        #region user32 and gdi32: focus, cursor, layered windows
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr GetFocus();
+
+        [DllImport("user32.dll")]
+        public static extern bool GetCursorPos(ref POINT lpPoint);
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr GetDC(IntPtr hWnd);
+
+        [DllImport("user32.dll")]
+        public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr BeginPaint(IntPtr hWnd, ref PAINTSTRUCT lpPaint);
+
+        [DllImport("user32.dll")]
+        public static extern bool EndPaint(IntPtr hWnd, ref PAINTSTRUCT lpPaint);
+
+        [DllImport("user32.dll")]
+        public static extern bool UpdateLayeredWindow(IntPtr hwnd, IntPtr hdcDst, ref POINT pptDst, ref SIZE psize, IntPtr hdcSrc, ref POINT pprSrc, int crKey, ref BLENDFUNCTION pblend, uint dwFlags);
+
+        [DllImport("gdi32.dll")]
+        public static extern IntPtr CreateCompatibleDC(IntPtr hDC);
+
+        [DllImport("gdi32.dll")]
+        public static extern IntPtr SelectObject(IntPtr hDC, IntPtr hObject);
+
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteDC(IntPtr hDC);
 
         #endregion
 
@@ -354,6 +444,22 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
         public static IntPtr GetRoot(IntPtr hWnd)
         {
             return GetAncestor(hWnd, GA_ROOT);
+        }
+
+        /// <summary>
+        /// Whether the window or one of its parents is a popup menu (class "#32768"); if so, handle is set to the menu.
+        /// </summary>
+        public static bool IsPopupMenu(ref IntPtr handle)
+        {
+            for (IntPtr h = handle; h != IntPtr.Zero; h = GetParent(h))
+            {
+                if (GetWindowClass(h) == "#32768")
+                {
+                    handle = h;
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>The parent window (not the owner); IntPtr.Zero for a top-level window.</summary>

@@ -26,7 +26,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
             element,
             document,
             frame,
-            dialog
+            dialog,
+            // an MSAA object under an ActiveX element or a dialog; its CustomType ("acc" + role) is written as the type
+            CustomizedMSAA
         }
 
         private static ILog _logger = LogManager.GetLogger(typeof(DOMPathNode));

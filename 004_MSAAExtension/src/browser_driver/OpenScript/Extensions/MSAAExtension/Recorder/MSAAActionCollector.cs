@@ -8,6 +8,7 @@ using Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper;
 using System.Drawing;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Extensions;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
+using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
 {
@@ -61,7 +62,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
             if (eventType == 0x8005)
             {
                 MSAAObject obj = new MSAAObject(hwnd, dwObjectID, dwChildID);
-                if (obj.GetRole() == MSAARole.RoleType.Text)
+                if (obj.GetRole() == AccRole.RoleType.Text)
                 {
                     _focusedText = obj;
                 }
@@ -80,14 +81,14 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
                 {
                     return true;
                 }
-                string windowClass = WinAPI.GetWindowClass(handle);
+                string windowClass = Win32API.GetWindowClass(handle);
                 if (String.Compare("MacromediaFlashPlayerActiveX", windowClass, true) == 0
                     && ExtensionManager.IsFlexSupportEnabled())
                 {
                     return true;
                 }
-                IntPtr rootHandle = WinAPI.GetRootHandle(handle);
-                string rootClass = WinAPI.GetWindowClass(rootHandle);
+                IntPtr rootHandle = Win32API.GetRoot(handle);
+                string rootClass = Win32API.GetWindowClass(rootHandle);
                 if (!String.IsNullOrEmpty(rootClass))
                 {
                     if (rootClass.IndexOf("SunAwtFrame") >= 0 || rootClass.IndexOf("JBufferedFrame") >= 0)
@@ -113,7 +114,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
         {
             if (handle != IntPtr.Zero)
             {
-                string windowClass = WinAPI.GetWindowClass(handle);
+                string windowClass = Win32API.GetWindowClass(handle);
                 if (String.Compare("Internet Explorer_Server", windowClass, true) == 0)
                 {
                     if (x >= 0 && y >= 0)
@@ -127,23 +128,23 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
                         }
                     }
                     
-                    IntPtr parentHandle = WinAPI.GetParent(handle);
-                    string parentClass = WinAPI.GetWindowClass(parentHandle);
+                    IntPtr parentHandle = Win32API.GetParent(handle);
+                    string parentClass = Win32API.GetWindowClass(parentHandle);
                     if (parentHandle == IntPtr.Zero)
                     {
                         return true;
                     }
                     else if (String.Compare("Shell DocObject View", parentClass, true) == 0)
                     {
-                        parentHandle = WinAPI.GetParent(parentHandle);
-                        parentClass = WinAPI.GetWindowClass(parentHandle);
+                        parentHandle = Win32API.GetParent(parentHandle);
+                        parentClass = Win32API.GetWindowClass(parentHandle);
                         if (String.Compare("TabWindowClass", parentClass, true) == 0)
                         {
                             return true;
                         }
                         else if (String.Compare("Shell Embedding", parentClass, true) == 0)
                         {
-                            IntPtr rootHandle = WinAPI.GetRootHandle(parentHandle);
+                            IntPtr rootHandle = Win32API.GetRoot(parentHandle);
                             if (Oracle.GALDELIX.OpenScript.IEToolBar.Util.BrowserUtil.IsExternalDialog(rootHandle))
                             {
                                 return true;
@@ -157,11 +158,11 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
                     }
                     else if (String.Compare("ComboLBox", windowClass, true) == 0)
                     {
-                        Rectangle rect = WinAPI.GetWindowRect(handle);
+                        Rectangle rect = Win32API.GetWindowRect(handle);
                         int x1 = rect.Left + 2;
                         int y1 = rect.Top - 2;
-                        handle = WinAPI.WindowFromPoint(x1, y1);
-                        windowClass = WinAPI.GetWindowClass(handle);
+                        handle = Win32API.WindowFromPoint(x1, y1);
+                        windowClass = Win32API.GetWindowClass(handle);
                         if (String.Compare("Internet Explorer_TridentCmboBx", windowClass, true) == 0)
                         {
                             return true;
@@ -186,13 +187,13 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
             {
                 for (int i = 0; i < 2; i++)
                 {
-                    IntPtr rootHandle = WinAPI.GetRootHandle(handle);
-                    string className = WinAPI.GetWindowClass(rootHandle);
+                    IntPtr rootHandle = Win32API.GetRoot(handle);
+                    string className = Win32API.GetWindowClass(rootHandle);
                     if (String.Compare(className, "IEFrame", true) == 0)
                     {
-                        for (IntPtr aHandle = handle; aHandle != IntPtr.Zero; aHandle = WinAPI.GetParent(aHandle))
+                        for (IntPtr aHandle = handle; aHandle != IntPtr.Zero; aHandle = Win32API.GetParent(aHandle))
                         {
-                            string windowClass = WinAPI.GetWindowClass(aHandle);
+                            string windowClass = Win32API.GetWindowClass(aHandle);
                             if (String.Compare("Internet Explorer_Server", windowClass, true) == 0)
                             {
                                 return false;
@@ -204,12 +205,12 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
                         }
                         return true;
                     }
-                    else if (WinAPI.IsPopupMenu(ref handle))
+                    else if (Win32API.IsPopupMenu(ref handle))
                     {
-                        Rectangle rect = WinAPI.GetWindowRect(handle);
+                        Rectangle rect = Win32API.GetWindowRect(handle);
                         int x = rect.Left + 2;
                         int y = rect.Top - 2;
-                        handle = WinAPI.WindowFromPoint(x, y);
+                        handle = Win32API.WindowFromPoint(x, y);
                         if (handle != IntPtr.Zero)
                         {
                             continue;
@@ -225,7 +226,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
         {
             if (msaaObj != null)
             {
-                if (msaaObj.Role == MSAARole.RoleType.MenuItem)
+                if (msaaObj.Role == AccRole.RoleType.MenuItem)
                 {
                     return true;
                 }
@@ -237,8 +238,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
         {
             if (msaaObj != null)
             {
-                if (msaaObj.Role == MSAARole.RoleType.PushButton || msaaObj.Role == MSAARole.RoleType.SplitButton
-                    || msaaObj.Role == MSAARole.RoleType.SpinButton)
+                if (msaaObj.Role == AccRole.RoleType.PushButton || msaaObj.Role == AccRole.RoleType.SplitButton
+                    || msaaObj.Role == AccRole.RoleType.SpinButton)
                 {
                     return true;
                 }
@@ -250,7 +251,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
         {
             if (msaaObj != null)
             {
-                if (msaaObj.Role == MSAARole.RoleType.RadioButton)
+                if (msaaObj.Role == AccRole.RoleType.RadioButton)
                 {
                     return true;
                 }
@@ -262,7 +263,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
         {
             if (msaaObj != null)
             {
-                if (msaaObj.GetRole() == MSAARole.RoleType.Text)
+                if (msaaObj.GetRole() == AccRole.RoleType.Text)
                 {
                     MSAAObject parentObj = msaaObj.GetParent();
                     if (parentObj != null)
@@ -281,7 +282,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
         {
             if (msaaObj != null)
             {
-                if (msaaObj.Role == MSAARole.RoleType.CheckButton)
+                if (msaaObj.Role == AccRole.RoleType.CheckButton)
                 {
                     return true;
                 }
@@ -293,12 +294,12 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
         {
             if (msaaObj != null)
             {
-                if (msaaObj.GetRole() == MSAARole.RoleType.ListItem)
+                if (msaaObj.GetRole() == AccRole.RoleType.ListItem)
                 {
                     MSAAObject parentObj = msaaObj.GetParent();
                     if (parentObj != null)
                     {
-                        if (parentObj.GetRole() == MSAARole.RoleType.List || parentObj.GetRole() == MSAARole.RoleType.ComboBox)
+                        if (parentObj.GetRole() == AccRole.RoleType.List || parentObj.GetRole() == AccRole.RoleType.ComboBox)
                         {
                             return true;
                         }
@@ -328,7 +329,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
                 }
 
                 _handleClick = false;
-                IntPtr handle = WinAPI.WindowFromPoint(x, y);
+                IntPtr handle = Win32API.WindowFromPoint(x, y);
                 if (IgnoreEvent(handle, x, y, false))
                 {
                     return;
@@ -450,8 +451,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
 
             if (_focusedText == null || !_focusedText.IsFocused())
             {
-                IntPtr handle = WinAPI.GetFocus();
-                int processID = WinAPI.GetWindowProcessId(handle);
+                IntPtr handle = Win32API.GetFocus();
+                int processID = Win32API.GetWindowProcessId(handle);
                 if (handle != IntPtr.Zero && Oracle.GALDELIX.OpenScript.IEToolBar.Util.ToolBarUtil.IsRelaventProcess(processID))
                 {
                     _focusedText = new MSAAObject(handle);
@@ -487,7 +488,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
                 {
                     return false;
                 }
-                if (obj.GetRole() == MSAARole.RoleType.ComboBox)
+                if (obj.GetRole() == AccRole.RoleType.ComboBox)
                 {
                     combobox = obj;
                     return true;

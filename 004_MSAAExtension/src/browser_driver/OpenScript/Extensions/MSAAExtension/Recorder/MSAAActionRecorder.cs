@@ -8,7 +8,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
     {
         public static void StartRecorder(IWebBrowser2 browser, IHTMLDocument2 doc)
         {
-            if (IEManager.Status == IEManager.BHOStatus.Running)
+            if (IEManager.Status == IEManager.BHOStatus.RECORD)
             {
                 MSAAActionCollector actionCollector = new MSAAActionCollector();
                 actionCollector.AttachEvent();
