@@ -134,22 +134,16 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
             {
                 StringBuilder state = new StringBuilder();
                 string[] states = obj.GetState().Split(',');
-                bool separate = true;
                 for (int i = 0; i < states.Length; i++)
                 {
                     string s = states[i];
-                    if (string.Compare(s, "Focused", true) == 0 || string.Compare(s, "Focusable", true) == 0)
+                    if (string.Compare(s, "Focused", true) != 0 && string.Compare(s, "Focusable", true) != 0)
                     {
-                        separate = false;
-                    }
-                    else
-                    {
-                        state.Append(s);
-                        if (separate && i < states.Length - 1)
+                        if (state.Length > 0)
                         {
                             state.Append(",");
                         }
-                        separate = true;
+                        state.Append(s);
                     }
                 }
                 return state.Length > 0 ? state.ToString() : AccState.GetStateText(0);

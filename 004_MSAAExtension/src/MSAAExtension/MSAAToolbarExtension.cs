@@ -84,6 +84,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
 
         public void Initialize(ExtensionManager manager)
         {
+            // the MSAA message table registers "SelectNode" into the toolbar's one: before the IDE's first message
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Util.MessageBuilder).TypeHandle);
         }
 
         public bool OnBeforeCreateAction(Guid extensionGUID, string extensionName, IHTMLElement src, Type actionType)
