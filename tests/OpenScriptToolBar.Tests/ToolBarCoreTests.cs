@@ -19,6 +19,8 @@ using Xunit;
 namespace OpenScriptToolBar.Tests
 {
     // The toolbar's core: the settings the IDE sends, the line framing of its sockets, its resources.
+    // (the controller's disconnection ends the extensions and IEManager's subscription: the singletons' collection)
+    [Collection("Singletons")]
     public class ToolBarCoreTests
     {
         [Fact]
