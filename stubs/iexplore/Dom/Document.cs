@@ -4,6 +4,7 @@ namespace IEStandIn
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Text.RegularExpressions;
     using HtmlAgilityPack;
     using mshtml;
 
@@ -121,10 +122,18 @@ namespace IEStandIn
             get { return null; }
         }
 
-        // read late-bound by the toolbar (HTMLUtil.GetDocumentMode): IE11 standards mode
+        // read late-bound by the toolbar (HTMLUtil.GetDocumentMode): as IE11 picks it, from X-UA-Compatible, else
+        // standards mode (11) with a doctype and quirks mode (5) without
         public int documentMode
         {
-            get { return 11; }
+            get
+            {
+                Element meta = ByTag("meta").FirstOrDefault(m => string.Equals(m.Attr("http-equiv"), "X-UA-Compatible", StringComparison.OrdinalIgnoreCase));
+                Match mode = Regex.Match(meta == null ? "" : meta.Attr("content") ?? "", @"IE=(?:EmulateIE)?(\d+|edge)", RegexOptions.IgnoreCase);
+                if (mode.Success)
+                    return mode.Groups[1].Value.ToLowerInvariant() == "edge" ? 11 : int.Parse(mode.Groups[1].Value);
+                return Html.ChildNodes.Any(n => n.NodeType == HtmlNodeType.Comment && n.OuterHtml.StartsWith("<!doctype", StringComparison.OrdinalIgnoreCase)) ? 11 : 5;
+            }
         }
 
         public object Script

@@ -70,6 +70,7 @@ namespace IEStandIn
         public void setAttribute(string strAttributeName, object AttributeValue, int lFlags = 1)
         {
             Html.SetAttributeValue(strAttributeName, Convert.ToString(AttributeValue));
+            Fire(new EventObject("DOMAttrModified") { attrName = strAttributeName });
         }
 
         public object getAttribute(string strAttributeName, int lFlags = 0)
@@ -81,6 +82,8 @@ namespace IEStandIn
         {
             bool had = Html.Attributes[strAttributeName] != null;
             Html.Attributes.Remove(strAttributeName);
+            if (had)
+                Fire(new EventObject("DOMAttrModified") { attrName = strAttributeName });
             return had;
         }
 
