@@ -54,6 +54,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
 
         public void Run()
         {
+            // an exception drops the message at hand, not the sender thread
+            while (_run)
             try
             {
                 while (_run)

@@ -72,7 +72,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
             else if (message.IndexOf(ControlMessages.Capture) == 0)
             {
                 IEManager.Status = IEManager.BHOStatus.CAPTURE;
-                IEManager.Module = message.Substring(ControlMessages.Capture.Length + 1);
+                IEManager.Module = message.Length > ControlMessages.Capture.Length ? message.Substring(ControlMessages.Capture.Length + 1) : "";
             }
             else if (ControlMessages.Stop.Equals(message) || ControlMessages.InvalidBrowser.Equals(message))
             {

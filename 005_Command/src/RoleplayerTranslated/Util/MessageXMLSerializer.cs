@@ -377,7 +377,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
         public static string EscapeString(string str)
         {
             if (str == null) return null;
-            return str.Replace(">", GREATER_CHARACTER).Replace("<", LESS_CHARACTER).Replace("\"", QUOT_CHARACTER).Replace("&", AND_CHARACTER);
+            return str.Replace("&", AND_CHARACTER).Replace(">", GREATER_CHARACTER).Replace("<", LESS_CHARACTER).Replace("\"", QUOT_CHARACTER);
         }
 
         private static void LoadTree(DataObject.TreeNode node, XmlElement parent, XmlDocument doc)

@@ -151,7 +151,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
                 {
                     if (value == BHOStatus.RECORD)
                     {
-                        _service.SetBrowserStatus(BrowserStatus.Running);
+                        if (_service != null) _service.SetBrowserStatus(BrowserStatus.Running);
                         if (_instance._capturer != null)
                         {
                             _instance._capturer.Stop();
@@ -164,13 +164,13 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
                         value == BHOStatus.CAPTURE_IS_XML_TEST ||
                         value == BHOStatus.CAPTURE_IS_OBJECT_DETAILS_VIEW)
                     {
-                        _service.SetBrowserStatus(BrowserStatus.Running);
+                        if (_service != null) _service.SetBrowserStatus(BrowserStatus.Running);
                         if (_instance._capturer == null)
                             InitCapturer();
                     }
                     else if (value == BHOStatus.IDLE)
                     {
-                        _service.SetBrowserStatus(BrowserStatus.Idle);
+                        if (_service != null) _service.SetBrowserStatus(BrowserStatus.Idle);
                         ActionRecorder.IsAfterNavigate = false;
                         UnattachDialog();
                         if (_instance._capturer != null)
@@ -180,7 +180,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
                     }
                     else if (value == BHOStatus.PLAYBACK)
                     {
-                        _service.SetBrowserStatus(BrowserStatus.Running);
+                        if (_service != null) _service.SetBrowserStatus(BrowserStatus.Running);
                     }
 
                     _status = value;
