@@ -60,6 +60,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
         public void Initialize(int hWnd)
         {
             _initialized = true;
+            AppDomain.CurrentDomain.ProcessExit += new EventHandler(OnProcessExit);
             _logger.Debug("OpenScriptController initialized for browser window " + hWnd);
         }
 
@@ -78,17 +79,19 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
 
             SocketWrapper socket = new SocketWrapper(OPENSCRIPT_ADDR, port);
             socket.OnNewMessage += new SocketWrapper.MessageHandler(HandleMessage);
-            socket.OnDisconnected += new SocketWrapper.DisconnectedHandler(HandleDisconnected);
+            socket.OnDisconnected += delegate { HandleDisconnected(socket); };
+            // set before the reader starts, so that the replies to the IDE's first lines have a socket to go to
+            _socket = socket;
             try
             {
                 socket.Connect();
             }
             catch (Exception e)
             {
+                _socket = null;
                 _logger.Error("Connect to OpenScript on port " + port + " failed.", e);
                 return;
             }
-            _socket = socket;
             _logger.Info("Connected to OpenScript on port " + port);
 
             ExtensionManager.OnConnected();
@@ -122,11 +125,32 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
                 handler(message);
         }
 
-        private void HandleDisconnected()
+        /// <summary>
+        /// The IDE closed the connection: the extensions hear it before the controller lets the socket go.
+        /// The helper service may hand out a new port later (StartConnection).
+        /// </summary>
+        private void HandleDisconnected(SocketWrapper socket)
         {
+            if (_socket != socket)
+                return;
             _logger.Info("Disconnected from OpenScript.");
             ExtensionManager.OnBeforeDisconnected();
             _socket = null;
+        }
+
+        /// <summary>
+        /// The end of the browser process: the extensions hear of the disconnection before the socket is closed,
+        /// then they are terminated.
+        /// </summary>
+        private void OnProcessExit(object sender, EventArgs e)
+        {
+            SocketWrapper socket = _socket;
+            if (socket != null && socket.IsConnected)
+            {
+                ExtensionManager.OnBeforeDisconnected();
+                _socket = null;
+                socket.Close();
+            }
             ExtensionManager.Terminate();
         }
     }
