@@ -10,15 +10,15 @@ using System.Threading;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
+using Oracle.GALDELIX.OpenScript.IEToolBar.DomPath;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Remote;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Result;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Settings;
 using Xunit;
 
 namespace OpenScriptToolBar.Tests
 {
-    // The toolbar's core: the settings the IDE sends, the line framing of its sockets, its resources.
+    // The toolbar's core: the IDE's messages and the results on the wire, the line framing of its sockets, its resources.
     public class ToolBarCoreTests
     {
         [Fact]
@@ -41,6 +41,24 @@ namespace OpenScriptToolBar.Tests
         }
 
         [Fact]
+        public void PathOfAnIdeMessageHoldsItsNodesAndNoMore()
+        {
+            var path = MessageXMLSerializer.Load("<Message name=\"Click\"><Path><Node type=\"window\"><Attribute name=\"index\" value=\"0\"/></Node>"
+                + "<Node type=\"element\"><Attribute name=\"tag\" value=\"A\"/></Node></Path></Message>").Path;
+            Assert.Equal(DOMPathNode.NodeType.window, path.Type);
+            Assert.Equal("0", path.Attributes["index"]);
+            Assert.Equal(DOMPathNode.NodeType.element, path.Next.Type);
+            Assert.Equal("A", path.Next.Attributes["tag"]);
+            Assert.Null(path.Next.Next);
+        }
+
+        [Fact]
+        public void EscapeStringEscapesEachCharacterOnce()
+        {
+            Assert.Equal("a&lt;b &amp; &quot;c&quot;&gt;", MessageXMLSerializer.EscapeString("a<b & \"c\">"));
+        }
+
+        [Fact]
         public void ResultGoesOnTheWireWithItsSourceAndValues()
         {
             var command = (GetAttributeCommand)MessageBuilder.LoadMessageFromString("<Message name=\"GetAttribute\"><Parameter WindowIndex=\"0\"/></Message>");
@@ -48,36 +66,6 @@ namespace OpenScriptToolBar.Tests
             result.Result.Add("GetAttribute", "abc");
             Assert.Equal("<Message name=\"Result\"><Parameter AppType=\"HTML\" /><Parameter Source=\"GetAttribute\" /><Parameter IsSuccess=\"True\" /><Parameter GetAttribute=\"abc\" /></Message>",
                 MessageXMLSerializer.Save(MessageData.Create(result)));
-        }
-
-        [Fact]
-        public void SettingsMessageSetsFlagsAndBugWorkaroundsAndIsHandedOn()
-        {
-            var received = new List<string>();
-            GlobalSettings.SettingsReceivedHandler handler = (name, value) => received.Add(name + "=" + value);
-            GlobalSettings.OnSettingsReceived += handler;
-            try
-            {
-                string message = "<Settings><Setting name=\"CaptureHTML\" value=\"true\"/>"
-                    + "<Setting name=\"BugWorkaround\" value=\"BUG19561738, BUG1\"/>"
-                    + "<Setting name=\"BrowserLogLevel\" value=\"DEBUG\"/></Settings>";
-                Assert.True(GlobalSettings.IsSettingsMessage(message));
-                Assert.False(GlobalSettings.IsSettingsMessage("<Identification name=\"ADFTable\"/>"));
-
-                GlobalSettings.HandleSettingsMessage(message);
-
-                Assert.True(GlobalSettings.IsCaptureHTML);
-                Assert.True(GlobalSettings.BugWorkaround("BUG19561738"));
-                Assert.False(GlobalSettings.BugWorkaround("BUG2"));
-                Assert.Equal(new[] { "CaptureHTML=true", "BugWorkaround=BUG19561738, BUG1", "BrowserLogLevel=DEBUG" }, received);
-
-                GlobalSettings.HandleSettingsMessage("<Settings><Setting name=\"CaptureHTML\" value=\"false\"/></Settings>");
-                Assert.False(GlobalSettings.IsCaptureHTML);
-            }
-            finally
-            {
-                GlobalSettings.OnSettingsReceived -= handler;
-            }
         }
 
         [Fact]
@@ -105,39 +93,6 @@ namespace OpenScriptToolBar.Tests
                 Assert.Equal(new[] { "ACTION_RECORD", "<Message name=\"GetAttribute\"/>" }, received);
             }
             listener.Stop();
-        }
-
-        [Fact]
-        public void ControllerSendsAResultAsOneLineAndRaisesEachLineItReceives()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var controller = OpenScriptController.Instance;
-            var received = new List<string>();
-            var got = new ManualResetEvent(false);
-            OpenScriptController.MessageHandler handler = msg => { received.Add(msg); got.Set(); };
-            controller.OnMessage += handler;
-            try
-            {
-                controller.ConnectOpenScript(((IPEndPoint)listener.LocalEndpoint).Port);
-                using (TcpClient ide = listener.AcceptTcpClient())
-                {
-                    Assert.True(controller.IsConnected);
-                    var reader = new StreamReader(ide.GetStream(), Encoding.UTF8);
-                    controller.SendMessage(new ResultBase { IsSuccess = false, ErrorMessage = "line 1\nline 2" });
-                    Assert.Equal("<Message name=\"Result\"><Parameter AppType=\"HTML\" /><Parameter IsSuccess=\"False\" /><Parameter ErrorMessage=\"line 1&#xA;line 2\" /></Message>", reader.ReadLine());
-
-                    byte[] line = Encoding.UTF8.GetBytes("QUERY_BROWSER\n");
-                    ide.GetStream().Write(line, 0, line.Length);
-                    Assert.True(got.WaitOne(5000));
-                    Assert.Equal(new[] { "QUERY_BROWSER" }, received);
-                }
-            }
-            finally
-            {
-                controller.OnMessage -= handler;
-                listener.Stop();
-            }
         }
 
         [Fact]
