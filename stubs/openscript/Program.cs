@@ -49,8 +49,8 @@ namespace OpenScriptStandIn
                         continue;
                     }
                     int before = _received;
-                    writer.WriteLine(line);
                     Print(">> " + line);
+                    writer.WriteLine(line);
                     WaitQuiet(before, wait);
                 }
                 // keep printing what the toolbar sends (recorded actions) until it disconnects
