@@ -20,7 +20,7 @@ namespace OpenScriptToolBar.Tests
 {
     // The toolbar's connection as the toolbar starts it (IEManager.InitializeController): the helper service, played here on
     // the helper port (7979: Mono has no machine environment for HELPER_SERVICE_PORT), hands out the port of the IDE, played
-    // here too. The toolbar's singletons and the fixed port allow one such connection a process.
+    // here too. The toolbar's singletons and the fixed port allow one such connection a process (ToolbarExtensions holds it).
     public class IdeConnection : IDisposable
     {
         public const string EmptyResult = "<Message name=\"Result\"><Parameter AppType=\"HTML\" /><Parameter IsSuccess=\"True\" /></Message>";
@@ -119,19 +119,14 @@ namespace OpenScriptToolBar.Tests
         }
     }
 
-    [CollectionDefinition("IDE connection")]
-    public class IdeConnectionCollection : ICollectionFixture<IdeConnection>
-    {
-    }
-
-    [Collection("IDE connection")]
+    [Collection("Singletons")]
     public class IdeConnectionTests
     {
         private readonly IdeConnection _connection;
 
-        public IdeConnectionTests(IdeConnection connection)
+        public IdeConnectionTests(ToolbarExtensions extensions)
         {
-            _connection = connection;
+            _connection = extensions.Connection;
         }
 
         [Fact]

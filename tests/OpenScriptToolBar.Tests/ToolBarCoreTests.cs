@@ -19,6 +19,8 @@ using Xunit;
 namespace OpenScriptToolBar.Tests
 {
     // The toolbar's core: the IDE's messages and the results on the wire, the line framing of its sockets, its resources.
+    // (MessageBuilder's registry is written by the extensions as they load: the singletons' collection)
+    [Collection("Singletons")]
     public class ToolBarCoreTests
     {
         [Fact]

@@ -84,6 +84,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
 
         public void Initialize(ExtensionManager manager)
         {
+            // the MSAA message table registers "SelectNode" into the toolbar's one: before the IDE's first message
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Util.MessageBuilder).TypeHandle);
         }
 
         public bool OnBeforeCreateAction(Guid extensionGUID, string extensionName, IHTMLElement src, Type actionType)
@@ -126,8 +128,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
 
         public void OnStatusChanged(IEManager.BHOStatus status)
         {
-            _isRecording = (status == IEManager.BHOStatus.Record);
-            _isCapture = (status == IEManager.BHOStatus.Capture);
+            _isRecording = (status == IEManager.BHOStatus.RECORD);
+            _isCapture = (status == IEManager.BHOStatus.CAPTURE);
         }
 
         public void Terminate()
@@ -145,7 +147,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                 {
                     try
                     {
-                        CommandBase accCmd = MessageBuilder.CreateMessageInstance(command.Message) as CommandBase;
+                        CommandBase accCmd = Util.MessageBuilder.CreateMessageInstance(command.Message) as CommandBase;
                         result = accCmd.Execute();
                     }
                     catch (Exception ex)
@@ -159,7 +161,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                 //capture object
                 if (String.Compare(command.Name, "CaptureObject", true) == 0)
                 {
-                    CaptureObjectCommand capObjCmd = MessageBuilder.CreateMessageInstance(command.Message) as CaptureObjectCommand;
+                    CaptureObjectCommand capObjCmd = Util.MessageBuilder.CreateMessageInstance(command.Message) as CaptureObjectCommand;
                     if (capObjCmd.IsSupported())
                     {
                         try
