@@ -1,7 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Accessibility;
-using Microsoft.Win32;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Actions;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Command;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
@@ -20,22 +20,22 @@ namespace OpenScriptToolBar.Tests
     {
     }
 
-    // The extensions loaded once, as IEManager.InitializeController loads them before the IDE's first message.
-    public class ToolbarExtensions
+    // The extensions loaded once, by IEManager.InitializeController as the toolbar connects to the IDE.
+    public class ToolbarExtensions : IDisposable
     {
         public MessageBase SelectNodeAfterLoad { get; private set; }
+        public IdeConnection Connection { get; private set; }
 
         public ToolbarExtensions()
         {
-            // what Internet Explorer's install leaves in the registry; IEManager reads it
-            using (RegistryKey ie = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Internet Explorer"))
-            {
-                if (ie.GetValue("Version") == null)
-                    ie.SetValue("Version", "9.11.9600.0");
-            }
-            ExtensionManager.Initialize();
+            Connection = new IdeConnection();
             SelectNodeAfterLoad = MessageBuilder.LoadMessageFromString(
                 "<Message name=\"SelectNode\"><Parameter AppType=\"AccMenuItem\" MenuPath=\"File->Open\"/></Message>");
+        }
+
+        public void Dispose()
+        {
+            Connection.Dispose();
         }
     }
 
