@@ -2,7 +2,6 @@ using System;
 using SHDocVw;
 using mshtml;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Core;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Log;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Extensions;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Actions;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Command;

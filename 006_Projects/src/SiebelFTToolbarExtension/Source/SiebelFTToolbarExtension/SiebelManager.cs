@@ -411,7 +411,7 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 			try
 			{
 				// Load configuration.
-				string path = m_folder + '\\' + configFile;
+				string path = System.IO.Path.Combine(m_folder, configFile);
 				if (System.IO.File.Exists(path))
 				{
 					System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
@@ -585,8 +585,8 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 						_logger.Info("GetAtPoint, tag=" + tagName + ",id=" + id);
 						try
 						{
-							object retval = null;
-							int code = m_cas.GetObjectFromId(id, ref ret, ref retval);
+							string retval = null;
+							int code = m_cas.GetObjectFromId(id, out ret, out retval);
 							if ( code == 0 && ret.Length > 0 )
 							{
 								_logger.Info("GetAtPoint, ods=" + ret);
@@ -731,7 +731,7 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 			string xml = null, msg = null;
 			try
 			{
-				int ret = m_cas.GetObjectDefinitions(null, ref xml, ref msg );
+				int ret = m_cas.GetObjectDefinitions(null, out xml, out msg );
 				if ( ret != 0 || msg.Length > 0 )
 				{
 					throw new Exception("Code=" + ret + ":" + msg );
@@ -766,9 +766,9 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 				this.casAdvise();
 				this.sendCASDefinitions();
 				// Start the cas logging.
-				string cas_log = m_folder + '\\' + "cas.log";
+				string cas_log = System.IO.Path.Combine(m_folder, "cas.log");
 				string cas_msg = null;
-				int ret = cas.StartLogging( cas_log, true, ref cas_msg );
+				int ret = cas.StartLogging( cas_log, true, out cas_msg );
 				if ( ret != 0 )
 				{
 					_logger.Info("Error initialization CAS logfile(create cas.log to enable CAS logging): " +
@@ -850,7 +850,7 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 			if ( m_cas != null && ComObjectEquals( browser, this.m_webBrowser ) )
 			{	// Disconnect from page...
 				this.casUnadvise();
-				while ( Marshal.ReleaseComObject(m_cas) > 0 )
+				while ( Marshal.IsComObject(m_cas) && Marshal.ReleaseComObject(m_cas) > 0 )
 					;
 				m_cas = null;
 			}
@@ -976,7 +976,7 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 				{
 					Thread.Sleep(100);
 				}
-				m_cas.StartRecording( ref msg );
+				m_cas.StartRecording( out msg );
 				// Retry until no error or empty message.
 				if ( msg == null || msg == "" )
 					break;
@@ -987,7 +987,7 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 		private void StopCASRecorder()
 		{
 			string msg = null;
-			m_cas.StopRecording( ref msg );
+			m_cas.StopRecording( out msg );
 			_logger.Info( "CAS.StopRecording(): " + msg );
 		}
 
@@ -1027,7 +1027,7 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
                 string retVal = "";
                 StopCASRecorder();
                 _logger.Info("Setting CAS SubmitTimeout:" + m_timeout);
-                m_cas.SetSubmitTimeout(m_timeout, ref retVal);
+                m_cas.SetSubmitTimeout(m_timeout, out retVal);
                 if (!string.IsNullOrEmpty(retVal))
                 {
                     _logger.Warn("Error in SetSubmitTimeout():" + retVal);
@@ -1219,7 +1219,7 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 				{
 					object retval = null;
 					string msg = null;
-					int code = m_cas.Submit(m_ods, m_action, m_args, ref retval, ref msg );
+					int code = m_cas.Submit(m_ods, m_action, m_args, out retval, out msg );
 					SiebelManager._logger.Debug("post CAS.Submit(), code=" + code + ", error: " + msg 
 						+ ( retval is string ? "retval:" + retval : "" ) );
 					m_result = new SMCASResult(code, msg, retval);
