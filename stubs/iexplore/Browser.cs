@@ -262,6 +262,7 @@ namespace IEStandIn
             Document document = new Document(this, Window, url, html, referrer);
             Window.Document = document;
             Raise(top.NavigateComplete2, d => ((DWebBrowserEvents2_NavigateComplete2EventHandler)d)(this, ref u));
+            Controls.Site(document);
             document.readyState = "interactive";
             document.Fire("readystatechange");
             RunScripts(document);

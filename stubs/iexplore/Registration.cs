@@ -141,7 +141,7 @@ namespace IEStandIn
             return bands;
         }
 
-        private static object Create(string clsid)
+        internal static object Create(string clsid)
         {
             using (RegistryKey server = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + clsid + @"\InprocServer32"))
             {
@@ -164,7 +164,7 @@ namespace IEStandIn
         }
 
         // a call through the COM interface of that IID, which the object's own assembly declares (QueryInterface's part)
-        private static void Call(object band, Guid iid, string method, params object[] args)
+        internal static void Call(object band, Guid iid, string method, params object[] args)
         {
             Type face = band.GetType().GetInterfaces().FirstOrDefault(i => i.GUID == iid);
             if (face == null)

@@ -44,7 +44,8 @@ namespace IEStandIn
             Node node;
             if (!_nodes.TryGetValue(n, out node))
             {
-                Element element = n.NodeType == HtmlNodeType.Element ? Tags.Create(n.Name, n.GetAttributeValue("type", null)) : null;
+                Element element = n.NodeType != HtmlNodeType.Element ? null : n.Name == "object" ? Controls.Create(n.GetAttributeValue("classid", null))
+                    : Tags.Create(n.Name, n.GetAttributeValue("type", null));
                 if (element != null)
                     element.uniqueNumber = ++_lastUnique;
                 node = (Node)element ?? new TextNode();

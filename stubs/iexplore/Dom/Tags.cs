@@ -404,6 +404,9 @@ namespace IEStandIn
         {
             get { return Attr("code") ?? ""; }
         }
+
+        // mshtml's IHTMLObjectElement.object: the control made for the classid (Controls), null without one
+        public object @object { get; internal set; }
     }
 
     public class ParamElement : Element, IHTMLParamElement
