@@ -77,5 +77,9 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
         {
             m_ods = XmlUtil.getChildText(root, TAG_ODS, "");
         }
+        public string ODS
+        {
+            get { return m_ods; }
+        }
     }
 }

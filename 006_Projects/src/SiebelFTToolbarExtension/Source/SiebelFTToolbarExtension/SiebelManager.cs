@@ -512,6 +512,16 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 				{
 					SetStatus(((SMSetStatus)sm).Status);
 				}
+				else if (sm is SMGetProperties)
+				{
+					SMProperties properties = new SMProperties();
+					foreach (KeyValuePair<string, string> p in GetProperties(((SMGetProperties)sm).ODS))
+					{
+						properties.Add(p.Key, p.Value);
+					}
+					properties.setMessageUUID(sm.getMessageUUID());
+					SendMessage(properties);
+				}
 				return true;
 			}
 			catch ( SiebelException )
