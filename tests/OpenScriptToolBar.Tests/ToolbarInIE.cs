@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -36,12 +37,14 @@ namespace OpenScriptToolBar.Tests
         private readonly Process _ie;
         private StreamWriter _toIde;
 
-        public ToolbarInIE(string html)
+        // servers: further COM servers to register beside the toolbar (the assemblies' paths)
+        public ToolbarInIE(string html, params string[] servers)
         {
             Directory.CreateDirectory(_dir);
             Page = Path.Combine(_dir, "page.html");
             File.WriteAllText(Page, html);
-            Mono("--register " + Quote(Build("005_Command") + "OpenScriptToolBar.dll")).WaitForExit();
+            foreach (string server in new[] { Build("005_Command") + "OpenScriptToolBar.dll" }.Concat(servers))
+                Mono("--register " + Quote(server)).WaitForExit();
             _helper.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             _helper.Start();
             _ide.Start();
