@@ -210,7 +210,7 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 
         protected object arrayFromXml(XmlElement parent)
         {
-            XmlNodeList values = parent.GetElementsByTagName(TAG_VALUE);
+            XmlNodeList values = parent.SelectNodes(TAG_VALUE);
 
             // check for no arguments
             if(values.Count == 0)
