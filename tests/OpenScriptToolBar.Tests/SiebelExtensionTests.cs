@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension;
 using Xunit;
 
 namespace OpenScriptToolBar.Tests
@@ -16,7 +17,8 @@ namespace OpenScriptToolBar.Tests
             + "<SiebButton name=\"Save\" id=\"s_1_1_3\"/></SiebApplet></SiebScreen></SiebApplication>";
         private const string Page = "<html><head><title>Accounts</title></head><body>"
             + "<object id=\"S_CAS\" classid=\"clsid:1ADA75A9-D8A5-4377-B089-3C417E37098B\" data=\"objects.xml\"></object><div id=\"s_1_l\">"
-            + "<input id=\"s_1_1_1\" type=\"text\" value=\"Oracle\"/><input id=\"s_1_1_2\" type=\"password\"/><button id=\"s_1_1_3\">Save</button></div></body></html>";
+            + "<input id=\"s_1_1_1\" type=\"text\" value=\"Oracle\"/><input id=\"s_1_1_2\" type=\"password\"/><button id=\"s_1_1_3\">Save</button></div>"
+            + "<span id=\"s_2_1\" RN=\"Account\">Account</span></body></html>";
 
         public readonly ToolbarInIE IE;
         public readonly string SiebelPage, PlainPage;
@@ -84,7 +86,7 @@ namespace OpenScriptToolBar.Tests
     public class SiebelExtensionTests : IClassFixture<SiebelSession>
     {
         private const string Name = SiebelSession.Applet + ".SiebText(\"Name\")";
-        private const string NotConnected = "<SiebelFTMessage msgid='30' msguuid='u21' ><Code>-1</Code><Error>Not connected to Siebel Application</Error><Results></Results></SiebelFTMessage>";
+        public const string NotConnected = "<SiebelFTMessage msgid='30' msguuid='u21' ><Code>-1</Code><Error>Not connected to Siebel Application</Error><Results></Results></SiebelFTMessage>";
         private readonly SiebelSession _s;
 
         public SiebelExtensionTests(SiebelSession session)
@@ -118,6 +120,20 @@ namespace OpenScriptToolBar.Tests
         }
 
         [Fact]
+        public void WebRecorderLeavesTheServersElementsToTheServer()
+        {
+            // the button is the server's (an s_ id without RN, OT or UN); the span has a repository name and is the web recorder's
+            _s.IE.Act("click #s_1_1_3");
+            _s.IE.Act("click #s_2_1");
+            List<string> before = new List<string>();
+            string line;
+            while ((line = _s.IE.Next()) != null && !line.StartsWith("<Message name=\"Click\""))
+                before.Add(line);
+            Assert.Contains("<Attribute name=\"id\" value=\"s_2_1\" />", line);
+            Assert.Contains(before, l => l.Contains(".SiebButton(\"Save\")]]></ODS><Action>Click</Action>"));
+        }
+
+        [Fact]
         public void StopRecordingStopsTheServersRecorderAndStartRecordingStartsIt()
         {
             // RECORDING sets the extension's status back without starting the server's recorder
@@ -147,7 +163,10 @@ namespace OpenScriptToolBar.Tests
         {
             try
             {
+                // stopped, the extension answers nothing; playing back, it does
                 Assert.Equal(new[] { Result(20, ""), Result(21, "<Value type='string'>Acme+Inc</Value>") }, _s.Siebel(
+                    M(11),
+                    M(21, "<Name>Value</Name><ODS>" + Name + "</ODS>"),
                     M(12, "<Timeout>5000</Timeout>"),
                     M(20, "<ODS>" + Name + "</ODS><Action>SetText</Action><Params><Value type='string'>Acme+Inc</Value></Params>"),
                     M(21, "<Name>Value</Name><ODS>" + Name + "</ODS>"),
@@ -180,7 +199,7 @@ namespace OpenScriptToolBar.Tests
         {
             try
             {
-                _s.IE.Post("ACTION_CAPTURE");
+                _s.Siebel("ACTION_CAPTURE");
                 _s.IE.Act("hover #s_1_1_3");
                 Thread.Sleep(500);
                 Assert.Equal("<SiebelFTMessage msgid='31' msguuid='' ><Properties><ODS>" + SiebelSession.Applet + ".SiebButton(\"Save\")</ODS></Properties></SiebelFTMessage>",
@@ -188,7 +207,10 @@ namespace OpenScriptToolBar.Tests
             }
             finally
             {
-                _s.IE.Post("ACTION_RECORD");
+                // recording again, on a page loaded anew
+                _s.Siebel("ACTION_STOP", "ACTION_RECORD");
+                _s.IE.Act("navigate " + _s.SiebelPage);
+                _s.Await("msgid='32'");
             }
         }
 
@@ -206,32 +228,26 @@ namespace OpenScriptToolBar.Tests
                 _s.Await("msgid='32'");
             }
         }
+    }
 
+    // What ends a session: a closed window, the IDE's Close.
+    [Collection("IE")]
+    public class SiebelEndTests
+    {
         [Fact]
         public void ClosingTheWindowLetsTheServerGo()
         {
-            try
+            using (var s = new SiebelSession())
             {
-                _s.IE.Act("navigate " + _s.PlainPage);
-                _s.IE.Act("click #open");
-                Assert.NotNull(_s.Await("msgid='32'"));
-                _s.IE.Act("window 1");
-                _s.IE.Act("close");
-                Assert.Equal(NotConnected, _s.AnswerBecomes(NotConnected));
-            }
-            finally
-            {
-                _s.IE.Act("window 0");
-                _s.IE.Act("navigate " + _s.SiebelPage);
-                _s.Await("msgid='32'");
+                s.IE.Act("navigate " + s.PlainPage);
+                s.IE.Act("click #open");
+                Assert.NotNull(s.Await("msgid='32'"));
+                s.IE.Act("window 1");
+                s.IE.Act("close");
+                Assert.Equal(SiebelExtensionTests.NotConnected, s.AnswerBecomes(SiebelExtensionTests.NotConnected));
             }
         }
-    }
 
-    // The IDE's Close: the extension sends nothing more on this connection.
-    [Collection("IE")]
-    public class SiebelCloseTests
-    {
         [Fact]
         public void CloseEndsTheExtensionsAnswers()
         {
@@ -241,6 +257,19 @@ namespace OpenScriptToolBar.Tests
                 Assert.Single(s.Siebel(getData));
                 Assert.Empty(s.Siebel(SiebelSession.Message(99), getData));
             }
+        }
+    }
+
+    // The IDE's Siebel messages as the extension reads them.
+    public class SiebelMessageTests
+    {
+        [Fact]
+        public void InvokeMethodKeepsNestedArgumentArrays()
+        {
+            // siebelFT.invokeAction(id, ods, action, Siebel_Tokenize(...), "a b&"): an array among the arguments
+            var invoke = (SMInvokeMethod)SiebelMessage.fromXml("<SiebelFTMessage msgid='20' msguuid='u'><ODS>o</ODS><Action>A</Action><Params><Value type='array'>"
+                + "<Value type='array'><Value type='int'>1</Value><Value type='bool'>True</Value></Value><Value type='string'>a+b%26</Value></Value></Params></SiebelFTMessage>");
+            Assert.Equal(new object[] { new object[] { 1, true }, "a b&" }, invoke.Args);
         }
     }
 }
