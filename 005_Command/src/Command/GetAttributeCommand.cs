@@ -86,7 +86,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands
 							
                                 IHTMLStyle style = element.style;
                                 value = DOMPathNode.GetStyleAttrs(style);
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(style);
+                                ComInterop.ComUtil.SafeReleaseComObject(style);
                             }
                             else if (String.Compare(attributeName, HTMLAttr, true) == 0)
                             {

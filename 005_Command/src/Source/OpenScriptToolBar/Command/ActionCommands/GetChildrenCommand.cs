@@ -254,7 +254,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
 
                 IHTMLElement body = ParentDocument.body;
                 string bodyHtml = body.innerHTML;
-                Marshal.ReleaseComObject(body);
+                ComUtil.SafeReleaseComObject(body);
 
 
                 bool firstTime = false;
@@ -307,7 +307,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                             if (inputEle != null
                                 && !inputEle.type.Equals(_type.ToLower()))
                             {
-                                Marshal.ReleaseComObject(inputEle);
+                                ComUtil.SafeReleaseComObject(inputEle);
                                 continue;
                             }
                         }
@@ -345,7 +345,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                                 indexInDoc = loopIndex;
                             }
                         }
-                        Marshal.ReleaseComObject(curEle);
+                        ComUtil.SafeReleaseComObject(curEle);
 
                         info.Add(DOM_ATTRIBUTE_INDEX, indexInDoc.ToString());
                         info.Add(AttrWindowIndex, WindowIndex.ToString());
@@ -361,7 +361,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                     }
                 }
             }
-            Marshal.ReleaseComObject(elements);
+            ComUtil.SafeReleaseComObject(elements);
             return list;
         } // GetDocumentChildren
 
