@@ -14,6 +14,7 @@ namespace IEStandIn
         private readonly Dictionary<uint, IHTMLChangeSink> _sinks = new Dictionary<uint, IHTMLChangeSink>();
         private readonly string _url;
         private readonly string _referrer;
+        private readonly string _xml;
         private uint _lastCookie;
         private int _lastUnique;
         private Element _active;
@@ -29,6 +30,12 @@ namespace IEStandIn
             Window = window;
             _url = url;
             _referrer = referrer ?? "";
+            // an XML file shows as its source in a page, as IE's default style sheet shows it; XMLDocument holds the XML
+            if (html.TrimStart().StartsWith("<?xml", StringComparison.Ordinal))
+            {
+                _xml = html;
+                html = "<html><head><title></title></head><body><pre>" + System.Net.WebUtility.HtmlEncode(html) + "</pre></body></html>";
+            }
             HtmlDocument page = new HtmlDocument();
             page.LoadHtml(html);
             Html = page.DocumentNode;
@@ -139,6 +146,12 @@ namespace IEStandIn
         public object Script
         {
             get { return Window.Script; }
+        }
+
+        // read late-bound by the toolbar (HTMLUtil.SaveXmlDocument): the XML of an XML page, else null
+        public object XMLDocument
+        {
+            get { return _xml == null ? null : new XmlSource(_xml); }
         }
 
         public IHTMLElementCollection all
@@ -258,6 +271,17 @@ namespace IEStandIn
         {
             _sinks.Remove(dwCookie);
         }
+    }
+
+    /// <summary>The XML document of an XML page (MSXML's IXMLDOMDocument2): its source.</summary>
+    internal class XmlSource : MSXML2.IXMLDOMDocument2
+    {
+        internal XmlSource(string xml)
+        {
+            this.xml = xml;
+        }
+
+        public string xml { get; private set; }
     }
 
     /// <summary>document.cookie: name=value pairs kept per host for the life of the process.</summary>

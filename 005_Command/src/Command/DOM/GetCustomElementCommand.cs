@@ -29,7 +29,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands
         {
             base.LoadFieldsFromDictionary(attributes);
             
-            _id = "";
+            _id = null;
             _element = null;
             _domAttributeTag = "";
             _domAttributeIndex = -1;
@@ -37,7 +37,6 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands
             if (attributes.ContainsKey(ID))
             {
                 _id = attributes[ID];
-                _element = (this.Document as IHTMLDocument3).getElementById(_id);
                
 
             }
@@ -56,7 +55,6 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands
                     _domAttributeType = attributes[DOM_ATTRIBUTE_TYPE];
                 }
                 
-                _element = DOMPath.DOMPathSearcher.SearchElement(this.Document, _domAttributeTag, _domAttributeType, _domAttributeIndex);
             }
 
         }
@@ -69,6 +67,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands
             _result.IsSuccess = false;
             try
             {
+                // looked up here, not while the message is parsed: a failure is answered, not dropped
+                _element = _id != null ? (this.Document as IHTMLDocument3).getElementById(_id)
+                    : DOMPath.DOMPathSearcher.SearchElement(this.Document, _domAttributeTag, _domAttributeType, _domAttributeIndex);
                 var e = (IHTMLElement)_element;
                 if (e != null)
                 {

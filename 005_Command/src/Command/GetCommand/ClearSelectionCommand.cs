@@ -43,6 +43,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands
                     {
                         tmpCast.selectedIndex = -1;
                     }
+                    result.IsSuccess = true;
 
                 }
 

@@ -128,7 +128,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                     }
 
                 }
-                else if (IEManager.IsCapturing)
+                else if (IEManager.IsCapturing || IEManager.IsCapturingObjectTest)
                 {
                     _logger.Debug("DOMPathCap.IdentificationName:" + DOMPathCap.IdentificationName);
                     // if the capturedElement is customObject, fill in the identification to ResultBase

@@ -1,0 +1,276 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace OpenScriptToolBar.Tests
+{
+    // One toolbar in stubs/iexplore on a page with a frame, a form, a select and a table, for the IDE's DOM commands.
+    public sealed class DomPage : IDisposable
+    {
+        private readonly string _frameDir = Path.Combine(Path.GetTempPath(), "frame-" + Guid.NewGuid().ToString("N"));
+        private string _mode;
+        public readonly ToolbarInIE IE;
+
+        public DomPage()
+        {
+            Directory.CreateDirectory(_frameDir);
+            string frame = Path.Combine(_frameDir, "frame.html");
+            File.WriteAllText(frame, "<html><head><title>F</title></head><body><input id=\"fq\" type=\"text\" value=\"inframe\"/></body></html>");
+            File.WriteAllText(Path.Combine(_frameDir, "data.xml"), "<?xml version=\"1.0\"?><root><item>1</item></root>");
+            IE = new ToolbarInIE("<html><head><title>DOM page</title></head><body>"
+                + "<div id=\"d1\" class=\"box main\"><input id=\"q\" name=\"q\" type=\"text\" value=\"abc\"/><span id=\"s\" class=\"box\">Hello&nbsp;World </span>"
+                + "<a id=\"l\" name=\"q\" href=\"#x\">Link</a></div>"
+                + "<select id=\"sel\" multiple=\"multiple\"><option selected=\"selected\">A</option><option selected=\"selected\">B</option></select>"
+                + "<table id=\"t\" border=\"1\"><tr><td>r1</td><td><input type=\"checkbox\" id=\"c1\"/><input type=\"checkbox\" id=\"c2\"/></td></tr>"
+                + "<tr><td> r2 </td><td>x</td></tr><tr><td>r1</td><td>y</td></tr></table>"
+                + "<iframe id=\"f\" src=\"" + new Uri(frame).AbsoluteUri + "\"></iframe><iframe src=\"" + new Uri(Path.Combine(_frameDir, "data.xml")).AbsoluteUri + "\"></iframe>"
+                // probes: a click on the link or the select writes what the page's scripts see into its title
+                + "<script>document.cookie = 'k=v'; var l = document.getElementById('l'), sel = document.getElementById('sel');"
+                + "l.attachEvent('onclick', function () { var e = window.selectedGALDELIXWebDomElement; l.setAttribute('title', document.cookie + '|' + (e ? e.id : '')); });"
+                + "sel.attachEvent('onclick', function () { sel.setAttribute('title', '' + sel.selectedIndex); });"
+                + "var c2 = document.getElementById('c2'); c2.attachEvent('onfocus', function () { c2.setAttribute('title', 'focused'); });</script></body></html>");
+            Mode("ACTION_CAPTURE_IS_OBJECTTEST");
+        }
+
+        /// <summary>Sets the toolbar's status with a control token; the toolbar has taken it when TestConnection is answered.</summary>
+        public void Mode(string token)
+        {
+            if (token == _mode)
+                return;
+            IE.Post(token);
+            Assert.Equal(IdeConnection.EmptyResult, IE.Send("TestConnection"));
+            _mode = token;
+        }
+
+        /// <summary>Moves the mouse over an element; the capture has seen it when CaptureObject answers with its path.</summary>
+        public void Hover(string id)
+        {
+            IE.Act("hover #" + id);
+            for (int i = 0; i < 50 && !Run("CaptureObject").Contains("\"" + id + "\""); i++)
+                System.Threading.Thread.Sleep(100);
+        }
+
+        /// <summary>Sends a command on the page's first window and document; returns the toolbar's answer.</summary>
+        public string Run(string name, string parameters = "", int document = 0)
+        {
+            return IE.Send("<Message name=\"" + name + "\"><Parameter WindowIndex=\"0\" DocumentIndex=\"" + document + "\" " + parameters + "/></Message>");
+        }
+
+        public string ReadFile(string reply, string name)
+        {
+            return System.IO.File.ReadAllText(Path.Combine(Path.GetDirectoryName(IE.Page), Value(reply, name)));
+        }
+
+        public static string Value(string reply, string key)
+        {
+            Match m = Regex.Match(reply, "<Parameter " + key + "=\"([^\"]*)\"");
+            return m.Success ? m.Groups[1].Value : null;
+        }
+
+        // the values of one attribute in the element trees or element attributes of an answer, joined by ','
+        public static string Attrs(string reply, string name)
+        {
+            return string.Join(",", Regex.Matches(reply, "<Attribute name=\"" + name + "\" value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
+        }
+
+        public void Dispose()
+        {
+            IE.Dispose();
+            Directory.Delete(_frameDir, true);
+        }
+    }
+
+    [Collection("IE")]
+    public class DomCommandsTests : IClassFixture<DomPage>
+    {
+        private readonly DomPage _page;
+
+        public DomCommandsTests(DomPage page)
+        {
+            _page = page;
+            page.Mode("ACTION_CAPTURE_IS_OBJECTTEST");
+        }
+
+        private string Run(string name, string parameters = "")
+        {
+            return _page.Run(name, parameters);
+        }
+
+        private static string Ids(string reply)
+        {
+            return DomPage.Attrs(reply, "id");
+        }
+
+        [Fact]
+        public void GetElementByIdFindsInTheDocumentOrUnderAnElement()
+        {
+            string reply = Run("GetElementById", "id=\"s\"");
+            Assert.Equal("GetElementById succeeded", DomPage.Value(reply, "GetElementById"));
+            Assert.Equal("s", Ids(reply));
+            Assert.Equal("l", Ids(Run("GetElementById", "tag=\"DIV\" index=\"0\" id=\"l\"")));
+        }
+
+        [Fact]
+        public void GetElementsByNameTagNameAndClassName()
+        {
+            Assert.Equal("q,l", Ids(Run("GetElementsByName", "name=\"q\"")));
+            Assert.Equal("q,c1,c2", Ids(Run("GetElementsByTagName", "targetTag=\"input\"")));
+            Assert.Equal("c1,c2", Ids(Run("GetElementsByTagName", "tag=\"TABLE\" index=\"0\" targetTag=\"input\"")));
+            Assert.Equal("d1,s", Ids(Run("GetElementsByClassName", "className=\"box\"")));
+        }
+
+        [Fact]
+        public void ParentChildrenAndSiblings()
+        {
+            Assert.Equal("d1", Ids(Run("GetParent", "tag=\"INPUT\" type=\"text\" index=\"0\"")));
+            Assert.Equal("q,s,l", Ids(Run("GetElementChildren", "tag=\"DIV\" index=\"0\"")));
+            Assert.Equal("l", Ids(Run("GetElementNextSibling", "tag=\"SPAN\" index=\"0\"")));
+            Assert.Equal("q", Ids(Run("GetElementPreviousSibling", "tag=\"SPAN\" index=\"0\"")));
+        }
+
+        [Fact]
+        public void TableCellsRowsAndTheTable()
+        {
+            Assert.Equal("r2", DomPage.Attrs(Run("GetCellElement", "tag=\"TABLE\" index=\"0\" row=\"2\" column=\"1\""), "innerText").Trim());
+            Assert.Equal("c2", Ids(Run("GetElementInCell", "tag=\"TABLE\" index=\"0\" row=\"1\" column=\"2\" elementTag=\"input\" elementIndex=\"2\"")));
+            Assert.Equal("1,3,", DomPage.Value(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"r1\""), "GetRowIndexByColumnValue"));
+            Assert.Equal("2,", DomPage.Value(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"r2\" isTrim=\"true\""), "GetRowIndexByColumnValue"));
+            string table = Run("GetTable", "tag=\"TABLE\" index=\"0\"");
+            Assert.Equal("t", DomPage.Value(table, "id"));
+            Assert.Equal("r1,r2,x,r1,y", DomPage.Attrs(table, "value").Replace(" ", ""));
+        }
+
+        [Fact]
+        public void AttributesAndText()
+        {
+            Assert.Equal("abc", DomPage.Value(Run("GetAttribute", "tag=\"INPUT\" type=\"text\" index=\"0\" AttrName=\"value\""), "GetAttribute"));
+            Assert.Equal("box main", DomPage.Value(Run("GetAttribute", "tag=\"DIV\" index=\"0\" AttrName=\"ElementClass\""), "GetAttribute"));
+            string all = Run("GetAllAttribute", "tag=\"A\" index=\"0\"");
+            Assert.Equal("#x", DomPage.Value(all, "href"));
+            Assert.Equal("Link", DomPage.Value(all, "innerText"));
+            Assert.Equal("Hello World", DomPage.Value(Run("GetDisplayText", "tag=\"SPAN\" index=\"0\""), "GetDisplayText"));
+        }
+
+        [Fact]
+        public void DomTreeChildrenAndPath()
+        {
+            string root = Run("GetDomChildren");
+            Assert.Equal("HTML", DomPage.Attrs(root, "TAG_NAME"));
+            string html = DomPage.Attrs(root, "OS_WEBDOM_ELEMENT_UNIQUE_ID");
+            string children = Run("GetDomChildren", "OS_WEBDOM_ELEMENT_UNIQUE_ID=\"" + html + "\" OS_WEBDOM_ELEMENT_TREE_PATH=\"0\"");
+            Assert.Equal("HEAD,BODY", DomPage.Attrs(children, "TAG_NAME"));
+            string body = DomPage.Attrs(children, "OS_WEBDOM_ELEMENT_UNIQUE_ID").Split(',')[1];
+            string path = Run("GetDomPath", "OS_WEBDOM_ELEMENT_UNIQUE_ID=\"" + body + "\" OS_WEBDOM_ELEMENT_TREE_PATH=\"0_1\"");
+            Assert.Equal("True", DomPage.Value(path, "IsSuccess"));
+            Assert.Contains("BODY", path);
+            // a unique id that is not the element's at the path: not found
+            Assert.Equal("False", DomPage.Value(Run("GetDomPath", "OS_WEBDOM_ELEMENT_UNIQUE_ID=\"" + html + "\" OS_WEBDOM_ELEMENT_TREE_PATH=\"0_1\""), "IsSuccess"));
+            Assert.Equal("0", DomPage.Value(Run("GetElementIndexByUniqueId", "uniqueId=\"" + html + "\""), "GetElementIndexByUniqueId"));
+            Assert.Equal("3", DomPage.Value(Run("GetElementIndexByUniqueId", "uniqueId=\"" + body + "\""), "GetElementIndexByUniqueId"));
+        }
+
+        [Fact]
+        public void GetAllElementsFindsTheNextMatchAndCountsAllElements()
+        {
+            string first = Run("GetAllElements", "index=\"0\" searchingPattern=\"Hello\" searchingNext=\"true\"");
+            Assert.Equal("d1", Ids(first));
+            string next = Run("GetAllElements", "index=\"" + DomPage.Attrs(first, "index") + "\" searchingPattern=\"Hello\" searchingNext=\"true\"");
+            Assert.Equal("s", Ids(next));
+            // 26 elements in the page, 5 in each frame
+            Assert.Equal("36", DomPage.Value(Run("GetAllElementsCount"), "GetAllElementsCount"));
+        }
+
+        [Fact]
+        public void PageTitleUrlAndCounts()
+        {
+            Assert.Equal("DOM page", DomPage.Value(Run("GetPageTitle"), "GetPageTitle"));
+            Assert.Equal(new Uri(_page.IE.Page).AbsoluteUri, DomPage.Value(Run("GetRecordedURL"), "GetRecordedURL"));
+            string counts = Run("GetDocumentCounts");
+            Assert.Equal("1", DomPage.Value(counts, "GetDocumentCounts"));
+            Assert.Equal("3", DomPage.Value(counts, "GetDocumentCounts0"));
+        }
+
+        [Fact]
+        public void GetChildrenListsWindowsDocumentsAndElements()
+        {
+            Assert.Equal("DOM page", DomPage.Attrs(Run("GetChildren", "tag=\"window\""), "title"));
+            string documents = Run("GetChildren", "tag=\"document\" ParentID=\"0\"");
+            Assert.Equal("0,1,2", DomPage.Attrs(documents, "index"));
+            Assert.Equal("DOM page,F", DomPage.Attrs(documents, "title"));
+            Assert.Equal("q", Ids(Run("GetChildren", "tag=\"input\" type=\"text\" ElementType=\"document\" ParentID=\"0\"")));
+            Assert.Equal("q,fq", Ids(Run("GetAllChildren", "tag=\"input\" type=\"text\"")));
+        }
+
+        [Fact]
+        public void ObjectTreeXmlAndHtmlAreSavedToFiles()
+        {
+            Assert.Contains("DOM page", _page.ReadFile(Run("GetObjectTree"), "GetObjectTree"));
+            Assert.Equal("<?xml version=\"1.0\"?><root><item>1</item></root>", _page.ReadFile(_page.Run("GetXML", "", 2), "GetXML"));
+            Assert.Contains("id=\"d1\"", _page.ReadFile(Run("GetHtml"), "GetHtml"));
+        }
+
+        [Fact]
+        public void ClearSelectionUnselectsTheOptions()
+        {
+            Assert.Equal("True", DomPage.Value(Run("ClearSelection", "tag=\"SELECT\" index=\"0\""), "IsSuccess"));
+            Run("FireJSEvent", "tag=\"SELECT\" index=\"0\" JSEventName=\"onclick\"");
+            Assert.Equal("-1", DomPage.Value(Run("GetAttribute", "tag=\"SELECT\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
+        }
+
+        [Fact]
+        public void SetSelectedJSElementIsSeenByTheFiredEventsScript()
+        {
+            Assert.Equal("True", DomPage.Value(Run("SetSelectedJSElement", "tag=\"SPAN\" index=\"0\""), "IsSuccess"));
+            Assert.Equal("True", DomPage.Value(Run("FireJSEvent", "tag=\"A\" index=\"0\" JSEventName=\"onclick\""), "IsSuccess"));
+            Assert.EndsWith("|s", DomPage.Value(Run("GetAttribute", "tag=\"A\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
+        }
+
+        [Fact]
+        public void HighlightsColourTheElementAndUnHighlightRestoresIt()
+        {
+            Run("DOMSelectElement", "DOM_ATTRIBUTE_ID=\"c1\"");
+            Assert.Contains("#00ff66", Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"0\" AttrName=\"Style\"").ToLower());
+            _page.Hover("c2");
+            Assert.Equal("True", DomPage.Value(Run("Highlight"), "IsSuccess"));
+            Assert.Contains("#00ff66", Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"1\" AttrName=\"Style\"").ToLower());
+            Run("UnHighlight");
+            Assert.DoesNotContain("#00ff66", Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"1\" AttrName=\"Style\"").ToLower());
+        }
+
+        [Fact]
+        public void DOMHighlightFocusesTheElement()
+        {
+            // a hidden browser is not brought to the front (Win32, which Mono lacks)
+            _page.IE.Post("<Settings><Setting name=\"BrowserHide\" value=\"true\"/></Settings>");
+            Assert.Equal("True", DomPage.Value(Run("DOMHighlight", "tag=\"INPUT\" type=\"checkbox\" index=\"1\""), "IsSuccess"));
+            _page.IE.Post("<Settings><Setting name=\"BrowserHide\" value=\"false\"/></Settings>");
+            Assert.Equal("focused", DomPage.Value(Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"1\" AttrName=\"title\""), "GetAttribute"));
+        }
+
+        [Fact]
+        public void CaptureObjectInObjectTestCaptureAnswersThePathOfTheElementUnderTheMouse()
+        {
+            _page.Hover("q");
+            string reply = Run("CaptureObject", "CaptureId=\"7\"");
+            Assert.StartsWith("<Message name=\"CaptureResult\">", reply);
+            Assert.Equal("True", DomPage.Value(reply, "IsSuccess"));
+            Assert.Equal("7", DomPage.Value(reply, "CaptureId"));
+            Assert.Contains("\"q\"", reply);
+        }
+
+        [Fact]
+        public void PlaybackGetContentDocumentWindowCountAndClearCookies()
+        {
+            _page.Mode("ACTION_PLAYBACK");
+            string frame = Run("GetContentDocument", "tag=\"IFRAME\" index=\"0\"");
+            Assert.Equal("0", DomPage.Value(frame, "WindowIndex"));
+            Assert.Equal("1", DomPage.Value(frame, "DocumentIndex"));
+            Assert.Equal("1", DomPage.Value(Run("GetWindowCount"), "GetWindowCount"));
+            Run("ClearCookies");
+            Run("FireJSEvent", "tag=\"A\" index=\"0\" JSEventName=\"onclick\"");
+            Assert.StartsWith("|", DomPage.Value(Run("GetAttribute", "tag=\"A\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
+        }
+    }
+}
