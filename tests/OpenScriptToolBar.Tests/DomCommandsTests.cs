@@ -24,7 +24,7 @@ namespace OpenScriptToolBar.Tests
                 + "<a id=\"l\" name=\"q\" href=\"#x\">Link</a></div>"
                 + "<select id=\"sel\" multiple=\"multiple\"><option selected=\"selected\">A</option><option selected=\"selected\">B</option></select>"
                 + "<table id=\"t\" border=\"1\"><tr><td>r1</td><td><input type=\"checkbox\" id=\"c1\"/><input type=\"checkbox\" id=\"c2\"/></td></tr>"
-                + "<tr><td> r2 </td><td>x</td></tr><tr><td>r1</td><td>y</td></tr></table>"
+                + "<tr><td> r2 </td><td>x</td></tr><tr><td>r1</td><td>y</td></tr><tr><td><input type=\"button\" value=\"go\"/></td><td>z</td></tr></table>"
                 + "<iframe id=\"f\" src=\"" + new Uri(frame).AbsoluteUri + "\"></iframe><iframe src=\"" + new Uri(Path.Combine(_frameDir, "data.xml")).AbsoluteUri + "\"></iframe>"
                 // probes: a click on the link or the select writes what the page's scripts see into its title
                 + "<script>document.cookie = 'k=v'; var l = document.getElementById('l'), sel = document.getElementById('sel');"
@@ -137,9 +137,11 @@ namespace OpenScriptToolBar.Tests
             Assert.Equal("c2", Ids(Run("GetElementInCell", "tag=\"TABLE\" index=\"0\" row=\"1\" column=\"2\" elementTag=\"input\" elementIndex=\"2\"")));
             Assert.Equal("1,3,", DomPage.Value(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"r1\""), "GetRowIndexByColumnValue"));
             Assert.Equal("2,", DomPage.Value(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"r2\" isTrim=\"true\""), "GetRowIndexByColumnValue"));
+            // a cell's text is its text and the values of its text and button inputs (DOMPathSearcher.GetTableText)
+            Assert.Equal("4,", DomPage.Value(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"go\""), "GetRowIndexByColumnValue"));
             string table = Run("GetTable", "tag=\"TABLE\" index=\"0\"");
             Assert.Equal("t", DomPage.Value(table, "id"));
-            Assert.Equal("r1,r2,x,r1,y", DomPage.Attrs(table, "value").Replace(" ", ""));
+            Assert.Equal("r1,r2,x,r1,y,go,z", DomPage.Attrs(table, "value").Replace(" ", ""));
         }
 
         [Fact]
@@ -151,6 +153,18 @@ namespace OpenScriptToolBar.Tests
             Assert.Equal("#x", DomPage.Value(all, "href"));
             Assert.Equal("Link", DomPage.Value(all, "innerText"));
             Assert.Equal("Hello World", DomPage.Value(Run("GetDisplayText", "tag=\"SPAN\" index=\"0\""), "GetDisplayText"));
+        }
+
+        [Fact]
+        public void WhatTheLocatorsDoNotFindIsAnsweredAsAFailure()
+        {
+            // DOMPathSearcher.SearchElement counts the inputs of the type asked for only
+            Assert.Equal("False", DomPage.Value(Run("GetDisplayText", "tag=\"INPUT\" type=\"text\" index=\"1\""), "IsSuccess"));
+            // a tree path past an element's children (DOMPathSearcher.SearchElementByDomTreePath)
+            Assert.Equal("False", DomPage.Value(Run("GetDomChildren", "OS_WEBDOM_ELEMENT_UNIQUE_ID=\"1\" OS_WEBDOM_ELEMENT_TREE_PATH=\"0_9\""), "IsSuccess"));
+            Assert.Equal("False", DomPage.Value(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"3\" text=\"x\""), "IsSuccess"));
+            // no such document: GetCustomElement answers
+            Assert.Equal("False", DomPage.Value(_page.Run("GetCustomElement", "id=\"q\"", 9), "IsSuccess"));
         }
 
         [Fact]
@@ -178,8 +192,8 @@ namespace OpenScriptToolBar.Tests
             Assert.Equal("d1", Ids(first));
             string next = Run("GetAllElements", "index=\"" + DomPage.Attrs(first, "index") + "\" searchingPattern=\"Hello\" searchingNext=\"true\"");
             Assert.Equal("s", Ids(next));
-            // 26 elements in the page, 5 in each frame
-            Assert.Equal("36", DomPage.Value(Run("GetAllElementsCount"), "GetAllElementsCount"));
+            // 30 elements in the page, 5 in each frame
+            Assert.Equal("40", DomPage.Value(Run("GetAllElementsCount"), "GetAllElementsCount"));
         }
 
         [Fact]
