@@ -45,6 +45,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
         {
             ResultBase result = new ResultBase();
             result.Source = this;
+            result.IsSuccess = false;
             try
             {
                 if (WindowIndex >= 0 && WindowIndex < IEManager.UIContainers.Count)
