@@ -133,9 +133,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             object obj = null;
             try
             {
-                Type typeObject = dispObject.GetType();
+                IReflect typeObject = dispObject as IReflect ?? dispObject.GetType();
                 //throw exception for unattributed property
-                obj = typeObject.InvokeMember(property, BindingFlags.GetProperty, null, dispObject, null);
+                obj = typeObject.InvokeMember(property, BindingFlags.GetProperty, null, dispObject, null, null, null, null);
             }
             catch (Exception ex)
             {

@@ -72,7 +72,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
             IHTMLWindow2 window = Document.parentWindow;
             window.execScript(Script, "javascript");
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(window);
+            ComInterop.ComUtil.SafeReleaseComObject(window);
             
             _returnValue = JavaScriptExecutionUtil.ExecJavaScriptFunction(Document, _function, null);
 

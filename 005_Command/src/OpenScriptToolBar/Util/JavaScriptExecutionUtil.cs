@@ -76,18 +76,18 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             try
             {
                 Object ret =
-                    script.GetType().InvokeMember(
+                    (script as IReflect ?? script.GetType()).InvokeMember(
                     functionName,
                     BindingFlags.InvokeMethod,
                     null,
                     script,
-                    paramList.ToArray());
-                Object ret2 = script.GetType().InvokeMember(
+                    paramList.ToArray(), null, null, null);
+                Object ret2 = (script as IReflect ?? script.GetType()).InvokeMember(
                     "webdom_convertJsObjectToBHOAcceptableObject",
                     BindingFlags.InvokeMethod,
                     null,
                     script,
-                    new object[] { ret });
+                    new object[] { ret }, null, null, null);
                 retJsObj = ParseRawJsObject(ret2);
                 
             }
@@ -99,7 +99,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             }
             finally
             {
-                Marshal.ReleaseComObject(script); 
+                ComInterop.ComUtil.SafeReleaseComObject(script); 
             }
 
             return retJsObj;
@@ -222,12 +222,12 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             {
                 
                 obj =
-                    script.GetType().InvokeMember(
+                    (script as IReflect ?? script.GetType()).InvokeMember(
                     functionName,
                     BindingFlags.InvokeMethod,
                     null,
                     script,
-                    paramList.ToArray());
+                    paramList.ToArray(), null, null, null);
             }
             catch (System.Exception e)
             {
@@ -236,7 +236,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             }
             finally
             {
-                Marshal.ReleaseComObject(script);
+                ComInterop.ComUtil.SafeReleaseComObject(script);
             }
 
             return obj;
