@@ -123,6 +123,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
             if (OnResultFired == null)
             {
                 OnResultFired += handler;
+                OnAsyncResultFired -= handler;
                 OnAsyncResultFired += handler;
             }
         }

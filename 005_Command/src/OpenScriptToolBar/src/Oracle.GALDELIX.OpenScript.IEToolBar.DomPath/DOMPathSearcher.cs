@@ -60,20 +60,20 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                         IHTMLInputElement eleInput = (IHTMLInputElement)el;
                         if (!eleInput.type.Equals(type))
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(eleInput);
+                            ComUtil.SafeReleaseComObject(eleInput);
                             continue;
                         }
                     }
                     if (i++ == index)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(els);
+                        ComUtil.SafeReleaseComObject(els);
                         return el;
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(el);
+                    ComUtil.SafeReleaseComObject(el);
                 }
             }
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(els);
+            ComUtil.SafeReleaseComObject(els);
 
             return foundElment;
         }
