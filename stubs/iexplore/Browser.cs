@@ -119,9 +119,10 @@ namespace IEStandIn
             get { return _hwnd; }
         }
 
+        // the status bar shows what the page's scripts put in window.status
         public override string StatusText
         {
-            get { return ""; }
+            get { return Window == null ? "" : Convert.ToString(Window.GetExpando("status") ?? ""); }
         }
 
         public override void Navigate(string URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers)

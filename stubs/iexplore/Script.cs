@@ -18,10 +18,14 @@ namespace IEStandIn
     /// </summary>
     internal class ScriptHost
     {
-        internal readonly Engine Engine = new Engine();
+        internal readonly Engine Engine;
+        private readonly Window _window;
 
         internal ScriptHost(Window window)
         {
+            _window = window;
+            // a script object handed to a host object's method arrives as an object the host reads late (IDispatch in IE)
+            Engine = new Engine(o => o.Interop.CreateClrObject = target => new ScriptObject(this, target));
             Engine.Execute("var window = this, self = this;");
             Browser browser = window.Browser;
             SetGlobal("document", window.document);
@@ -67,12 +71,29 @@ namespace IEStandIn
             catch (Exception e)
             {
                 EventTarget.Report("setTimeout: " + e.Message);
+                ReportError(e);
+            }
+        }
+
+        /// <summary>A script error that no script caught goes to window.onerror, as in IE: (message, url, line).</summary>
+        internal void ReportError(Exception e)
+        {
+            try
+            {
+                JsValue onerror = Global.Get("onerror");
+                Jint.Runtime.JavaScriptException error = e as Jint.Runtime.JavaScriptException;
+                if (onerror.IsCallable())
+                    Engine.Invoke(onerror, e.Message, _window.document.url, error == null ? 0 : error.Location.Start.Line);
+            }
+            catch (Exception inner)
+            {
+                EventTarget.Report("onerror: " + inner.Message);
             }
         }
 
         internal void SetGlobal(string name, object value)
         {
-            Engine.SetValue(name, JsValue.FromObject(Engine, value));
+            Engine.SetValue(name, ToJs(value));
         }
 
         internal bool TryGetGlobal(string name, out object value)
@@ -95,6 +116,12 @@ namespace IEStandIn
             {
                 throw new COMException("Script error: " + e.Message);
             }
+        }
+
+        internal JsValue ToJs(object value)
+        {
+            ScriptObject script = value as ScriptObject;
+            return script != null ? script.Target : JsValue.FromObject(Engine, value);
         }
 
         /// <summary>A script value as the toolbar gets it through IDispatch: primitives, the DOM object itself, a function as a delegate, else an object it can read.</summary>
@@ -134,10 +161,11 @@ namespace IEStandIn
     }
 
     /// <summary>
-    /// A script object as the toolbar sees it (document.Script, a script's return value): through IReflect, calling
-    /// its functions (InvokeMember with InvokeMethod) and reading its properties (GetProperty, "length", "0", ...).
+    /// A script object as the toolbar sees it (document.Script, a script's return value, an argument of a host method):
+    /// through IReflect, calling its functions (InvokeMember with InvokeMethod) and reading its properties (GetProperty,
+    /// "length", "0", ...). Jint fills the dictionary when it hands the object to a host method; reads are late.
     /// </summary>
-    public class ScriptObject : IReflect
+    public class ScriptObject : Dictionary<string, object>, IReflect
     {
         private readonly ScriptHost _host;
         private readonly ObjectInstance _target;
@@ -146,6 +174,11 @@ namespace IEStandIn
         {
             _host = host;
             _target = target;
+        }
+
+        internal ObjectInstance Target
+        {
+            get { return _target; }
         }
 
         public object Call(string name, object[] args)
@@ -168,7 +201,7 @@ namespace IEStandIn
 
         public void Set(string name, object value)
         {
-            _target.Set(name, JsValue.FromObject(_host.Engine, value));
+            _target.Set(name, _host.ToJs(value));
         }
 
         object IReflect.InvokeMember(string name, BindingFlags invokeAttr, Binder binder, object target, object[] args,

@@ -140,6 +140,8 @@ namespace IEStandIn
             {
                 Exception inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
                 Report("handler " + handler.GetType() + " of " + e.type + " threw " + inner.GetType().Name + ": " + inner.Message);
+                if (handler is Delegate && current.EventWindow != null)
+                    current.EventWindow.Scripts.ReportError(inner);
             }
         }
 
