@@ -25,13 +25,34 @@ namespace OpenScriptToolBar.Tests
                 + "<select id=\"sel\" multiple=\"multiple\"><option selected=\"selected\">A</option><option selected=\"selected\">B</option></select>"
                 + "<table id=\"t\" border=\"1\"><tr><td>r1</td><td><input type=\"checkbox\" id=\"c1\"/><input type=\"checkbox\" id=\"c2\"/></td></tr>"
                 + "<tr><td> r2 </td><td>x</td></tr><tr><td>r1</td><td>y</td></tr><tr><td><input type=\"button\" value=\"go\"/></td><td>z</td></tr></table>"
+                + "<div id=\"adfBtn\">Save</div><div id=\"adfTable\"><span id=\"adfCell\">cell</span></div>"
                 + "<iframe id=\"f\" src=\"" + new Uri(frame).AbsoluteUri + "\"></iframe><iframe src=\"" + new Uri(Path.Combine(_frameDir, "data.xml")).AbsoluteUri + "\"></iframe>"
                 // probes: a click on the link or the select writes what the page's scripts see into its title
                 + "<script>document.cookie = 'k=v'; var l = document.getElementById('l'), sel = document.getElementById('sel');"
                 + "l.attachEvent('onclick', function () { var e = window.selectedGALDELIXWebDomElement; l.setAttribute('title', document.cookie + '|' + (e ? e.id : '')); });"
                 + "sel.attachEvent('onclick', function () { sel.setAttribute('title', '' + sel.selectedIndex); });"
                 + "var c2 = document.getElementById('c2'); c2.attachEvent('onfocus', function () { c2.setAttribute('title', 'focused'); });</script></body></html>");
+            // the ADF module's page functions, as the IDE hands them to the toolbar
+            IE.Post("<GlobalJS moduleId=\"oracle.galdelix.scripting.modules.adf\">" + AdfScript + "</GlobalJS>");
             Mode("ACTION_CAPTURE_IS_OBJECTTEST");
+        }
+
+        private const string AdfScript = "function GetAllADFComponentByName(name) { var a = [], b = document.getElementById('adfBtn'), t = document.getElementById('adfTable');"
+            + " if (b) if (!name || name == 'oracle.adf.RichCommandButton') a.push(b); if (t) if (!name || name == 'oracle.adf.RichTable') a.push(t); return a; }"
+            + "function GetCustomComponentTypeById(id) { return id == 'adfBtn' ? 'ADFCommandButton' : id == 'adfTable' ? 'ADFTable' : ''; }"
+            + "function GetAttributeFromComponent(id) { return [id, document.getElementById(id).innerText]; }"
+            + "function GetCustomTableById(id) { return id == 'adfTable' ? 'ADFTable' : ''; }"
+            + "function GetCustomTableFetchSize(id) { return '2'; }"
+            + "function GetCustomTableColumnHeaderAttribute(id) { return 'A|B'; }"
+            + "function GetCustomTableCellValue(id, row, column) { return 'c' + row + column; }"
+            + "function OATSJETAdapter_ExecuteJETJSFunction(selector, name) { var b = document.getElementById(selector.substring(1)); return b ? [[b], ['oj-button']] : [[], []]; }";
+
+        /// <summary>Hands the IDE's identifications of custom objects to the toolbar (some commands use them up).</summary>
+        public void Identify(params string[] names)
+        {
+            foreach (string name in names)
+                IE.Post("<Identification name=\"" + name + "\"/>");
+            Assert.Equal(IdeConnection.EmptyResult, IE.Send("TestConnection"));
         }
 
         /// <summary>Sets the toolbar's status with a control token; the toolbar has taken it when TestConnection is answered.</summary>
@@ -44,11 +65,11 @@ namespace OpenScriptToolBar.Tests
             _mode = token;
         }
 
-        /// <summary>Moves the mouse over an element; the capture has seen it when CaptureObject answers with its path.</summary>
-        public void Hover(string id)
+        /// <summary>Moves the mouse over an element; the capture has seen it when CaptureObject answers with what it captures.</summary>
+        public void Hover(string selector, string captured)
         {
-            IE.Act("hover #" + id);
-            for (int i = 0; i < 50 && !Run("CaptureObject").Contains("\"" + id + "\""); i++)
+            IE.Act("hover " + selector);
+            for (int i = 0; i < 50 && !Run("CaptureObject").Contains(captured); i++)
                 System.Threading.Thread.Sleep(100);
         }
 
@@ -192,8 +213,8 @@ namespace OpenScriptToolBar.Tests
             Assert.Equal("d1", Ids(first));
             string next = Run("GetAllElements", "index=\"" + DomPage.Attrs(first, "index") + "\" searchingPattern=\"Hello\" searchingNext=\"true\"");
             Assert.Equal("s", Ids(next));
-            // 30 elements in the page, 5 in each frame
-            Assert.Equal("40", DomPage.Value(Run("GetAllElementsCount"), "GetAllElementsCount"));
+            // 33 elements in the page, 5 in each frame
+            Assert.Equal("43", DomPage.Value(Run("GetAllElementsCount"), "GetAllElementsCount"));
         }
 
         [Fact]
@@ -246,7 +267,7 @@ namespace OpenScriptToolBar.Tests
         {
             Run("DOMSelectElement", "DOM_ATTRIBUTE_ID=\"c1\"");
             Assert.Contains("#00ff66", Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"0\" AttrName=\"Style\"").ToLower());
-            _page.Hover("c2");
+            _page.Hover("#c2", "\"c2\"");
             Assert.Equal("True", DomPage.Value(Run("Highlight"), "IsSuccess"));
             Assert.Contains("#00ff66", Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"1\" AttrName=\"Style\"").ToLower());
             Run("UnHighlight");
@@ -266,7 +287,7 @@ namespace OpenScriptToolBar.Tests
         [Fact]
         public void CaptureObjectInObjectTestCaptureAnswersThePathOfTheElementUnderTheMouse()
         {
-            _page.Hover("q");
+            _page.Hover("#q", "\"q\"");
             string reply = Run("CaptureObject", "CaptureId=\"7\"");
             Assert.StartsWith("<Message name=\"CaptureResult\">", reply);
             Assert.Equal("True", DomPage.Value(reply, "IsSuccess"));
@@ -275,13 +296,57 @@ namespace OpenScriptToolBar.Tests
         }
 
         [Fact]
-        public void PlaybackGetContentDocumentWindowCountAndClearCookies()
+        public void CaptureObjectInCustomTableAndXmlTestCapture()
+        {
+            _page.Identify("ADFTable");
+            _page.Mode("ACTION_CAPTURE_TABLE_TEST");
+            _page.Hover("#adfCell", "ADFTable");
+            string table = Run("CaptureObject", "GetValues=\"true\"");
+            Assert.Equal("True", DomPage.Value(table, "IsSuccess"));
+            Assert.Equal("c10,c11,c20,c21", DomPage.Attrs(table, "value"));
+            _page.Mode("ACTION_CAPTURE_XML_TEST");
+            _page.Hover("iframe[1]/pre", "data.xml");
+            Assert.Equal("<?xml version=\"1.0\"?><root><item>1</item></root>", _page.ReadFile(Run("CaptureObject", "GetValues=\"true\""), "XML_FILE_PATH"));
+        }
+
+        [Fact]
+        public void GetCustomElementAndGetCustomTableFindTheCustomObjectAroundAnElement()
+        {
+            _page.Identify("ADFTable");
+            string element = Run("GetCustomElement", "id=\"adfCell\"");
+            Assert.Contains("<Identification name=\"ADFTable\" />", element);
+            Assert.Contains("value=\"adfTable\"", element);
+            string table = Run("GetCustomTable", "id=\"adfCell\"");
+            Assert.Contains("<Identification name=\"ADFTable\" />", table);
+            Assert.Equal("c10,c11,c20,c21", DomPage.Attrs(table, "value"));
+        }
+
+        [Fact]
+        public void CustomElementsOfAnIdentificationInADocumentAndInAllWindows()
+        {
+            _page.Identify("ADFTable");
+            Assert.Equal("adfTable", Ids(Run("GetCustomElements", "Identification=\"ADFTable\"")));
+            Assert.Equal("adfBtn", Ids(Run("GetAllChildrenCustomElements", "Identification=\"ADFCommandButton\"")));
+        }
+
+        [Fact]
+        public void GetAllCustomElementsFindsAComponentByItsAttributesAndItsIndex()
+        {
+            Assert.Equal("adfBtn", Ids(Run("GetAllCustomElements", "index=\"-1\" searchingPattern=\"Save\" searchingNext=\"true\"")));
+            Assert.Equal("1", DomPage.Value(Run("GetCustomElementIndexByUniqueId", "uniqueId=\"adfTable\""), "GetCustomElementIndexByUniqueId"));
+            string noWindow = _page.IE.Send("<Message name=\"GetCustomElementIndexByUniqueId\"><Parameter WindowIndex=\"5\" DocumentIndex=\"0\" uniqueId=\"adfTable\"/></Message>");
+            Assert.Equal("False", DomPage.Value(noWindow, "IsSuccess"));
+        }
+
+        [Fact]
+        public void PlaybackGetContentDocumentWindowCountFindComponentsInJQueryAndClearCookies()
         {
             _page.Mode("ACTION_PLAYBACK");
             string frame = Run("GetContentDocument", "tag=\"IFRAME\" index=\"0\"");
             Assert.Equal("0", DomPage.Value(frame, "WindowIndex"));
             Assert.Equal("1", DomPage.Value(frame, "DocumentIndex"));
             Assert.Equal("1", DomPage.Value(Run("GetWindowCount"), "GetWindowCount"));
+            Assert.Equal("oj-button", DomPage.Attrs(Run("FindComponentsInJQuery", "Selector=\"#adfBtn\""), "componentType"));
             Run("ClearCookies");
             Run("FireJSEvent", "tag=\"A\" index=\"0\" JSEventName=\"onclick\"");
             Assert.StartsWith("|", DomPage.Value(Run("GetAttribute", "tag=\"A\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
