@@ -6,7 +6,8 @@ using Xunit;
 
 namespace OpenScriptToolBar.Tests
 {
-    // One toolbar in stubs/iexplore on a page with a frame, a form, a select and a table, for the IDE's DOM commands.
+    // One toolbar in stubs/iexplore for the IDE's DOM commands, on a page with an HTML and an XML frame, a select, a table and
+    // two components of the ADF module, whose page functions the test hands over as the IDE does (GlobalJS).
     public sealed class DomPage : IDisposable
     {
         private readonly string _frameDir = Path.Combine(Path.GetTempPath(), "frame-" + Guid.NewGuid().ToString("N"));
@@ -235,6 +236,7 @@ namespace OpenScriptToolBar.Tests
             Assert.Equal("0,1,2", DomPage.Attrs(documents, "index"));
             Assert.Equal("DOM page,F", DomPage.Attrs(documents, "title"));
             Assert.Equal("q", Ids(Run("GetChildren", "tag=\"input\" type=\"text\" ElementType=\"document\" ParentID=\"0\"")));
+            Assert.Equal("c1,c2", Ids(Run("GetChildren", "tag=\"input\" type=\"checkbox\" ElementType=\"element\" ParentTag=\"TABLE\" ParentID=\"0\"")));
             Assert.Equal("q,fq", Ids(Run("GetAllChildren", "tag=\"input\" type=\"text\"")));
         }
 
@@ -325,7 +327,10 @@ namespace OpenScriptToolBar.Tests
         public void CustomElementsOfAnIdentificationInADocumentAndInAllWindows()
         {
             _page.Identify("ADFTable");
-            Assert.Equal("adfTable", Ids(Run("GetCustomElements", "Identification=\"ADFTable\"")));
+            string elements = Run("GetCustomElements", "Identification=\"ADFTable\"");
+            Assert.Equal("adfTable", Ids(elements));
+            // TreeUtil.BuildTree marks the component as the tree's source element
+            Assert.Equal("true", DomPage.Attrs(elements, "SourceElement"));
             Assert.Equal("adfBtn", Ids(Run("GetAllChildrenCustomElements", "Identification=\"ADFCommandButton\"")));
         }
 
