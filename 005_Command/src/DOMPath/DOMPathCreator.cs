@@ -339,10 +339,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                     if (HTMLUtil.GetUniqueNumber(child) == HTMLUtil.GetUniqueNumber(element))
                     {
                         match = true;
-                        Marshal.ReleaseComObject(child);
+                        ComUtil.SafeReleaseComObject(child);
                         break;
                     }
-                    Marshal.ReleaseComObject(child);
+                    ComUtil.SafeReleaseComObject(child);
                 }
                 if (match)
                 {
@@ -359,17 +359,17 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                 }
                 else
                 {
-                    Marshal.ReleaseComObject(form);
+                    ComUtil.SafeReleaseComObject(form);
                 }
             }
             if (result)
             {
                 path.Attributes = DOMPathNode.GetRelevantAttributes(currentForm as IHTMLElement);
                 path.Attributes.Add("index", formIndex.ToString());
-                Marshal.ReleaseComObject(currentForm);
+                ComUtil.SafeReleaseComObject(currentForm);
             }
-            Marshal.ReleaseComObject(forms);
-            Marshal.ReleaseComObject(doc);
+            ComUtil.SafeReleaseComObject(forms);
+            ComUtil.SafeReleaseComObject(doc);
             return result;
         }
 

@@ -222,12 +222,12 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             {
                 
                 obj =
-                    script.GetType().InvokeMember(
+                    (script as IReflect ?? script.GetType()).InvokeMember(
                     functionName,
                     BindingFlags.InvokeMethod,
                     null,
                     script,
-                    paramList.ToArray());
+                    paramList.ToArray(), null, null, null);
             }
             catch (System.Exception e)
             {
@@ -236,7 +236,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             }
             finally
             {
-                Marshal.ReleaseComObject(script);
+                ComInterop.ComUtil.SafeReleaseComObject(script);
             }
 
             return obj;

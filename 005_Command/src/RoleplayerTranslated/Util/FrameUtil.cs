@@ -132,10 +132,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                             }
                         }
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(window);
+                    ComUtil.SafeReleaseComObject(window);
                 }
             }
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(frames);
+            ComUtil.SafeReleaseComObject(frames);
             return docs;
         }
 

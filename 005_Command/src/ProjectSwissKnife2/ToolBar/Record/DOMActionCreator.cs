@@ -152,7 +152,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                 if (HandledByCustomScript(src, e))
                 {
                     // release resource must be done before any return
-                    Marshal.ReleaseComObject(src);
+                    ComUtil.SafeReleaseComObject(src);
                     if (e.type == "mouseup")
                     {
                         _lastMouseActions = null;
@@ -399,7 +399,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                     if (HandledByCustomScript(src, e))
                     {
                         // release resource must be done before any return
-                        Marshal.ReleaseComObject(src);
+                        ComUtil.SafeReleaseComObject(src);
                         if (e.type == "mouseup")
                         {
                             LastMouseActions = null;
@@ -413,7 +413,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                         if (ret)
                         {
                             // release resource must be done before any return
-                            Marshal.ReleaseComObject(src);
+                            ComUtil.SafeReleaseComObject(src);
                             if (e.type == "mouseup")
                             {
                                 LastMouseActions = null;
@@ -1686,7 +1686,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                         if (input.type.Equals("text")
                         && psevt.propertyName.Equals("value"))
                         {
-                            Marshal.ReleaseComObject(ele);
+                            ComUtil.SafeReleaseComObject(ele);
                             return true;
                         }
                     }
@@ -1696,18 +1696,18 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                         IHTMLEventObj2 psevt = e as IHTMLEventObj2;
                         if (!psevt.propertyName.Equals("Oracle_OS_WebDOM_ElementID"))
                         {
-                            Marshal.ReleaseComObject(ele);
+                            ComUtil.SafeReleaseComObject(ele);
                             return true;
                         }
                     }
-                    Marshal.ReleaseComObject(ele);
+                    ComUtil.SafeReleaseComObject(ele);
                     return false;
                 }
                 else if (eventType.Equals("mouseover"))
                 {
                     if (ele.className != null && ele.className.Contains("af_menu"))
                     {
-                        Marshal.ReleaseComObject(ele);
+                        ComUtil.SafeReleaseComObject(ele);
                         return true;
                     }
                 }
@@ -1715,7 +1715,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                 {
                     if (ele is IHTMLSelectElement)
                     {
-                        Marshal.ReleaseComObject(ele);
+                        ComUtil.SafeReleaseComObject(ele);
                         return true;
                     }
                 }
@@ -1724,13 +1724,13 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                     var evt = e as IDOMMutationEvent;
                     if (evt.attrName == "value" || evt.attrName == "title")
                     {
-                        Marshal.ReleaseComObject(ele);
+                        ComUtil.SafeReleaseComObject(ele);
                         return true;
                     }
                 }
                 else
                 {
-                    Marshal.ReleaseComObject(ele);
+                    ComUtil.SafeReleaseComObject(ele);
                     return (eventType.Equals("contextmenu") 
                         || eventType.Equals("scroll") 
                         || eventType.Equals("keyup") 
@@ -1743,7 +1743,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                         || eventType.Equals("input"));
                 }
             }
-            Marshal.ReleaseComObject(ele);
+            ComUtil.SafeReleaseComObject(ele);
             return false;
         }
         private bool IsDuplicatedEvent(IHTMLEventObj e)

@@ -344,7 +344,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                                     String name = attribute.name;
                                     if (IsOpenScriptAttribute(attribute.name))
                                     {
-                                        System.Runtime.InteropServices.Marshal.ReleaseComObject(attribute);
+                                        ComUtil.SafeReleaseComObject(attribute);
                                         continue;
                                     }
                                     //DO NOT respond its class.extend or class.style value(s).
@@ -357,7 +357,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                                         attributes.Add(name, attribute.value);
                                     }
                                 }
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(attribute);
+                                ComUtil.SafeReleaseComObject(attribute);
                             }
                         }
 
@@ -580,7 +580,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                     {
                         IHTMLStyle style = element.style;
 						attrValue = style.getAttribute(attrName, 0);
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(style);
+						ComUtil.SafeReleaseComObject(style);
                         if (attrValue == null || String.IsNullOrEmpty(attrValue.ToString()))
                         {
 							attrValue = element.getAttribute(attrName, 0);
@@ -607,8 +607,8 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
 						}
 						finally
 						{
-							Marshal.ReleaseComObject(attr);
-							Marshal.ReleaseComObject(coll);
+							ComUtil.SafeReleaseComObject(attr);
+							ComUtil.SafeReleaseComObject(coll);
 								
 						}
 						
@@ -625,7 +625,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                             {
                                 IHTMLDOMAttribute2 attr = (element as IHTMLElement4).getAttributeNode(attrName) as IHTMLDOMAttribute2;
                                 attrValue = attr.value;
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(attr);
+                                ComUtil.SafeReleaseComObject(attr);
                             }
                             catch (Exception)
                             {

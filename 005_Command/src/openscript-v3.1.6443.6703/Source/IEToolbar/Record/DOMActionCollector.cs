@@ -453,7 +453,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
 
             IHTMLElement bodyElement = doc.body;
             string bodyHtml = bodyElement.outerHTML;
-            Marshal.ReleaseComObject(bodyElement);
+            ComUtil.SafeReleaseComObject(bodyElement);
             if (bodyHtml.IndexOf(DOMActionCollector.Oracle_OpenScript_WebDOM_ElementID) > 0)
             {
                 MatchCollection mc = _nonRegisteredElement.Matches(bodyHtml);
@@ -666,7 +666,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
             }
 
             // Need to call this to release the IHTMLEventObj
-            Marshal.ReleaseComObject(e);
+            ComUtil.SafeReleaseComObject(e);
         }
 
         // addEventListener calls this function for IE11
