@@ -212,6 +212,15 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
                 _registeredBrowser = null;
             }
             UnRegisterWindowsActions();
+            // the documents' events go too: a later recording registers them again with its own collectors
+            lock (_DOMActionCollectors)
+            {
+                foreach (DOMActionCollector dac in _DOMActionCollectors)
+                {
+                    dac.Dispose();
+                }
+                _DOMActionCollectors.Clear();
+            }
         }
 
 #region DOM

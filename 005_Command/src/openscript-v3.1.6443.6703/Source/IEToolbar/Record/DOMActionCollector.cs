@@ -804,6 +804,13 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
             return IEManager.IsRecording;
         }
 
+        // The injected window.alert calls this while AutoDismissAlert is set: the alert is not shown, its text is kept
+        // for GetDismissedAlertDialog, as during playback
+        public void dismissAlertDialog(Object str)
+        {
+            Playback.ActionPlayer.AddDismissedAlertDialog(str.ToString());
+        }
+
         // Add for logging debug message to File
         public void debug(object str)
         {

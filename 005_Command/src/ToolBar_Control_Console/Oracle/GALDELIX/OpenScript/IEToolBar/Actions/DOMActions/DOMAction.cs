@@ -307,6 +307,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
 
         public override void StoreFieldsToDictionary(Dictionary<string, string> attributes)
         {
+            base.StoreFieldsToDictionary(attributes);
         }
 
         public virtual void AppendDataTree(MessageData data)
