@@ -328,13 +328,22 @@ namespace IEStandIn
             }
         }
 
-        /// <summary>Closes the window: WindowClosing (which may cancel), unload, Quit, then the toolbars are let go.</summary>
+        /// <summary>
+        /// Closes the window: WindowClosing when a script closes it (IE raises it for window.close() only; it may cancel),
+        /// unload, Quit, then the toolbars are let go.
+        /// </summary>
         internal void Close()
+        {
+            Close(false);
+        }
+
+        internal void Close(bool byScript)
         {
             if (_closed)
                 return;
             bool cancel = false;
-            Raise(WindowClosing, d => ((DWebBrowserEvents2_WindowClosingEventHandler)d)(false, ref cancel));
+            if (byScript)
+                Raise(WindowClosing, d => ((DWebBrowserEvents2_WindowClosingEventHandler)d)(false, ref cancel));
             if (cancel)
                 return;
             if (Window != null)

@@ -95,7 +95,7 @@ namespace IEStandIn
                 Perform(line);
         }
 
-        /// <summary>Closes every window (WindowClosing, unload, Quit, the toolbars let go).</summary>
+        /// <summary>Closes every window (unload, Quit, the toolbars let go).</summary>
         public static void CloseAll()
         {
             if (_ui != null)

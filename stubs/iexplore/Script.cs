@@ -44,7 +44,7 @@ namespace IEStandIn
                 return 1;
             }));
             Engine.SetValue("clearTimeout", new Action<object>(id => { }));
-            Engine.SetValue("close", new Action(() => browser.Top.Post(browser.Top.Close)));
+            Engine.SetValue("close", new Action(() => browser.Top.Post(() => browser.Top.Close(true))));
             foreach (KeyValuePair<string, object> expando in window.Expandos)
                 SetGlobal(expando.Key, expando.Value);
         }

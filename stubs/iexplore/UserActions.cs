@@ -1,4 +1,4 @@
-// Stands in for the user of Internet Explorer: one action a line (click, type, select, hover, navigate...) turned into DOM events.
+// Stands in for the user of Internet Explorer: one action a line (click, dblclick, type, select, hover, key, navigate...) turned into DOM events.
 namespace IEStandIn
 {
     using System;
@@ -56,6 +56,14 @@ namespace IEStandIn
                     break;
                 case "hover":
                     Hover(element);
+                    break;
+                case "dblclick":
+                    Click(element);
+                    Click(element);
+                    element.Fire(new EventObject("dblclick") { button = 1 });
+                    break;
+                case "key":
+                    Key(element, text);
                     break;
                 default:
                     Console.Error.WriteLine("iexplore: unknown action: " + line);
@@ -136,7 +144,25 @@ namespace IEStandIn
             element.Fire("change");
         }
 
-        /// <summary>Choosing an option of a select by its text or value: focus, the selection, then change.</summary>
+        /// <summary>
+        /// A key that types no text, by name (Enter, Tab, Escape) or code: keydown, keypress (Enter, Escape), keyup on the
+        /// element; Enter in a text field submits its form.
+        /// </summary>
+        public static void Key(Element element, string key)
+        {
+            int code = key == "Enter" ? 13 : key == "Tab" ? 9 : key == "Escape" ? 27 : int.Parse(key);
+            element.focus();
+            element.Fire(new EventObject("keydown") { keyCode = code });
+            if (code == 13 || code == 27)
+                element.Fire(new EventObject("keypress") { keyCode = code });
+            element.Fire(new EventObject("keyup") { keyCode = code });
+            InputElement input = element as InputElement;
+            FormElement form = input == null ? null : input.form as FormElement;
+            if (code == 13 && form != null && (input.type == "text" || input.type == "password"))
+                form.Submit(null);
+        }
+
+        /// <summary>Choosing an option of a select by its text or value: a click opens it, the option is chosen, then change.</summary>
         public static bool Select(Element element, string option)
         {
             SelectElement select = element as SelectElement;
@@ -147,7 +173,11 @@ namespace IEStandIn
                 Console.Error.WriteLine("iexplore: no option " + option + " in " + element.outerHTML);
                 return false;
             }
+            Hover(element);
+            element.Fire(new EventObject("mousedown") { button = 1 });
             element.focus();
+            element.Fire(new EventObject("mouseup") { button = 1 });
+            element.Fire("click");
             chosen.selected = true;
             element.Fire(new EventObject("propertychange") { propertyName = "selectedIndex" });
             element.Fire("change");

@@ -29,7 +29,8 @@ namespace IEStandIn
             Window = window;
             _url = url;
             _referrer = referrer ?? "";
-            HtmlDocument page = new HtmlDocument();
+            // attribute names as written or set (setAttribute("Oracle_OS_WebDOM_ElementID")), as IE keeps them
+            HtmlDocument page = new HtmlDocument { OptionOutputOriginalCase = true };
             page.LoadHtml(html);
             Html = page.DocumentNode;
             Doc = this;

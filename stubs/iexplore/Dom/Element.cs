@@ -64,7 +64,7 @@ namespace IEStandIn
 
         public override object attributes
         {
-            get { return new AttributeCollection(Html.Attributes.Select(a => new Attribute(a.Name, a.DeEntitizeValue)).ToList()); }
+            get { return new AttributeCollection(Html.Attributes.Select(a => new Attribute(a.OriginalName, a.DeEntitizeValue)).ToList()); }
         }
 
         public void setAttribute(string strAttributeName, object AttributeValue, int lFlags = 1)
