@@ -123,7 +123,9 @@ namespace OpenScriptToolBar.Tests
         public void AnAlertIsDismissedAndItsTextKeptWhenAutoDismissAlertIsSet()
         {
             _ie.Act("click #alert");
-            Recorded.Expect(_ie, "<Message name=\"Click\">", "value=\"alert\"");
+            // the click's line goes before the page's click handler runs: the next action's line comes after it
+            _ie.Act("click #go");
+            Recorded.Expect(_ie, "<Message name=\"Click\">", "value=\"go\"");
             _ie.Post("<Message name=\"GetDismissedAlertDialog\"><Parameter WindowIndex=\"0\"/></Message>");
             Assert.Contains("<Parameter param1=\"hello there\" />", Recorded.Expect(_ie, "<Parameter Source=\"GetDismissedAlertDialog\" />"));
         }
