@@ -36,7 +36,8 @@ namespace IEStandIn
                 _xml = html;
                 html = "<html><head><title></title></head><body><pre>" + System.Net.WebUtility.HtmlEncode(html) + "</pre></body></html>";
             }
-            HtmlDocument page = new HtmlDocument();
+            // attribute names as written or set (setAttribute("Oracle_OS_WebDOM_ElementID")), as IE keeps them
+            HtmlDocument page = new HtmlDocument { OptionOutputOriginalCase = true };
             page.LoadHtml(html);
             Html = page.DocumentNode;
             Doc = this;
