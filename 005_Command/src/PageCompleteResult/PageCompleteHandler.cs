@@ -217,7 +217,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.PageCompleteResult
                 {
                     IHTMLDocument2 doc = (IHTMLDocument2)browser.Document;
                     Frame f = Frame.getFramePath(doc);
-                    Marshal.ReleaseComObject(doc);                    
+                    ComUtil.SafeReleaseComObject(doc);                    
                     browser = null;
                     return HTMLUtil.SavePageContent(f);
                 }

@@ -390,9 +390,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
                         IHTMLDocument2 iframeDoc = ComUtil.getFrameDocument(frame);
                         RegisterDOMActionPlayer(iframeDoc, true, forceRegisterJavascript);
 
-                        Marshal.ReleaseComObject(frame);
+                        ComUtil.SafeReleaseComObject(frame);
                     }
-                    Marshal.ReleaseComObject(frameCollection);
+                    ComUtil.SafeReleaseComObject(frameCollection);
                 }
             }
         }
@@ -570,7 +570,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
             {
                 element2.scrollTop = 0;
                 element2.scrollLeft = 0;
-                Marshal.ReleaseComObject(element2);
+                ComUtil.SafeReleaseComObject(element2);
             }
 
             UpdateDOMActionPlayersAndSort(document);

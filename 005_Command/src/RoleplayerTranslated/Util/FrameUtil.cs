@@ -132,10 +132,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                             }
                         }
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(window);
+                    ComUtil.SafeReleaseComObject(window);
                 }
             }
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(frames);
+            ComUtil.SafeReleaseComObject(frames);
             return docs;
         }
 
@@ -270,7 +270,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 {
                     accessibleObj.accLocation(out left, out top, out width, out height, 0);
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(accessibleObj);
+                ComUtil.SafeReleaseComObject(accessibleObj);
             }
 
             return new System.Drawing.Rectangle(left, top, width, height);

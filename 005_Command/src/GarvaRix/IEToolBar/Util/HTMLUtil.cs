@@ -59,12 +59,12 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 {
                     path = element.outerHTML;
                     path = DOMPathNode.RemoveOpenScriptAttributes(path);
-                    Marshal.ReleaseComObject(element);
+                    ComUtil.SafeReleaseComObject(element);
                     break;
                 }
-                Marshal.ReleaseComObject(element);
+                ComUtil.SafeReleaseComObject(element);
             }
-            Marshal.ReleaseComObject(allElements);
+            ComUtil.SafeReleaseComObject(allElements);
             return path;
         }
 
@@ -129,7 +129,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                     String content = xmlDoc.xml;
                     String xmlFileName = HTMLUtil.GenerateUniqueFileName("xml");
                     FileUtil.SaveStringToFile(content, xmlFileName, false);
-                    Marshal.ReleaseComObject(xmlDoc);
+                    ComUtil.SafeReleaseComObject(xmlDoc);
                     return xmlFileName;
                 }
             }
@@ -170,7 +170,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 MSXML2.IXMLDOMDocument2 xmlDoc = obj as MSXML2.IXMLDOMDocument2;
                 if ( xmlDoc != null)
                 {
-                    Marshal.ReleaseComObject(xmlDoc);
+                    ComUtil.SafeReleaseComObject(xmlDoc);
                     return true;
                 }
             }

@@ -35,7 +35,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 }
                 documentWindow.execScript(String.Format("function webdom_record(srcElement, action, parameters, cleintID, componentType, absoluteLocation){{ window.webdom.record(srcElement, action, parameters, cleintID, componentType, absoluteLocation); }}; "), "javascript");
                 documentWindow.execScript(String.Format("function webdom_recordCustomAction(ModuleId, SrcElement, OrginalSrcElement, componentType, action, objParameterArray, objActionAttributes,objObjectAttributes){{ window.webdom.recordCustomAction(ModuleId, SrcElement, OrginalSrcElement, componentType, action, objParameterArray, objActionAttributes,objObjectAttributes); }}; "), "javascript");
-                Marshal.ReleaseComObject(documentWindow);
+                ComUtil.SafeReleaseComObject(documentWindow);
             }
             catch (Exception)
             {
@@ -51,7 +51,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 documentWindow.execScript(String.Format("function webdom_flexRecord(doc, id, action, args, isPassword){{ window.webdom.flexRecordEvent(doc, id, action, args, isPassword); }}; "), "javascript");
                 documentWindow.execScript(String.Format("function webdom_flexGetEnvironment(){{ return window.webdom.flexGetEnvironment(); }}; "), "javascript");
                 documentWindow.execScript(String.Format("function webdom_isRecording(){{ return window.webdom.isRecording(); }}; "), "javascript");
-                Marshal.ReleaseComObject(documentWindow);
+                ComUtil.SafeReleaseComObject(documentWindow);
             }
             catch (Exception)
             {
@@ -68,7 +68,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                     ComUtil.PutPropertyToIDispatch(documentWindow, "webdom", value);
                     _logger.Debug("LogJavascriptErrors");
                     documentWindow.execScript(String.Format("webdom_logJavascriptErrors();"), "javascript");
-                    Marshal.ReleaseComObject(documentWindow);
+                    ComUtil.SafeReleaseComObject(documentWindow);
                 }
             }
             catch (Exception)
@@ -93,7 +93,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                         ComUtil.PutPropertyToIDispatch(documentWindow, "webdom", value);
                     }
                     documentWindow.execScript(String.Format("webdom_dismissAlertDialog();"), "javascript");
-                    Marshal.ReleaseComObject(documentWindow);
+                    ComUtil.SafeReleaseComObject(documentWindow);
                 }
             }
             catch (Exception)
@@ -118,7 +118,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                         ComUtil.PutPropertyToIDispatch(documentWindow, "webdom", value);
                     }
                     documentWindow.execScript(String.Format("webdom_undismissAlertDialog();"), "javascript");
-                    Marshal.ReleaseComObject(documentWindow);
+                    ComUtil.SafeReleaseComObject(documentWindow);
                 }
             }
             catch (Exception)
@@ -145,7 +145,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 {
                     documentWindow.execScript(script, "javascript");
                 }
-                Marshal.ReleaseComObject(documentWindow);
+                ComUtil.SafeReleaseComObject(documentWindow);
             }
             catch (Exception)
             {
@@ -205,7 +205,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
        );
 
 ", "javascript");
-                Marshal.ReleaseComObject(documentWindow);
+                ComUtil.SafeReleaseComObject(documentWindow);
             }
             catch (Exception)
             {
@@ -238,7 +238,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 documentWindow.execScript(
                     String.Format("function webdom_error(str){{ window.webdom.error(str); }}; "),
                     "javascript");
-                Marshal.ReleaseComObject(documentWindow);
+                ComUtil.SafeReleaseComObject(documentWindow);
             }
             catch (Exception)
             {
@@ -299,7 +299,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                         "javascript");
 
 
-                Marshal.ReleaseComObject(documentWindow);
+                ComUtil.SafeReleaseComObject(documentWindow);
 
                 SetRegisteredDocs(document);
 
@@ -337,7 +337,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                         "javascript");
 
 
-                Marshal.ReleaseComObject(documentWindow);
+                ComUtil.SafeReleaseComObject(documentWindow);
 
             }
             catch (Exception e)
@@ -377,7 +377,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 {
                     IHTMLWindow2 documentWindow = doc.parentWindow;
                     Object value = ComUtil.GetPropertyFromIDispatch(documentWindow, "WebdomJavascriptRegistered");
-                    Marshal.ReleaseComObject(documentWindow);
+                    ComUtil.SafeReleaseComObject(documentWindow);
                     if (value != null && !(value is DBNull))
                     {
                         return value.ToString();
@@ -403,7 +403,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
 
                     IHTMLWindow2 documentWindow = doc.parentWindow;
                     ComUtil.PutPropertyToIDispatch(documentWindow, "WebdomJavascriptRegistered", originalValue + "," + valueToSet);
-                    Marshal.ReleaseComObject(documentWindow);
+                    ComUtil.SafeReleaseComObject(documentWindow);
                 }
                 catch (Exception e)
                 {
@@ -433,7 +433,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 {
                     IHTMLWindow2 documentWindow = doc.parentWindow;
                     Object value = ComUtil.GetPropertyFromIDispatch(documentWindow, "WebdomDocumentUniqueID");
-                    Marshal.ReleaseComObject(documentWindow);
+                    ComUtil.SafeReleaseComObject(documentWindow);
                     if (value != null && !(value is DBNull))
                     {
                         return Convert.ToInt32(value.ToString());
@@ -459,7 +459,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                     {
                         IHTMLWindow2 documentWindow = doc.parentWindow;
                         ComUtil.PutPropertyToIDispatch(documentWindow, "WebdomDocumentUniqueID", id.ToString());
-                        Marshal.ReleaseComObject(documentWindow);
+                        ComUtil.SafeReleaseComObject(documentWindow);
                     }
                 }
                 catch (Exception e)

@@ -60,20 +60,20 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                         IHTMLInputElement eleInput = (IHTMLInputElement)el;
                         if (!eleInput.type.Equals(type))
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(eleInput);
+                            ComUtil.SafeReleaseComObject(eleInput);
                             continue;
                         }
                     }
                     if (i++ == index)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(els);
+                        ComUtil.SafeReleaseComObject(els);
                         return el;
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(el);
+                    ComUtil.SafeReleaseComObject(el);
                 }
             }
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(els);
+            ComUtil.SafeReleaseComObject(els);
 
             return foundElment;
         }
@@ -597,10 +597,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
             if (index >= 0 && index < eles.length)
             {
                 IHTMLElement ele = eles.item(index, 0) as IHTMLElement;
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(eles);
+                ComUtil.SafeReleaseComObject(eles);
                 return ele;
             }
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(eles);
+            ComUtil.SafeReleaseComObject(eles);
             return null;
         }
 
@@ -772,7 +772,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                             IHTMLInputElement tempInput = tempElement as IHTMLInputElement;
                             if (tempInput != null && !tempInput.type.Equals(type))
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(tempInput);
+                                ComUtil.SafeReleaseComObject(tempInput);
                                 continue;
                             }
                         }
@@ -780,10 +780,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                         if (HTMLUtil.GetUniqueNumber(element) == HTMLUtil.GetUniqueNumber(tempElement))
                         {
                             arrayPos = i;
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(tempElement);
+                            ComUtil.SafeReleaseComObject(tempElement);
                             return rtnIndex;
                         }
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(tempElement);
+                        ComUtil.SafeReleaseComObject(tempElement);
                         rtnIndex++;
                     }
                 }

@@ -37,7 +37,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.FramePath
             {
 				var wnd = doc2.parentWindow;
 				_root = new Frame("0", HTMLUtil.GetHtml(doc2), doc2.url, wnd.name);
-                Marshal.ReleaseComObject(wnd);
+                ComUtil.SafeReleaseComObject(wnd);
                 cf = _root;
             }
             else
@@ -57,7 +57,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.FramePath
                     }
 
                     IHTMLDocument2 framedoc = ComUtil.getFrameDocument(win);
-                    Marshal.ReleaseComObject(win);
+                    ComUtil.SafeReleaseComObject(win);
 
                     if (framedoc == null)
                     {
@@ -70,15 +70,15 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.FramePath
                         IHTMLWindow2 win1 = framedoc.parentWindow;
 
                         Frame f = new Frame(cf.FramePath + "." + i, HTMLUtil.GetHtml(framedoc) , framedoc.url,win1.name);
-                        Marshal.ReleaseComObject(win1);
+                        ComUtil.SafeReleaseComObject(win1);
                         cf.FrameChildrenList.Add(f);
                         getFramePath(framedoc, f);
-						Marshal.ReleaseComObject(framedoc);
+						ComUtil.SafeReleaseComObject(framedoc);
                     }
 
                 }
             }
-            Marshal.ReleaseComObject(frames);
+            ComUtil.SafeReleaseComObject(frames);
             return _root;
         }
 
