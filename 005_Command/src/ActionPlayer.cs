@@ -289,9 +289,12 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
                 FireResult(result);
         }
 
+        private const int NewWindowTimeout = 10000;
+
         private void WaitForNewWindowOpened(int newWindowIndex)
         {
-            while (newWindowIndex >= BrowserActionPlayerCollection.Count)
+            DateTime end = DateTime.Now.AddMilliseconds(NewWindowTimeout);
+            while (newWindowIndex >= BrowserActionPlayerCollection.Count && DateTime.Now < end)
             {
                 Thread.Sleep(100);
             }

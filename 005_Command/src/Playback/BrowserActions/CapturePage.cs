@@ -14,7 +14,6 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.BrowserActions
         public const string ActionName = "CapturePage";
 
         private string _url;
-        private string _title;
         private string _screenShotPath;
         private string _htmlPath;
         private string _objectTreePath;
@@ -37,18 +36,6 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.BrowserActions
                 _url = value;
             }
         }
-        public string Title
-        {
-            get
-            {
-                return _title;
-            }
-            set
-            {
-                _title = value;
-            }
-        }
-
         public string ScreenShotPath
         {
             get

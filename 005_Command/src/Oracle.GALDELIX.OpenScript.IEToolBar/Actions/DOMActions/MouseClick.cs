@@ -51,6 +51,21 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
         public MouseClick() : base(null) { }
         public MouseClick(IHTMLElement src) : base(src) { }
 
+        public override void LoadFieldsFromDictionary(Dictionary<string, string> attributes)
+        {
+            base.LoadFieldsFromDictionary(attributes);
+            if (attributes.ContainsKey(OffsetXAttr)) _offsetX = double.Parse(attributes[OffsetXAttr]);
+            if (attributes.ContainsKey(OffsetYAttr)) _offsetY = double.Parse(attributes[OffsetYAttr]);
+            if (attributes.ContainsKey(ScreenXAttr)) _screenX = double.Parse(attributes[ScreenXAttr]);
+            if (attributes.ContainsKey(ScreenYAttr)) _screenY = double.Parse(attributes[ScreenYAttr]);
+        }
+
+        // x, y: the element's centre in its document window; the recorded offsets are from its top left
+        protected override bool PerformClick(System.IntPtr handle, int x, int y)
+        {
+            return base.PerformClick(handle, x - Src.offsetWidth / 2 + (int)_offsetX, y - Src.offsetHeight / 2 + (int)_offsetY);
+        }
+
         public override void StoreFieldsToDictionary(System.Collections.Generic.Dictionary<string, string> attributes)
         {
             base.StoreFieldsToDictionary(attributes);           

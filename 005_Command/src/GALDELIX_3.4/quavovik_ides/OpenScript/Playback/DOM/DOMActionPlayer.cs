@@ -336,8 +336,24 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
         /// For record function like, 
         /// _galdelix_recordAction('button', $(".sleep_sec")[0], 'click');
         /// </summary>
-        public void record(object srcElement, string action, object parameters)
+        public void record(object srcElement, string action, object parameters, string cleintId, string componentType,
+                           string absoluteLocator)
         {
+        }
+
+        public void recordCustomAction(string ModuleId, object objSrcElement, object objOrginalSrcElement,
+                                       string componentType, string action, object objParameterArray,
+                                       object objActionAttributes, object objObjectAttributes)
+        {
+        }
+
+        public void flexRecordEvent(object doc, string id, string action, object parameters, string isPassword)
+        {
+        }
+
+        public bool isRecording()
+        {
+            return Core.IEManager.IsRecording;
         }
 
         public String flexGetEnvironment()

@@ -164,7 +164,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
                 }
                 ihtmlrect = (element as IHTMLElement2).getBoundingClientRect();
                 ihtmleventobj2.clientX = (ihtmlrect.right + ihtmlrect.left) / 2;
-                ihtmleventobj2.clientY = (ihtmlrect.bottom - ihtmlrect.top) / 2;
+                ihtmleventobj2.clientY = (ihtmlrect.bottom + ihtmlrect.top) / 2;
                 object objEvent = ihtmleventobj2;
                 IHTMLElement3 ihtmlelement3 = element as IHTMLElement3;
                 ihtmlelement3.FireEvent(eventName, ref objEvent);
@@ -366,7 +366,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
                     IHTMLStyle style = element.style;
                     style.backgroundColor = "#FF0066";
 
-                    Marshal.ReleaseComObject(style);
+                    ComUtil.SafeReleaseComObject(style);
                 }
             }
         }
