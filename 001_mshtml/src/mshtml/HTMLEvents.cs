@@ -13,6 +13,7 @@ namespace mshtml
         int button { get; set; }
         int clientX { get; set; }
         int clientY { get; set; }
+        int keyCode { get; set; }
     }
 
     [ComImport]

@@ -15,6 +15,7 @@ namespace IEStandIn
         internal const int Height = 20;
 
         private Style _style;
+        private int _scrollTop, _scrollLeft;
 
         internal string Attr(string name)
         {
@@ -209,9 +210,18 @@ namespace IEStandIn
             Doc.Focus(this);
         }
 
-        public int scrollTop { get; set; }
+        // a change of the scroll position fires scroll, as IE does
+        public int scrollTop
+        {
+            get { return _scrollTop; }
+            set { if (_scrollTop != value) { _scrollTop = value; Fire("scroll"); } }
+        }
 
-        public int scrollLeft { get; set; }
+        public int scrollLeft
+        {
+            get { return _scrollLeft; }
+            set { if (_scrollLeft != value) { _scrollLeft = value; Fire("scroll"); } }
+        }
 
         public IHTMLElementCollection getElementsByTagName(string v)
         {

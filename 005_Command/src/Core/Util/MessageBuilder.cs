@@ -25,6 +25,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             _types.Add("Click", typeof(Actions.DOMActions.Click));
             _types.Add("MouseClick", typeof(Actions.DOMActions.MouseClick));
             _types.Add("DoubleClick", typeof(Actions.DOMActions.DoubleClick));
+            _types.Add("MouseOver", typeof(Actions.DOMActions.MouseOver));
             _types.Add("Select", typeof(Actions.DOMActions.Select));
             _types.Add("SetText", typeof(Actions.DOMActions.SetText));
             _types.Add("Focus", typeof(Actions.DOMActions.Focus));

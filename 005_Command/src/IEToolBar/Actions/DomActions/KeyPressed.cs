@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using mshtml;
 using System.Windows.Forms;
 using log4net;
+using System.Threading;
+using Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop;
 
 namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
 {
@@ -28,7 +30,27 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
 
         public override void Run()
         {
+            if (Src != null)
+            {
+                HighLight();
+                ThreadPool.QueueUserWorkItem(new WaitCallback(FireKeyEvents));
+            }
+        }
 
+        // the key of the action (EnterPressed, TabPressed) goes down, is pressed and comes up on the element
+        private void FireKeyEvents(Object state)
+        {
+            int keyCode = this is TabPressed ? TabPressed.KeyCode : EnterPressed.KeyCode;
+            foreach (string eventName in new string[] { "onkeydown", "onkeypress", "onkeyup" })
+            {
+                IHTMLDocument4 doc = Src.document as IHTMLDocument4;
+                object template = null;
+                IHTMLEventObj2 keyEvent = doc.CreateEventObject(ref template) as IHTMLEventObj2;
+                keyEvent.keyCode = keyCode;
+                object eventObject = keyEvent;
+                (Src as IHTMLElement3).FireEvent(eventName, ref eventObject);
+                ComUtil.SafeReleaseComObject(doc);
+            }
         }
 
         #endregion

@@ -28,10 +28,17 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
 
         public override void Run()
         {
+            if (Src != null)
+            {
+                System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(FireEvents));
+            }
         }
 
         private void FireEvents(Object state)
         {
+            FireEvent("onmousemove");
+            FireEvent("onmouseover");
+            FireEvent("onmouseenter");
         }
 
         public override void StoreFieldsToDictionary(Dictionary<string, string> attributes)
