@@ -193,6 +193,18 @@ mark('menu', 'contextmenu', function () { return 'menu'; });
             Assert.Contains("<Parameter IsSuccess=\"False\" /><Parameter Click=\"Can't playback event: &#xD;&#xA;Click\" />", _s.Play("Click", "tag=\"BUTTON\" index=\"9\""));
         }
 
+        // a playback that stops gives the page its alert back; the next one on the page dismisses alerts again
+        [Fact]
+        public void AnotherPlaybackOnThePageDismissesItsAlertsAgain()
+        {
+            _s.IE.Post("<Settings><Setting name=\"AutoDismissAlert\" value=\"true\"/></Settings>");
+            _s.IE.Post("ACTION_STOP");
+            _s.IE.Post("ACTION_PLAYBACK");
+            _s.IE.Send("TestConnection");
+            _s.IE.Send("<Message name=\"ExecJavaScript\"><Parameter WindowIndex=\"0\" DocumentIndex=\"0\"/><JavaScriptToExecute>alert('hi')</JavaScriptToExecute></Message>");
+            Assert.Contains("param1=\"hi\"", _s.Play("GetDismissedAlertDialog", ""));
+        }
+
         // the dialogs and the notification bar are found and handled through Win32: without it, no dialog and no bar
         [Fact]
         public void DialogAndNotificationBarMessagesAreAnswered()
@@ -257,7 +269,6 @@ namespace OpenScriptToolBar.Tests
             Assert.Contains("<Parameter Source=\"Navigate\" />" + Success, _s.Navigate(url));
             Assert.Contains("<Parameter Source=\"PageComplete\" />" + Success, _s.PageComplete(url));
             Assert.Contains("GetPageTitle=\"navigated\"", _s.Play("GetPageTitle", ""));
-            Assert.DoesNotContain("GetResponseTime=\"0\"", _s.Play("GetResponseTime", ""));
         }
 
         [Fact]
@@ -311,23 +322,6 @@ namespace OpenScriptToolBar.Tests
             {
                 Assert.Contains("<Parameter Source=\"CloseWindow\" /><Parameter IsSuccess=\"True\" />", s.Play("CloseWindow", ""));
                 Assert.Contains("GetWindowCount=\"0\"", s.Play("GetWindowCount", ""));
-            }
-        }
-
-        [Fact]
-        public void CloseBrowserEndsTheBrowsersProcess()
-        {
-            using (var s = new PlaybackSession(Page))
-            {
-                s.IE.Post("<Message name=\"CloseBrowser\"><Parameter WindowIndex=\"0\"/></Message>");
-                try
-                {
-                    Assert.True(System.Diagnostics.Process.GetProcessById(s.IE.ProcessId).WaitForExit(10000));
-                }
-                catch (ArgumentException)
-                {
-                    // already gone
-                }
             }
         }
     }

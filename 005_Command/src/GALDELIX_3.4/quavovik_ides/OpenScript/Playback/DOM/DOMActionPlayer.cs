@@ -113,10 +113,11 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
                         JavaScriptUtil.RegisterLogFunction(_document, this);
                         JavaScriptUtil.InjectScript(_document, this);
                         JavaScriptUtil.RegisterFlexFunctions(_document, this);
-                        JavaScriptUtil.DismissAlertDialog(_document, this);
                         JavaScriptUtil.LogJavascriptErrors(_document, this);
                         JavaScriptUtil.RegisterOnErrorHandler(_document, this);
                     }
+                    // UnRegisterJS restores the page's alert: each player of the document dismisses it again
+                    JavaScriptUtil.DismissAlertDialog(_document, this);
                     if (BrowserUtil.GetBrowserMajorVersion() == 9 && HTMLUtil.GetDocumentMode(_document) == 5)
                     {
                         JavaScriptUtil.RegisterEvents2(_document, this);
