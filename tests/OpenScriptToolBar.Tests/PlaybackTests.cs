@@ -22,19 +22,19 @@ namespace OpenScriptToolBar.Tests
             IE.NextFromHelper();
         }
 
-        // an action or command of the IDE on window 0, document 0; returns the toolbar's reply
-        public string Play(string name, string parameters)
+        // an action or command of the IDE on window 0 (its page, or a frame's document); returns the toolbar's reply
+        public string Play(string name, string parameters, int document = 0)
         {
-            return IE.Send("<Message name=\"" + name + "\"><Parameter WindowIndex=\"0\" DocumentIndex=\"0\" " + parameters + "/></Message>");
+            return IE.Send("<Message name=\"" + name + "\"><Parameter WindowIndex=\"0\" DocumentIndex=\"" + document + "\" " + parameters + "/></Message>");
         }
 
         // the title that the page's handlers give an element when an action reaches them (some actions fire their
         // events after the reply, from a thread of their own: asked again until it comes)
-        public string Title(string element, string expected)
+        public string Title(string element, string expected, int document = 0)
         {
             string reply = null;
             for (int i = 0; i < 50 && (reply == null || !reply.Contains("GetAttribute=\"" + expected + "\"")); i++, Thread.Sleep(100))
-                reply = Play("GetAttribute", element + " AttrName=\"title\"");
+                reply = Play("GetAttribute", element + " AttrName=\"title\"", document);
             return reply;
         }
 
@@ -232,10 +232,10 @@ namespace OpenScriptToolBar.Tests
         }
 
         // writes a page beside the first one and returns its URL
-        public string Page(string name)
+        public string Page(string name, string body = null)
         {
             string path = Path.Combine(Path.GetDirectoryName(IE.Page), name + ".html");
-            File.WriteAllText(path, "<html><head><title>" + name + "</title></head><body>" + name + "</body></html>");
+            File.WriteAllText(path, "<html><head><title>" + name + "</title></head><body>" + (body ?? name) + "</body></html>");
             return new Uri(path).AbsoluteUri;
         }
 
@@ -294,6 +294,19 @@ namespace OpenScriptToolBar.Tests
             _s.PageComplete(url);
             Assert.Contains("<Parameter Source=\"BrowserRefresh\" />" + Success, _s.Play("BrowserRefresh", ""));
             Assert.Contains(Success, _s.PageComplete(url));
+        }
+
+        // the documents of a page: 0 the page, 1 its frame
+        [Fact]
+        public void AnActionInAFrameRunsOnTheFramesDocument()
+        {
+            _s.Page("inner", "<button id=\"b\">B</button><script>var b = document.getElementById('b'); " +
+                "b.attachEvent('onclick', function () { b.setAttribute('title', 'frame'); });</script>");
+            string url = _s.Page("outer", "<button>Top</button><iframe src=\"inner.html\"></iframe>");
+            _s.Navigate(url);
+            _s.PageComplete(url);
+            Assert.Contains(Success, _s.Play("Click", "tag=\"BUTTON\" index=\"0\"", 1));
+            Assert.Contains("GetAttribute=\"frame\"", _s.Title("tag=\"BUTTON\" index=\"0\"", "frame", 1));
         }
 
         // the page's frames and their URLs are written to a properties file (beside the browser: no TEMP here)

@@ -209,7 +209,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop
             ComInterfaces.IServiceProvider spSvc = spWindow as ComInterfaces.IServiceProvider;
             if (spSvc == null)
             {
-                return null;
+                // a managed window (no COM interface to query) offers its services through System.IServiceProvider
+                System.IServiceProvider services = spWindow as System.IServiceProvider;
+                return services == null ? null : services.GetService(typeof(SHDocVw.IWebBrowser2)) as SHDocVw.IWebBrowser2;
             }
 
             object ppvObject;

@@ -13,7 +13,7 @@ namespace IEStandIn
     /// does for the real window): a caller asks IReflect.GetProperty and IExpando.AddProperty, and the property's
     /// value is shared with the window's scripts, where window is the global object.
     /// </summary>
-    public class Window : EventTarget, IHTMLWindow2, IHTMLWindow3, IHTMLWindow4, IExpando
+    public class Window : EventTarget, IHTMLWindow2, IHTMLWindow3, IHTMLWindow4, IExpando, IServiceProvider
     {
         private readonly Dictionary<string, object> _expandos = new Dictionary<string, object>();
         private ScriptHost _scripts;
@@ -110,6 +110,12 @@ namespace IEStandIn
         public IHTMLFrameBase frameElement
         {
             get { return Browser.FrameElement; }
+        }
+
+        /// <summary>IServiceProvider.QueryService(SID_SWebBrowserApp) as IE answers it: the browser of this window or frame.</summary>
+        object IServiceProvider.GetService(Type serviceType)
+        {
+            return serviceType.IsInstanceOfType(Browser) ? Browser : null;
         }
 
         #region expandos
