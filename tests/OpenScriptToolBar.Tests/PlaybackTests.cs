@@ -309,6 +309,22 @@ namespace OpenScriptToolBar.Tests
             Assert.Contains("GetAttribute=\"frame\"", _s.Title("tag=\"BUTTON\" index=\"0\"", "frame", 1));
         }
 
+        // in a standards-mode page (IE9 and later) the actions dispatch DOM events instead of firing IE's
+        [Fact]
+        public void InAStandardsModePageActionsDispatchDomEvents()
+        {
+            string url = _s.Page("standards", "<input id=\"t\" type=\"text\"/><div id=\"d\">C</div><script>var t = document.getElementById('t'), " +
+                "d = document.getElementById('d'); t.addEventListener('change', function () { t.setAttribute('title', t.value); }, false); " +
+                "d.addEventListener('contextmenu', function (e) { d.setAttribute('title', 'menu' + e.button); }, false);</script>");
+            File.WriteAllText(new Uri(url).LocalPath, "<!DOCTYPE html>" + File.ReadAllText(new Uri(url).LocalPath));
+            _s.Navigate(url);
+            _s.PageComplete(url);
+            Assert.Contains(Success, _s.Play("SetText", "tag=\"INPUT\" type=\"text\" index=\"0\" value=\"typed\""));
+            Assert.Contains("GetAttribute=\"typed\"", _s.Title("tag=\"INPUT\" type=\"text\" index=\"0\"", "typed"));
+            Assert.Contains(Success, _s.Play("ShowContextMenu", "tag=\"DIV\" index=\"0\""));
+            Assert.Contains("GetAttribute=\"menu2\"", _s.Title("tag=\"DIV\" index=\"0\"", "menu2"));
+        }
+
         // the page's frames and their URLs are written to a properties file (beside the browser: no TEMP here)
         [Fact]
         public void CapturePageSavesThePage()
