@@ -32,9 +32,15 @@ namespace OpenScriptToolBar.Tests
         // events after the reply, from a thread of their own: asked again until it comes)
         public string Title(string element, string expected, int document = 0)
         {
+            return Until("GetAttribute", element + " AttrName=\"title\"", "GetAttribute=\"" + expected + "\"", document);
+        }
+
+        // asks until the reply holds what is expected (or 5 s have passed)
+        public string Until(string name, string parameters, string expected, int document = 0)
+        {
             string reply = null;
-            for (int i = 0; i < 50 && (reply == null || !reply.Contains("GetAttribute=\"" + expected + "\"")); i++, Thread.Sleep(100))
-                reply = Play("GetAttribute", element + " AttrName=\"title\"", document);
+            for (int i = 0; i < 50 && (reply == null || !reply.Contains(expected)); i++, Thread.Sleep(100))
+                reply = Play(name, parameters, document);
             return reply;
         }
 
@@ -221,10 +227,7 @@ mark('menu', 'contextmenu', function () { return 'menu'; });
             Assert.Contains(Success, _s.Play("GetAttribute", "tag=\"BUTTON\" index=\"0\" AttrName=\"title\""));
         }
     }
-}
 
-namespace OpenScriptToolBar.Tests
-{
     public class BrowserPlayback : PlaybackSession
     {
         public BrowserPlayback() : base("<html><head><title>Start</title></head><body>start</body></html>")
@@ -325,6 +328,23 @@ namespace OpenScriptToolBar.Tests
             Assert.Contains("GetAttribute=\"menu2\"", _s.Title("tag=\"DIV\" index=\"0\"", "menu2"));
         }
 
+        // a link opens a second window: an action for window 1 waits until it is there; CloseWindow closes it again
+        [Fact]
+        public void ActionsPlayInTheWindowThatOpensAndCloseWindowClosesIt()
+        {
+            string popup = _s.Page("popup", "<button id=\"b\">B</button><script>var b = document.getElementById('b'); " +
+                "b.attachEvent('onclick', function () { b.setAttribute('title', 'popup'); });</script>");
+            string url = _s.Page("opener", "<a href=\"popup.html\" target=\"_blank\">open</a>");
+            _s.Navigate(url);
+            _s.PageComplete(url);
+            Assert.Contains(Success, _s.Play("Click", "tag=\"A\" index=\"0\""));
+            Assert.Contains(Success, _s.IE.Send("<Message name=\"PageComplete\"><Parameter WindowIndex=\"1\" Url=\"" + popup + "\"/></Message>"));
+            Assert.Contains(Success, _s.IE.Send("<Message name=\"Click\"><Parameter WindowIndex=\"1\" DocumentIndex=\"0\" tag=\"BUTTON\" index=\"0\"/></Message>"));
+            Assert.Contains("GetAttribute=\"popup\"", _s.IE.Send("<Message name=\"GetAttribute\"><Parameter WindowIndex=\"1\" DocumentIndex=\"0\" tag=\"BUTTON\" index=\"0\" AttrName=\"title\"/></Message>"));
+            Assert.Contains("<Parameter Source=\"CloseWindow\" />" + Success, _s.IE.Send("<Message name=\"CloseWindow\"><Parameter WindowIndex=\"1\"/></Message>"));
+            Assert.Contains("GetWindowCount=\"1\"", _s.Until("GetWindowCount", "", "GetWindowCount=\"1\""));
+        }
+
         // the page's frames and their URLs are written to a properties file (beside the browser: no TEMP here)
         [Fact]
         public void CapturePageSavesThePage()
@@ -339,25 +359,6 @@ namespace OpenScriptToolBar.Tests
         }
     }
 
-    [Collection("IE")]
-    public class ClosePlaybackTests
-    {
-        private const string Page = "<html><head><title>Close</title></head><body></body></html>";
-
-        [Fact]
-        public void CloseWindowClosesTheWindow()
-        {
-            using (var s = new PlaybackSession(Page))
-            {
-                Assert.Contains("<Parameter Source=\"CloseWindow\" /><Parameter IsSuccess=\"True\" />", s.Play("CloseWindow", ""));
-                Assert.Contains("GetWindowCount=\"0\"", s.Play("GetWindowCount", ""));
-            }
-        }
-    }
-}
-
-namespace OpenScriptToolBar.Tests
-{
     // What the IDE sends with an action comes back with it (MessageBuilder's registry: the singletons' collection)
     [Collection("Singletons")]
     public class PlaybackMessageTests
