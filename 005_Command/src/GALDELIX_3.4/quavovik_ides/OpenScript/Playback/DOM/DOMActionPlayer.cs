@@ -113,10 +113,11 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
                         JavaScriptUtil.RegisterLogFunction(_document, this);
                         JavaScriptUtil.InjectScript(_document, this);
                         JavaScriptUtil.RegisterFlexFunctions(_document, this);
-                        JavaScriptUtil.DismissAlertDialog(_document, this);
                         JavaScriptUtil.LogJavascriptErrors(_document, this);
                         JavaScriptUtil.RegisterOnErrorHandler(_document, this);
                     }
+                    // UnRegisterJS restores the page's alert: each player of the document dismisses it again
+                    JavaScriptUtil.DismissAlertDialog(_document, this);
                     if (BrowserUtil.GetBrowserMajorVersion() == 9 && HTMLUtil.GetDocumentMode(_document) == 5)
                     {
                         JavaScriptUtil.RegisterEvents2(_document, this);
@@ -336,8 +337,24 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
         /// For record function like, 
         /// _galdelix_recordAction('button', $(".sleep_sec")[0], 'click');
         /// </summary>
-        public void record(object srcElement, string action, object parameters)
+        public void record(object srcElement, string action, object parameters, string cleintId, string componentType,
+                           string absoluteLocator)
         {
+        }
+
+        public void recordCustomAction(string ModuleId, object objSrcElement, object objOrginalSrcElement,
+                                       string componentType, string action, object objParameterArray,
+                                       object objActionAttributes, object objObjectAttributes)
+        {
+        }
+
+        public void flexRecordEvent(object doc, string id, string action, object parameters, string isPassword)
+        {
+        }
+
+        public bool isRecording()
+        {
+            return Core.IEManager.IsRecording;
         }
 
         public String flexGetEnvironment()
