@@ -17,7 +17,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
     class HTMLUtil
     {
         static private ILog _logger = log4net.LogManager.GetLogger(typeof(HTMLUtil));
-        static private String _tempDir = System.Environment.GetEnvironmentVariable("TEMP");
+        static private String _tempDir = Path.GetTempPath();
 
         public static string CreateATemporaryHtmlFile(String fileName, String content)
         {
@@ -37,7 +37,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             }
             else
             {
-                filePath = _tempDir + "\\" + fileName;
+                filePath = Path.Combine(_tempDir, fileName);
             }
 
             if (!File.Exists(filePath))
@@ -497,7 +497,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
         {
             String filename = System.IO.Path.GetRandomFileName();
             filename = System.IO.Path.ChangeExtension(filename, extension);
-            filename = _tempDir + "\\" + filename;
+            filename = Path.Combine(_tempDir, filename);
             return filename;
         }       
     }

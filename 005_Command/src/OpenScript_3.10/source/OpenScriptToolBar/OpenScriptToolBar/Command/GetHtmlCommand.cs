@@ -94,7 +94,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
             string html = GetHtml(documents);
             if (!html.Equals(""))
             {
-                string fileName = System.Environment.GetEnvironmentVariable("TEMP") + "\\" + "IEHtml" + DateTime.Now.Ticks + ".html";
+                string fileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "IEHtml" + DateTime.Now.Ticks + ".html");
                 FileUtil.SaveStringToFile(html, fileName, false);
                 result.Result.Add(ActionName, fileName);
                 result.IsSuccess = true;
