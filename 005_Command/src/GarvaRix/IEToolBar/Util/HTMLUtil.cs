@@ -17,7 +17,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
     class HTMLUtil
     {
         static private ILog _logger = log4net.LogManager.GetLogger(typeof(HTMLUtil));
-        static private String _tempDir = System.Environment.GetEnvironmentVariable("TEMP");
+        static private String _tempDir = Path.GetTempPath();
 
         public static string CreateATemporaryHtmlFile(String fileName, String content)
         {
@@ -37,7 +37,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             }
             else
             {
-                filePath = _tempDir + "\\" + fileName;
+                filePath = Path.Combine(_tempDir, fileName);
             }
 
             if (!File.Exists(filePath))
@@ -59,12 +59,12 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 {
                     path = element.outerHTML;
                     path = DOMPathNode.RemoveOpenScriptAttributes(path);
-                    Marshal.ReleaseComObject(element);
+                    ComUtil.SafeReleaseComObject(element);
                     break;
                 }
-                Marshal.ReleaseComObject(element);
+                ComUtil.SafeReleaseComObject(element);
             }
-            Marshal.ReleaseComObject(allElements);
+            ComUtil.SafeReleaseComObject(allElements);
             return path;
         }
 
@@ -129,7 +129,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                     String content = xmlDoc.xml;
                     String xmlFileName = HTMLUtil.GenerateUniqueFileName("xml");
                     FileUtil.SaveStringToFile(content, xmlFileName, false);
-                    Marshal.ReleaseComObject(xmlDoc);
+                    ComUtil.SafeReleaseComObject(xmlDoc);
                     return xmlFileName;
                 }
             }
@@ -170,7 +170,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 MSXML2.IXMLDOMDocument2 xmlDoc = obj as MSXML2.IXMLDOMDocument2;
                 if ( xmlDoc != null)
                 {
-                    Marshal.ReleaseComObject(xmlDoc);
+                    ComUtil.SafeReleaseComObject(xmlDoc);
                     return true;
                 }
             }
@@ -497,7 +497,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
         {
             String filename = System.IO.Path.GetRandomFileName();
             filename = System.IO.Path.ChangeExtension(filename, extension);
-            filename = _tempDir + "\\" + filename;
+            filename = Path.Combine(_tempDir, filename);
             return filename;
         }       
     }
