@@ -184,7 +184,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                     string fileName = Path.GetFileNameWithoutExtension(fileAppender.File);
 
                     //Get all files in the log directory who matched the current logfilename(without extension)
-                    string[] fileList = Directory.GetFiles(rootDir, fileName + "*" + Path.GetExtension(fileAppender.File));
+                    string[] fileList = Directory.GetFiles(rootDir, fileName + "*");
 
                     FileUtil.SortFilesByCreationTime(fileList);
 
