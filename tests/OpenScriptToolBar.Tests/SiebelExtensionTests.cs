@@ -86,7 +86,7 @@ namespace OpenScriptToolBar.Tests
     public class SiebelExtensionTests : IClassFixture<SiebelSession>
     {
         private const string Name = SiebelSession.Applet + ".SiebText(\"Name\")";
-        public const string NotConnected = "<SiebelFTMessage msgid='30' msguuid='u21' ><Code>-1</Code><Error>Not connected to Siebel Application</Error><Results></Results></SiebelFTMessage>";
+        private const string NotConnected = "<SiebelFTMessage msgid='30' msguuid='u21' ><Code>-1</Code><Error>Not connected to Siebel Application</Error><Results></Results></SiebelFTMessage>";
         private readonly SiebelSession _s;
 
         public SiebelExtensionTests(SiebelSession session)
@@ -127,9 +127,10 @@ namespace OpenScriptToolBar.Tests
             _s.IE.Act("click #s_2_1");
             List<string> before = new List<string>();
             string line;
-            while ((line = _s.IE.Next()) != null && !line.StartsWith("<Message name=\"Click\""))
+            while ((line = _s.IE.Next()) != null && !(line.StartsWith("<Message name=\"Click\"") && line.Contains("value=\"s_2_1\"")))
                 before.Add(line);
-            Assert.Contains("<Attribute name=\"id\" value=\"s_2_1\" />", line);
+            Assert.NotNull(line);
+            Assert.DoesNotContain(before, l => l.Contains("value=\"s_1_1_3\""));
             Assert.Contains(before, l => l.Contains(".SiebButton(\"Save\")]]></ODS><Action>Click</Action>"));
         }
 
@@ -207,8 +208,25 @@ namespace OpenScriptToolBar.Tests
             }
             finally
             {
-                // recording again, on a page loaded anew
                 _s.Siebel("ACTION_STOP", "ACTION_RECORD");
+            }
+        }
+
+        [Fact]
+        public void ClosingTheWindowLetsTheServerGo()
+        {
+            try
+            {
+                _s.IE.Act("navigate " + _s.PlainPage);
+                _s.IE.Act("click #open");
+                Assert.NotNull(_s.Await("msgid='32'"));
+                _s.IE.Act("window 1");
+                _s.IE.Act("close");
+                Assert.Equal(NotConnected, _s.AnswerBecomes(NotConnected));
+            }
+            finally
+            {
+                _s.IE.Act("window 0");
                 _s.IE.Act("navigate " + _s.SiebelPage);
                 _s.Await("msgid='32'");
             }
@@ -230,24 +248,10 @@ namespace OpenScriptToolBar.Tests
         }
     }
 
-    // What ends a session: a closed window, the IDE's Close.
+    // The IDE's Close: the extension sends nothing more on this connection.
     [Collection("IE")]
-    public class SiebelEndTests
+    public class SiebelCloseTests
     {
-        [Fact]
-        public void ClosingTheWindowLetsTheServerGo()
-        {
-            using (var s = new SiebelSession())
-            {
-                s.IE.Act("navigate " + s.PlainPage);
-                s.IE.Act("click #open");
-                Assert.NotNull(s.Await("msgid='32'"));
-                s.IE.Act("window 1");
-                s.IE.Act("close");
-                Assert.Equal(SiebelExtensionTests.NotConnected, s.AnswerBecomes(SiebelExtensionTests.NotConnected));
-            }
-        }
-
         [Fact]
         public void CloseEndsTheExtensionsAnswers()
         {
