@@ -24,8 +24,12 @@ namespace IEStandIn
         internal ScriptHost(Window window)
         {
             _window = window;
-            // a script object handed to a host object's method arrives as an object the host reads late (IDispatch in IE)
-            Engine = new Engine(o => o.Interop.CreateClrObject = target => new ScriptObject(this, target));
+            // a script object or array handed to a host object's method arrives as an object the host reads late (IDispatch in IE)
+            Engine = new Engine(o =>
+            {
+                o.Interop.CreateClrObject = target => new ScriptObject(this, target);
+                o.SetTypeConverter(engine => new ArrayConverter(engine, this));
+            });
             Engine.Execute("var window = this, self = this;");
             Browser browser = window.Browser;
             SetGlobal("document", window.document);
@@ -49,6 +53,7 @@ namespace IEStandIn
             }));
             Engine.SetValue("clearTimeout", new Action<object>(id => { }));
             Engine.SetValue("close", new Action(() => browser.Top.Post(() => browser.Top.Close(true))));
+            Engine.SetValue("open", new Func<string, string, string, object>((url, name, features) => window.open(url, name, features)));
             foreach (KeyValuePair<string, object> expando in window.Expandos)
                 SetGlobal(expando.Key, expando.Value);
         }
@@ -144,6 +149,31 @@ namespace IEStandIn
             if (v.IsCallable())
                 return v.ToObject();
             return v.IsObject() ? new ScriptObject(this, v.AsObject()) : v.ToObject();
+        }
+
+        /// <summary>A script array (Jint hands it over as object[]) as an object read late, as IE hands it over.</summary>
+        private JsArray ToArrayObject(object[] array)
+        {
+            return new JsArray(Engine, array.Select(v => v is object[] ? ToArrayObject((object[])v) : ToJs(v)).ToArray());
+        }
+
+        private class ArrayConverter : DefaultTypeConverter
+        {
+            private readonly ScriptHost _host;
+
+            internal ArrayConverter(Engine engine, ScriptHost host) : base(engine)
+            {
+                _host = host;
+            }
+
+            public override bool TryConvert(object value, Type type, IFormatProvider formatProvider, out object converted)
+            {
+                object[] array = value as object[];
+                if (array == null || type != typeof(object))
+                    return base.TryConvert(value, type, formatProvider, out converted);
+                converted = new ScriptObject(_host, _host.ToArrayObject(array));
+                return true;
+            }
         }
 
         /// <summary>Calls a handler that a script attached: a script function gets the event, with this the current target.</summary>

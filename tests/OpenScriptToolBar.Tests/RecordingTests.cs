@@ -14,13 +14,16 @@ namespace OpenScriptToolBar.Tests
             + "<input id=\"q\" type=\"text\" value=\"\"/><input id=\"c\" type=\"checkbox\"/>"
             + "<select id=\"s\"><option>one</option><option value=\"2\">two</option></select>"
             + "<button id=\"go\" type=\"button\">Go</button><button id=\"skip\" type=\"button\">Skip</button>"
-            + "<button id=\"alert\" type=\"button\">Alert</button><script>document.getElementById('alert')"
-            + ".addEventListener('click', function () { alert('hello there'); }, false);</script></body></html>";
+            + "<button id=\"alert\" type=\"button\">Alert</button><button id=\"adf\" type=\"button\">ADF</button><script>document.getElementById('alert')"
+            + ".addEventListener('click', function () { alert('hello there'); }, false); var adf = document.getElementById('adf');"
+            + "adf.attachEvent('onclick', function () { webdom_record(adf, 'click', ['a%20b'], 'adf', 'adfButton', ''); });</script></body></html>";
 
-        // an ADF page script of the IDE's: it has the toolbar ignore what is done on #skip
+        // an ADF page script of the IDE's: it has the toolbar ignore what is done on #skip and leaves #adf, a component, to
+        // the page's script (webdom_record)
         private const string AdfScript = "<GlobalJS moduleId=\"oracle.galdelix.scripting.modules.adf\">"
             + "function isDOMActionIgnored(element, type) { return element.id == 'skip'; }"
-            + "function isADFComponentRecorded(element, e) { return false; }</GlobalJS>";
+            + "function isADFComponentRecorded(element, e) { return element.id == 'adf'; }"
+            + "function ADFUnescapeString(s) { return unescape(s); }</GlobalJS>";
 
         public class Session : IDisposable
         {
@@ -110,6 +113,15 @@ namespace OpenScriptToolBar.Tests
         }
 
         [Fact]
+        public void APageScriptRecordsACustomActionOfAModulesComponentWithItsArrayOfParameters()
+        {
+            _ie.Act("click #adf");
+            string custom = Recorded.Expect(_ie, "<Message name=\"Custom_click\">");
+            Assert.Contains("<Identification name=\"adfButton\" />", custom);
+            Assert.Contains("<CustomAttriubte value=\"a b\" />", custom);
+        }
+
+        [Fact]
         public void ARecordingAfterAStopRecordsAgain()
         {
             Recorded.Enter(_ie, "ACTION_STOP");
@@ -136,7 +148,8 @@ namespace OpenScriptToolBar.Tests
     public class BrowserRecordingTests
     {
         private const string Page = "<html><head><title>One</title></head><body><a id=\"l\" href=\"two.html?a=b\">two</a>"
-            + "<form action=\"two.html\"><input id=\"q\" name=\"q\" value=\"x\"/><input id=\"send\" type=\"submit\"/></form></body></html>";
+            + "<form action=\"two.html\"><input id=\"q\" name=\"q\" value=\"x\"/><input id=\"send\" type=\"submit\"/></form><button id=\"open\">Open</button>"
+            + "<script>document.getElementById('open').attachEvent('onclick', function () { window.open('frames.html'); });</script></body></html>";
 
         private static ToolbarInIE Start(params string[] lines)
         {
@@ -158,6 +171,25 @@ namespace OpenScriptToolBar.Tests
                 Assert.StartsWith("<Message name=\"PageComplete\"><Parameter AppType=\"HTML\" /><Parameter WindowIndex=\"0\" /><Parameter Title=\"Two\" /><Parameter Url=\"" + new Uri(ie.Page).AbsoluteUri.Replace("page.html", "two.html?a=b") + "\" />", ie.Next());
                 ie.Act("close");
                 Assert.Equal("<Message name=\"CloseWindow\"><Parameter AppType=\"HTML\" /><Parameter WindowIndex=\"0\" /><Parameter Title=\"Two\" /></Message>", ie.Next());
+            }
+        }
+
+        [Fact]
+        public void AClickInAFrameOfAWindowThatAScriptOpenedCarriesTheWindowAndDocumentIndexes()
+        {
+            using (ToolbarInIE ie = Start("ACTION_RECORD"))
+            {
+                string dir = Path.GetDirectoryName(ie.Page);
+                File.WriteAllText(Path.Combine(dir, "frames.html"), "<html><body><iframe src=\"two.html\"></iframe><iframe src=\"b.html\"></iframe></body></html>");
+                File.WriteAllText(Path.Combine(dir, "b.html"), "<html><body><button id=\"b\">B</button></body></html>");
+                Recorded.Expect(ie, "name=\"Navigate\"");
+                ie.Act("click #open");
+                Recorded.Expect(ie, "name=\"PageComplete\"", "<Parameter WindowIndex=\"1\" />");
+                ie.Act("window 1");
+                ie.Act("click iframe[1]/#b");
+                string click = Recorded.Expect(ie, "<Message name=\"Click\">", "value=\"b\"");
+                Assert.Contains("<Parameter WindowIndex=\"1\" /><Path><Node type=\"window\"><Attribute name=\"index\" value=\"1\" />", click);
+                Assert.Contains("<Node type=\"document\"><Attribute name=\"index\" value=\"2\" />", click);
             }
         }
 
