@@ -172,7 +172,8 @@ namespace OpenScriptToolBar.Tests
             Assert.Equal("abc", DomPage.Value(Run("GetAttribute", "tag=\"INPUT\" type=\"text\" index=\"0\" AttrName=\"value\""), "GetAttribute"));
             Assert.Equal("box main", DomPage.Value(Run("GetAttribute", "tag=\"DIV\" index=\"0\" AttrName=\"ElementClass\""), "GetAttribute"));
             string all = Run("GetAllAttribute", "tag=\"A\" index=\"0\"");
-            Assert.Equal("#x", DomPage.Value(all, "href"));
+            // a quirks page: IE reads an attribute through its property, the link's full address
+            Assert.EndsWith("page.html#x", DomPage.Value(all, "href"));
             Assert.Equal("Link", DomPage.Value(all, "innerText"));
             Assert.Equal("Hello World", DomPage.Value(Run("GetDisplayText", "tag=\"SPAN\" index=\"0\""), "GetDisplayText"));
         }

@@ -76,6 +76,11 @@ namespace IEStandIn
 
         public object getAttribute(string strAttributeName, int lFlags = 0)
         {
+            // before IE8 standards mode an attribute is read through the element's property of that name (a field's current value)
+            System.Reflection.PropertyInfo property = Doc.documentMode >= 8 ? null : GetType().GetProperty(strAttributeName,
+                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
+            if (property != null && property.GetIndexParameters().Length == 0 && (property.PropertyType == typeof(string) || property.PropertyType.IsValueType))
+                return property.GetValue(this, null);
             return Attr(strAttributeName);
         }
 
