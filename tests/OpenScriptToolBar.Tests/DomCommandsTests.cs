@@ -82,13 +82,7 @@ namespace OpenScriptToolBar.Tests
 
         public string ReadFile(string reply, string name)
         {
-            return System.IO.File.ReadAllText(Path.Combine(Path.GetDirectoryName(IE.Page), Value(reply, name)));
-        }
-
-        public static string Value(string reply, string key)
-        {
-            Match m = Regex.Match(reply, "<Parameter " + key + "=\"([^\"]*)\"");
-            return m.Success ? m.Groups[1].Value : null;
+            return System.IO.File.ReadAllText(Path.Combine(Path.GetDirectoryName(IE.Page), ToolbarInIE.Param(reply, name)));
         }
 
         // the values of one attribute in the element trees or element attributes of an answer, joined by ','
@@ -129,7 +123,7 @@ namespace OpenScriptToolBar.Tests
         public void GetElementByIdFindsInTheDocumentOrUnderAnElement()
         {
             string reply = Run("GetElementById", "id=\"s\"");
-            Assert.Equal("GetElementById succeeded", DomPage.Value(reply, "GetElementById"));
+            Assert.Equal("GetElementById succeeded", ToolbarInIE.Param(reply, "GetElementById"));
             Assert.Equal("s", Ids(reply));
             Assert.Equal("l", Ids(Run("GetElementById", "tag=\"DIV\" index=\"0\" id=\"l\"")));
         }
@@ -157,37 +151,37 @@ namespace OpenScriptToolBar.Tests
         {
             Assert.Equal("r2", DomPage.Attrs(Run("GetCellElement", "tag=\"TABLE\" index=\"0\" row=\"2\" column=\"1\""), "innerText").Trim());
             Assert.Equal("c2", Ids(Run("GetElementInCell", "tag=\"TABLE\" index=\"0\" row=\"1\" column=\"2\" elementTag=\"input\" elementIndex=\"2\"")));
-            Assert.Equal("1,3,", DomPage.Value(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"r1\""), "GetRowIndexByColumnValue"));
-            Assert.Equal("2,", DomPage.Value(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"r2\" isTrim=\"true\""), "GetRowIndexByColumnValue"));
+            Assert.Equal("1,3,", ToolbarInIE.Param(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"r1\""), "GetRowIndexByColumnValue"));
+            Assert.Equal("2,", ToolbarInIE.Param(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"r2\" isTrim=\"true\""), "GetRowIndexByColumnValue"));
             // a cell's text is its text and the values of its text and button inputs (DOMPathSearcher.GetTableText)
-            Assert.Equal("4,", DomPage.Value(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"go\""), "GetRowIndexByColumnValue"));
+            Assert.Equal("4,", ToolbarInIE.Param(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"1\" text=\"go\""), "GetRowIndexByColumnValue"));
             string table = Run("GetTable", "tag=\"TABLE\" index=\"0\"");
-            Assert.Equal("t", DomPage.Value(table, "id"));
+            Assert.Equal("t", ToolbarInIE.Param(table, "id"));
             Assert.Equal("r1,r2,x,r1,y,go,z", DomPage.Attrs(table, "value").Replace(" ", ""));
         }
 
         [Fact]
         public void AttributesAndText()
         {
-            Assert.Equal("abc", DomPage.Value(Run("GetAttribute", "tag=\"INPUT\" type=\"text\" index=\"0\" AttrName=\"value\""), "GetAttribute"));
-            Assert.Equal("box main", DomPage.Value(Run("GetAttribute", "tag=\"DIV\" index=\"0\" AttrName=\"ElementClass\""), "GetAttribute"));
+            Assert.Equal("abc", ToolbarInIE.Param(Run("GetAttribute", "tag=\"INPUT\" type=\"text\" index=\"0\" AttrName=\"value\""), "GetAttribute"));
+            Assert.Equal("box main", ToolbarInIE.Param(Run("GetAttribute", "tag=\"DIV\" index=\"0\" AttrName=\"ElementClass\""), "GetAttribute"));
             string all = Run("GetAllAttribute", "tag=\"A\" index=\"0\"");
             // a quirks page: IE reads an attribute through its property, the link's full address
-            Assert.EndsWith("page.html#x", DomPage.Value(all, "href"));
-            Assert.Equal("Link", DomPage.Value(all, "innerText"));
-            Assert.Equal("Hello World", DomPage.Value(Run("GetDisplayText", "tag=\"SPAN\" index=\"0\""), "GetDisplayText"));
+            Assert.EndsWith("page.html#x", ToolbarInIE.Param(all, "href"));
+            Assert.Equal("Link", ToolbarInIE.Param(all, "innerText"));
+            Assert.Equal("Hello World", ToolbarInIE.Param(Run("GetDisplayText", "tag=\"SPAN\" index=\"0\""), "GetDisplayText"));
         }
 
         [Fact]
         public void WhatTheLocatorsDoNotFindIsAnsweredAsAFailure()
         {
             // DOMPathSearcher.SearchElement counts the inputs of the type asked for only
-            Assert.Equal("False", DomPage.Value(Run("GetDisplayText", "tag=\"INPUT\" type=\"text\" index=\"1\""), "IsSuccess"));
+            Assert.Equal("False", ToolbarInIE.Param(Run("GetDisplayText", "tag=\"INPUT\" type=\"text\" index=\"1\""), "IsSuccess"));
             // a tree path past an element's children (DOMPathSearcher.SearchElementByDomTreePath)
-            Assert.Equal("False", DomPage.Value(Run("GetDomChildren", "OS_WEBDOM_ELEMENT_UNIQUE_ID=\"1\" OS_WEBDOM_ELEMENT_TREE_PATH=\"0_9\""), "IsSuccess"));
-            Assert.Equal("False", DomPage.Value(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"3\" text=\"x\""), "IsSuccess"));
+            Assert.Equal("False", ToolbarInIE.Param(Run("GetDomChildren", "OS_WEBDOM_ELEMENT_UNIQUE_ID=\"1\" OS_WEBDOM_ELEMENT_TREE_PATH=\"0_9\""), "IsSuccess"));
+            Assert.Equal("False", ToolbarInIE.Param(Run("GetRowIndexByColumnValue", "tag=\"TABLE\" index=\"0\" column=\"3\" text=\"x\""), "IsSuccess"));
             // no such document: GetCustomElement answers
-            Assert.Equal("False", DomPage.Value(_page.Run("GetCustomElement", "id=\"q\"", 9), "IsSuccess"));
+            Assert.Equal("False", ToolbarInIE.Param(_page.Run("GetCustomElement", "id=\"q\"", 9), "IsSuccess"));
         }
 
         [Fact]
@@ -200,12 +194,12 @@ namespace OpenScriptToolBar.Tests
             Assert.Equal("HEAD,BODY", DomPage.Attrs(children, "TAG_NAME"));
             string body = DomPage.Attrs(children, "OS_WEBDOM_ELEMENT_UNIQUE_ID").Split(',')[1];
             string path = Run("GetDomPath", "OS_WEBDOM_ELEMENT_UNIQUE_ID=\"" + body + "\" OS_WEBDOM_ELEMENT_TREE_PATH=\"0_1\"");
-            Assert.Equal("True", DomPage.Value(path, "IsSuccess"));
+            Assert.Equal("True", ToolbarInIE.Param(path, "IsSuccess"));
             Assert.Contains("BODY", path);
             // a unique id that is not the element's at the path: not found
-            Assert.Equal("False", DomPage.Value(Run("GetDomPath", "OS_WEBDOM_ELEMENT_UNIQUE_ID=\"" + html + "\" OS_WEBDOM_ELEMENT_TREE_PATH=\"0_1\""), "IsSuccess"));
-            Assert.Equal("0", DomPage.Value(Run("GetElementIndexByUniqueId", "uniqueId=\"" + html + "\""), "GetElementIndexByUniqueId"));
-            Assert.Equal("3", DomPage.Value(Run("GetElementIndexByUniqueId", "uniqueId=\"" + body + "\""), "GetElementIndexByUniqueId"));
+            Assert.Equal("False", ToolbarInIE.Param(Run("GetDomPath", "OS_WEBDOM_ELEMENT_UNIQUE_ID=\"" + html + "\" OS_WEBDOM_ELEMENT_TREE_PATH=\"0_1\""), "IsSuccess"));
+            Assert.Equal("0", ToolbarInIE.Param(Run("GetElementIndexByUniqueId", "uniqueId=\"" + html + "\""), "GetElementIndexByUniqueId"));
+            Assert.Equal("3", ToolbarInIE.Param(Run("GetElementIndexByUniqueId", "uniqueId=\"" + body + "\""), "GetElementIndexByUniqueId"));
         }
 
         [Fact]
@@ -216,17 +210,17 @@ namespace OpenScriptToolBar.Tests
             string next = Run("GetAllElements", "index=\"" + DomPage.Attrs(first, "index") + "\" searchingPattern=\"Hello\" searchingNext=\"true\"");
             Assert.Equal("s", Ids(next));
             // 33 elements in the page, 5 in each frame
-            Assert.Equal("43", DomPage.Value(Run("GetAllElementsCount"), "GetAllElementsCount"));
+            Assert.Equal("43", ToolbarInIE.Param(Run("GetAllElementsCount"), "GetAllElementsCount"));
         }
 
         [Fact]
         public void PageTitleUrlAndCounts()
         {
-            Assert.Equal("DOM page", DomPage.Value(Run("GetPageTitle"), "GetPageTitle"));
-            Assert.Equal(new Uri(_page.IE.Page).AbsoluteUri, DomPage.Value(Run("GetRecordedURL"), "GetRecordedURL"));
+            Assert.Equal("DOM page", ToolbarInIE.Param(Run("GetPageTitle"), "GetPageTitle"));
+            Assert.Equal(new Uri(_page.IE.Page).AbsoluteUri, ToolbarInIE.Param(Run("GetRecordedURL"), "GetRecordedURL"));
             string counts = Run("GetDocumentCounts");
-            Assert.Equal("1", DomPage.Value(counts, "GetDocumentCounts"));
-            Assert.Equal("3", DomPage.Value(counts, "GetDocumentCounts0"));
+            Assert.Equal("1", ToolbarInIE.Param(counts, "GetDocumentCounts"));
+            Assert.Equal("3", ToolbarInIE.Param(counts, "GetDocumentCounts0"));
         }
 
         [Fact]
@@ -252,17 +246,17 @@ namespace OpenScriptToolBar.Tests
         [Fact]
         public void ClearSelectionUnselectsTheOptions()
         {
-            Assert.Equal("True", DomPage.Value(Run("ClearSelection", "tag=\"SELECT\" index=\"0\""), "IsSuccess"));
+            Assert.Equal("True", ToolbarInIE.Param(Run("ClearSelection", "tag=\"SELECT\" index=\"0\""), "IsSuccess"));
             Run("FireJSEvent", "tag=\"SELECT\" index=\"0\" JSEventName=\"onclick\"");
-            Assert.Equal("-1", DomPage.Value(Run("GetAttribute", "tag=\"SELECT\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
+            Assert.Equal("-1", ToolbarInIE.Param(Run("GetAttribute", "tag=\"SELECT\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
         }
 
         [Fact]
         public void SetSelectedJSElementIsSeenByTheFiredEventsScript()
         {
-            Assert.Equal("True", DomPage.Value(Run("SetSelectedJSElement", "tag=\"SPAN\" index=\"0\""), "IsSuccess"));
-            Assert.Equal("True", DomPage.Value(Run("FireJSEvent", "tag=\"A\" index=\"0\" JSEventName=\"onclick\""), "IsSuccess"));
-            Assert.EndsWith("|s", DomPage.Value(Run("GetAttribute", "tag=\"A\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
+            Assert.Equal("True", ToolbarInIE.Param(Run("SetSelectedJSElement", "tag=\"SPAN\" index=\"0\""), "IsSuccess"));
+            Assert.Equal("True", ToolbarInIE.Param(Run("FireJSEvent", "tag=\"A\" index=\"0\" JSEventName=\"onclick\""), "IsSuccess"));
+            Assert.EndsWith("|s", ToolbarInIE.Param(Run("GetAttribute", "tag=\"A\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
         }
 
         [Fact]
@@ -271,7 +265,7 @@ namespace OpenScriptToolBar.Tests
             Run("DOMSelectElement", "DOM_ATTRIBUTE_ID=\"c1\"");
             Assert.Contains("#00ff66", Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"0\" AttrName=\"Style\"").ToLower());
             _page.Hover("#c2", "\"c2\"");
-            Assert.Equal("True", DomPage.Value(Run("Highlight"), "IsSuccess"));
+            Assert.Equal("True", ToolbarInIE.Param(Run("Highlight"), "IsSuccess"));
             Assert.Contains("#00ff66", Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"1\" AttrName=\"Style\"").ToLower());
             Run("UnHighlight");
             Assert.DoesNotContain("#00ff66", Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"1\" AttrName=\"Style\"").ToLower());
@@ -282,9 +276,9 @@ namespace OpenScriptToolBar.Tests
         {
             // a hidden browser is not brought to the front (Win32, which Mono lacks)
             _page.IE.Post("<Settings><Setting name=\"BrowserHide\" value=\"true\"/></Settings>");
-            Assert.Equal("True", DomPage.Value(Run("DOMHighlight", "tag=\"INPUT\" type=\"checkbox\" index=\"1\""), "IsSuccess"));
+            Assert.Equal("True", ToolbarInIE.Param(Run("DOMHighlight", "tag=\"INPUT\" type=\"checkbox\" index=\"1\""), "IsSuccess"));
             _page.IE.Post("<Settings><Setting name=\"BrowserHide\" value=\"false\"/></Settings>");
-            Assert.Equal("focused", DomPage.Value(Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"1\" AttrName=\"title\""), "GetAttribute"));
+            Assert.Equal("focused", ToolbarInIE.Param(Run("GetAttribute", "tag=\"INPUT\" type=\"checkbox\" index=\"1\" AttrName=\"title\""), "GetAttribute"));
         }
 
         [Fact]
@@ -293,8 +287,8 @@ namespace OpenScriptToolBar.Tests
             _page.Hover("#q", "\"q\"");
             string reply = Run("CaptureObject", "CaptureId=\"7\"");
             Assert.StartsWith("<Message name=\"CaptureResult\">", reply);
-            Assert.Equal("True", DomPage.Value(reply, "IsSuccess"));
-            Assert.Equal("7", DomPage.Value(reply, "CaptureId"));
+            Assert.Equal("True", ToolbarInIE.Param(reply, "IsSuccess"));
+            Assert.Equal("7", ToolbarInIE.Param(reply, "CaptureId"));
             Assert.Contains("\"q\"", reply);
         }
 
@@ -305,7 +299,7 @@ namespace OpenScriptToolBar.Tests
             _page.Mode("ACTION_CAPTURE_TABLE_TEST");
             _page.Hover("#adfCell", "ADFTable");
             string table = Run("CaptureObject", "GetValues=\"true\"");
-            Assert.Equal("True", DomPage.Value(table, "IsSuccess"));
+            Assert.Equal("True", ToolbarInIE.Param(table, "IsSuccess"));
             Assert.Equal("c10,c11,c20,c21", DomPage.Attrs(table, "value"));
             _page.Mode("ACTION_CAPTURE_XML_TEST");
             _page.Hover("iframe[1]/pre", "data.xml");
@@ -339,9 +333,9 @@ namespace OpenScriptToolBar.Tests
         public void GetAllCustomElementsFindsAComponentByItsAttributesAndItsIndex()
         {
             Assert.Equal("adfBtn", Ids(Run("GetAllCustomElements", "index=\"-1\" searchingPattern=\"Save\" searchingNext=\"true\"")));
-            Assert.Equal("1", DomPage.Value(Run("GetCustomElementIndexByUniqueId", "uniqueId=\"adfTable\""), "GetCustomElementIndexByUniqueId"));
+            Assert.Equal("1", ToolbarInIE.Param(Run("GetCustomElementIndexByUniqueId", "uniqueId=\"adfTable\""), "GetCustomElementIndexByUniqueId"));
             string noWindow = _page.IE.Send("<Message name=\"GetCustomElementIndexByUniqueId\"><Parameter WindowIndex=\"5\" DocumentIndex=\"0\" uniqueId=\"adfTable\"/></Message>");
-            Assert.Equal("False", DomPage.Value(noWindow, "IsSuccess"));
+            Assert.Equal("False", ToolbarInIE.Param(noWindow, "IsSuccess"));
         }
 
         [Fact]
@@ -349,13 +343,13 @@ namespace OpenScriptToolBar.Tests
         {
             _page.Mode("ACTION_PLAYBACK");
             string frame = Run("GetContentDocument", "tag=\"IFRAME\" index=\"0\"");
-            Assert.Equal("0", DomPage.Value(frame, "WindowIndex"));
-            Assert.Equal("1", DomPage.Value(frame, "DocumentIndex"));
-            Assert.Equal("1", DomPage.Value(Run("GetWindowCount"), "GetWindowCount"));
+            Assert.Equal("0", ToolbarInIE.Param(frame, "WindowIndex"));
+            Assert.Equal("1", ToolbarInIE.Param(frame, "DocumentIndex"));
+            Assert.Equal("1", ToolbarInIE.Param(Run("GetWindowCount"), "GetWindowCount"));
             Assert.Equal("oj-button", DomPage.Attrs(Run("FindComponentsInJQuery", "Selector=\"#adfBtn\""), "componentType"));
             Run("ClearCookies");
             Run("FireJSEvent", "tag=\"A\" index=\"0\" JSEventName=\"onclick\"");
-            Assert.StartsWith("|", DomPage.Value(Run("GetAttribute", "tag=\"A\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
+            Assert.StartsWith("|", ToolbarInIE.Param(Run("GetAttribute", "tag=\"A\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
         }
     }
 }

@@ -65,48 +65,41 @@ namespace OpenScriptToolBar.Tests
             return Send(name, "JavaScriptFunctionName=\"" + function + "\" " + parameters);
         }
 
-        // a parameter of the reply, null when it has none
-        public static string Param(string reply, string name)
-        {
-            Match m = Regex.Match(reply ?? "", "<Parameter " + name + "=\"([^\"]*)\" />");
-            return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
-        }
-
         [Fact]
         public void ExecJavaScriptRunsInThePageAndAnErrorInItFails()
         {
             string reply = Send("ExecJavaScript", "", "var answer = 6 * 7;");
-            Assert.Equal("True", Param(reply, "IsSuccess"));
-            Assert.Equal("42", Param(Send("ExecJavaScriptWithResult", "", "return answer;"), "ExecJavaScriptWithResult"));
+            Assert.Equal("True", ToolbarInIE.Param(reply, "IsSuccess"));
+            Assert.Equal("42", ToolbarInIE.Param(Send("ExecJavaScriptWithResult", "", "return answer;"), "ExecJavaScriptWithResult"));
 
             reply = Send("ExecJavaScript", "", "noSuchFunction();");
-            Assert.Equal("False", Param(reply, "IsSuccess"));
-            Assert.Equal("JavaScript Runtime Error", Param(reply, "ExecJavaScript"));
+            Assert.Equal("False", ToolbarInIE.Param(reply, "IsSuccess"));
+            Assert.Equal("JavaScript Runtime Error", ToolbarInIE.Param(reply, "ExecJavaScript"));
         }
 
         [Fact]
         public void ExecJavaScriptWithResultReturnsTheScriptsValueAndFailsOnAScriptThatDoesNotCompile()
         {
             string reply = Send("ExecJavaScriptWithResult", "", "return document.title + ' & ' + document.getElementById('box').innerText;");
-            Assert.Equal("True", Param(reply, "IsSuccess"));
-            Assert.Equal("Scripts & Box", Param(reply, "ExecJavaScriptWithResult"));
+            Assert.Equal("True", ToolbarInIE.Param(reply, "IsSuccess"));
+            Assert.Equal("Scripts & Box", ToolbarInIE.Param(reply, "ExecJavaScriptWithResult"));
 
             reply = Send("ExecJavaScriptWithResult", "", "return (;");
-            Assert.Equal("False", Param(reply, "IsSuccess"));
-            Assert.Equal("JavaScript Runtime Error", Param(reply, "ExecJavaScriptWithResult"));
+            Assert.Equal("False", ToolbarInIE.Param(reply, "IsSuccess"));
+            Assert.Equal("JavaScript Runtime Error", ToolbarInIE.Param(reply, "ExecJavaScriptWithResult"));
         }
 
         [Fact]
         public void ExecJSFunctionCallsThePagesFunctionWithTheParameters()
         {
-            Assert.Equal("5", Param(Call("ExecJSFunction", "add", "param_0=\"2\" param_1=\"3\""), "ExecJSFunction"));
+            Assert.Equal("5", ToolbarInIE.Param(Call("ExecJSFunction", "add", "param_0=\"2\" param_1=\"3\""), "ExecJSFunction"));
         }
 
         [Fact]
         public void ExecJSFunctionPassesABracketedParameterAsAnArrayAndReturnsAnArrayEscapedAndJoined()
         {
-            Assert.Equal("2:q", Param(Call("ExecJSFunction", "second", "param_0=\"[p,q]\""), "ExecJSFunction"));
-            Assert.Equal("[x,y%2Cz]", Param(Call("ExecJSFunction", "pair"), "ExecJSFunction"));
+            Assert.Equal("2:q", ToolbarInIE.Param(Call("ExecJSFunction", "second", "param_0=\"[p,q]\""), "ExecJSFunction"));
+            Assert.Equal("[x,y%2Cz]", ToolbarInIE.Param(Call("ExecJSFunction", "pair"), "ExecJSFunction"));
         }
 
         [Fact]
@@ -115,8 +108,8 @@ namespace OpenScriptToolBar.Tests
             foreach (string function in new[] { "fail", "noSuchFunction" })
             {
                 string reply = Call("ExecJSFunction", function);
-                Assert.Equal("False", Param(reply, "IsSuccess"));
-                Assert.Equal("ExecJSFunction failed", Param(reply, "ExecJSFunction"));
+                Assert.Equal("False", ToolbarInIE.Param(reply, "IsSuccess"));
+                Assert.Equal("ExecJSFunction failed", ToolbarInIE.Param(reply, "ExecJSFunction"));
             }
         }
 
@@ -124,14 +117,14 @@ namespace OpenScriptToolBar.Tests
         public void GetJsObjectReturnsTheConvertedObjectTree()
         {
             string reply = Call("GetJsObject", "info");
-            Assert.Equal("javascript successful return", Param(reply, "GetJsObject"));
+            Assert.Equal("javascript successful return", ToolbarInIE.Param(reply, "GetJsObject"));
             Assert.Contains("<JsObject type=\"object\"><JsProperty name=\"name\"><JsObject type=\"string\"><JsValue value=\"box\" /></JsObject></JsProperty>" +
                 "<JsProperty name=\"tags\"><JsObject type=\"array\"><JsObject type=\"string\"><JsValue value=\"a\" /></JsObject></JsObject></JsProperty>" +
                 "<JsProperty name=\"el\"><JsObject type=\"object\"><Parameter name=\"DataTree\"><Element><Attribute name=\"tag\" value=\"DIV\" /><Attribute name=\"id\" value=\"box\" />", reply);
 
             reply = Call("GetJsObject", "fail");
-            Assert.Equal("False", Param(reply, "IsSuccess"));
-            Assert.Equal("JavaScript Runtime Error", Param(reply, "GetJsObject"));
+            Assert.Equal("False", ToolbarInIE.Param(reply, "IsSuccess"));
+            Assert.Equal("JavaScript Runtime Error", ToolbarInIE.Param(reply, "GetJsObject"));
         }
 
         [Fact]
@@ -142,7 +135,7 @@ namespace OpenScriptToolBar.Tests
             ScriptPage.Playback(_ie);
 
             string reply = Call("GetJsObject", "later", "Async=\"true\"");
-            Assert.Equal("GetJsObject", Param(reply, "Source"));
+            Assert.Equal("GetJsObject", ToolbarInIE.Param(reply, "Source"));
             Assert.Contains("<JsObject type=\"object\"><JsProperty name=\"done\"><JsObject type=\"string\"><JsValue value=\"yes\" />", reply);
             Assert.Equal(IdeConnection.EmptyResult, _ie.Send("TestConnection"));
         }
@@ -151,12 +144,12 @@ namespace OpenScriptToolBar.Tests
         public void GetElementsFromJsFunctionReturnsTheElementsAndFailsOnAnythingElse()
         {
             string reply = Call("GetElementsFromJsFunction", "inputs");
-            Assert.Equal("javascript successful return elements count:2", Param(reply, "GetElementsFromJsFunction"));
+            Assert.Equal("javascript successful return elements count:2", ToolbarInIE.Param(reply, "GetElementsFromJsFunction"));
             Assert.Matches("<Attribute name=\"id\" value=\"a\" />.*<Attribute name=\"id\" value=\"b\" />", reply);
 
             reply = Call("GetElementsFromJsFunction", "add");
-            Assert.Equal("False", Param(reply, "IsSuccess"));
-            Assert.Equal("GetElementsFromJsFunction failed", Param(reply, "GetElementsFromJsFunction"));
+            Assert.Equal("False", ToolbarInIE.Param(reply, "IsSuccess"));
+            Assert.Equal("GetElementsFromJsFunction failed", ToolbarInIE.Param(reply, "GetElementsFromJsFunction"));
         }
 
         [Fact]
@@ -165,9 +158,9 @@ namespace OpenScriptToolBar.Tests
             Send("ExecJavaScript", "", "document.getElementById('bad').click();");
 
             string reply = Send("GetJavaScriptError", "");
-            Assert.StartsWith("Error message:boom, URL:file://", Param(reply, "param1"));
-            Assert.Null(Param(reply, "param2"));
-            Assert.Null(Param(Send("GetJavaScriptError", ""), "param1"));
+            Assert.StartsWith("Error message:boom, URL:file://", ToolbarInIE.Param(reply, "param1"));
+            Assert.Null(ToolbarInIE.Param(reply, "param2"));
+            Assert.Null(ToolbarInIE.Param(Send("GetJavaScriptError", ""), "param1"));
         }
 
         [Fact]
@@ -176,17 +169,17 @@ namespace OpenScriptToolBar.Tests
             Send("ExecJavaScript", "", "alert('first'); alert('second');");
 
             string reply = Send("GetDismissedAlertDialog", "");
-            Assert.Equal("first", Param(reply, "param1"));
-            Assert.Equal("second", Param(reply, "param2"));
-            Assert.Null(Param(Send("GetDismissedAlertDialog", ""), "param1"));
+            Assert.Equal("first", ToolbarInIE.Param(reply, "param1"));
+            Assert.Equal("second", ToolbarInIE.Param(reply, "param2"));
+            Assert.Null(ToolbarInIE.Param(Send("GetDismissedAlertDialog", ""), "param1"));
         }
 
         [Fact]
         public void GetReadyStateWindowTitleAndStatusBarTextReadTheBrowser()
         {
-            Assert.Equal("complete", Param(Send("GetReadyState", ""), "GetReadyState"));
-            Assert.Equal("Scripts", Param(Send("GetWindowTitle", ""), "GetWindowTitle"));
-            Assert.Equal("Loaded", Param(Send("GetStatusBarText", ""), "GetStatusBarText"));
+            Assert.Equal("complete", ToolbarInIE.Param(Send("GetReadyState", ""), "GetReadyState"));
+            Assert.Equal("Scripts", ToolbarInIE.Param(Send("GetWindowTitle", ""), "GetWindowTitle"));
+            Assert.Equal("Loaded", ToolbarInIE.Param(Send("GetStatusBarText", ""), "GetStatusBarText"));
         }
 
         [Fact]
@@ -195,7 +188,7 @@ namespace OpenScriptToolBar.Tests
             _ie.Act("refresh");
             string time = "0";
             for (int i = 0; i < 100 && time == "0"; i++, Thread.Sleep(100))
-                time = Param(Send("GetResponseTime", ""), "GetResponseTime");
+                time = ToolbarInIE.Param(Send("GetResponseTime", ""), "GetResponseTime");
             Assert.InRange(int.Parse(time), 100, 10000);
         }
 
@@ -221,8 +214,8 @@ namespace OpenScriptToolBar.Tests
         public void Win32CommandsReachWin32(string name, string parameters, string entry)
         {
             string reply = Send(name, parameters);
-            Assert.Equal(name, Param(reply, "Source"));
-            Assert.StartsWith(entry, Param(reply, "ErrorMessage"));
+            Assert.Equal(name, ToolbarInIE.Param(reply, "Source"));
+            Assert.StartsWith(entry, ToolbarInIE.Param(reply, "ErrorMessage"));
         }
 
         [Fact]
@@ -232,12 +225,12 @@ namespace OpenScriptToolBar.Tests
             _ie.Post("ACTION_RECORD");
             _ie.Post("<Message name=\"ScreenCapture\"/>");
             string reply;
-            while ((reply = _ie.Next()) != null && Param(reply, "Source") != "ScreenCapture")
+            while ((reply = _ie.Next()) != null && ToolbarInIE.Param(reply, "Source") != "ScreenCapture")
             {
             }
             _ie.Post("ACTION_STOP");
             ScriptPage.Playback(_ie);
-            Assert.StartsWith("IsIconic", Param(reply, "ErrorMessage"));
+            Assert.StartsWith("IsIconic", ToolbarInIE.Param(reply, "ErrorMessage"));
         }
     }
 

@@ -93,6 +93,13 @@ namespace OpenScriptToolBar.Tests
             _ie.StandardInput.WriteLine(line);
         }
 
+        /// <summary>A parameter of a reply line, decoded; null when it has none.</summary>
+        public static string Param(string reply, string name)
+        {
+            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(reply ?? "", "<Parameter " + name + "=\"([^\"]*)\" />");
+            return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
+        }
+
         public static string Build(string project)
         {
             return Path.Combine(Root, project, "bin", Configuration, "net48") + Path.DirectorySeparatorChar;
