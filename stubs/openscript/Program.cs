@@ -1,5 +1,6 @@
 // Stand-in for the OpenScript IDE and its helper service: it answers the toolbar's RegisterHelper on the helper port
-// with StartConnection, accepts the toolbar's IDE connection, sends the lines of a script and prints every line back.
+// with StartConnection, accepts the toolbar's IDE connection, sends the lines of a script (a line that starts with
+// "helper: " on the helper-service connection instead) and prints every line back.
 using System;
 using System.IO;
 using System.Net;
@@ -11,8 +12,10 @@ namespace OpenScriptStandIn
 {
     class Program
     {
+        const string HelperPrefix = "helper: ";
         static readonly object Out = new object();
         static int _received;
+        static StreamWriter _helperWriter;
 
         // usage: openscript.exe SCRIPT [WAIT_MS] ; the helper port is HELPER_SERVICE_PORT or 7979.
         static int Main(string[] args)
@@ -50,7 +53,14 @@ namespace OpenScriptStandIn
                     }
                     int before = _received;
                     Print(">> " + line);
-                    writer.WriteLine(line);
+                    if (line.StartsWith(HelperPrefix))
+                    {
+                        _helperWriter.WriteLine(line.Substring(HelperPrefix.Length));
+                    }
+                    else
+                    {
+                        writer.WriteLine(line);
+                    }
                     WaitQuiet(before, wait);
                 }
                 // keep printing what the toolbar sends (recorded actions) until it disconnects
@@ -89,7 +99,8 @@ namespace OpenScriptStandIn
                 {
                     NetworkStream stream = client.GetStream();
                     StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false)) { NewLine = "\n", AutoFlush = true };
-                    ReadLines(stream, "helper: ", line =>
+                    _helperWriter = writer;
+                    ReadLines(stream, HelperPrefix, line =>
                     {
                         if (line.Contains("name=\"RegisterHelper\""))
                         {
@@ -109,10 +120,7 @@ namespace OpenScriptStandIn
                 while ((line = reader.ReadLine()) != null)
                 {
                     Print(prefix + line);
-                    if (prefix.Length == 0)
-                    {
-                        Interlocked.Increment(ref _received);
-                    }
+                    Interlocked.Increment(ref _received);
                     if (handle != null)
                     {
                         handle(line);

@@ -24,6 +24,7 @@ namespace OpenScriptToolBar.Tests
                 + "<div id=\"d1\" class=\"box main\"><input id=\"q\" name=\"q\" type=\"text\" value=\"abc\"/><span id=\"s\" class=\"box\">Hello&nbsp;World </span>"
                 + "<a id=\"l\" name=\"q\" href=\"#x\">Link</a></div>"
                 + "<select id=\"sel\" multiple=\"multiple\"><option selected=\"selected\">A</option><option selected=\"selected\">B</option></select>"
+                + "<select id=\"one\"><option>Red</option><option selected=\"selected\">Green</option><option>Blue</option></select>"
                 + "<table id=\"t\" border=\"1\"><tr><td>r1</td><td><input type=\"checkbox\" id=\"c1\"/><input type=\"checkbox\" id=\"c2\"/></td></tr>"
                 + "<tr><td> r2 </td><td>x</td></tr><tr><td>r1</td><td>y</td></tr><tr><td><input type=\"button\" value=\"go\"/></td><td>z</td></tr></table>"
                 + "<div id=\"adfBtn\">Save</div><div id=\"adfTable\"><span id=\"adfCell\">cell</span></div>"
@@ -209,8 +210,8 @@ namespace OpenScriptToolBar.Tests
             Assert.Equal("d1", Ids(first));
             string next = Run("GetAllElements", "index=\"" + DomPage.Attrs(first, "index") + "\" searchingPattern=\"Hello\" searchingNext=\"true\"");
             Assert.Equal("s", Ids(next));
-            // 33 elements in the page, 5 in each frame
-            Assert.Equal("43", ToolbarInIE.Param(Run("GetAllElementsCount"), "GetAllElementsCount"));
+            // 37 elements in the page, 5 in each frame
+            Assert.Equal("47", ToolbarInIE.Param(Run("GetAllElementsCount"), "GetAllElementsCount"));
         }
 
         [Fact]
@@ -249,6 +250,9 @@ namespace OpenScriptToolBar.Tests
             Assert.Equal("True", ToolbarInIE.Param(Run("ClearSelection", "tag=\"SELECT\" index=\"0\""), "IsSuccess"));
             Run("FireJSEvent", "tag=\"SELECT\" index=\"0\" JSEventName=\"onclick\"");
             Assert.Equal("-1", ToolbarInIE.Param(Run("GetAttribute", "tag=\"SELECT\" index=\"0\" AttrName=\"title\""), "GetAttribute"));
+            // a single select that the toolbar cleared stays at -1, as IE keeps it
+            Run("ClearSelection", "tag=\"SELECT\" index=\"1\"");
+            Assert.Equal("-1", ToolbarInIE.Param(Run("GetAllAttribute", "tag=\"SELECT\" index=\"1\""), "selectedIndex"));
         }
 
         [Fact]

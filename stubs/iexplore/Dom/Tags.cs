@@ -248,6 +248,9 @@ namespace IEStandIn
             get { return Descendants().OfType<OptionElement>().ToList(); }
         }
 
+        // set once a script or a user set the index: from then on a single select with no option chosen reads -1
+        private bool _indexSet;
+
         public bool multiple
         {
             get { return Attr("multiple") != null; }
@@ -259,10 +262,11 @@ namespace IEStandIn
             {
                 List<OptionElement> options = Options;
                 int chosen = options.FindIndex(o => o.Chosen);
-                return chosen >= 0 || multiple || options.Count == 0 ? chosen : 0;
+                return chosen >= 0 || multiple || _indexSet || options.Count == 0 ? chosen : 0;
             }
             set
             {
+                _indexSet = true;
                 List<OptionElement> options = Options;
                 for (int i = 0; i < options.Count; i++)
                     options[i].Chosen = i == value;
