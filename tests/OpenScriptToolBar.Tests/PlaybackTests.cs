@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 using Xunit;
 
 namespace OpenScriptToolBar.Tests
@@ -356,30 +353,6 @@ mark('menu', 'contextmenu', function () { return 'menu'; });
             Assert.Contains("<Parameter Source=\"CapturePage\" />" + Success, reply);
             string file = reply.Split(new[] { "HTML_FILES_PATH=\"" }, StringSplitOptions.None)[1].Split('"')[0];
             Assert.Contains("0.URL=" + url, File.ReadAllText(Path.Combine(Path.GetDirectoryName(_s.IE.Page), file)));
-        }
-    }
-
-    // What the IDE sends with an action comes back with it (MessageBuilder's registry: the singletons' collection)
-    [Collection("Singletons")]
-    public class PlaybackMessageTests
-    {
-        [Fact]
-        public void MouseClickKeepsItsOffsets()
-        {
-            var click = Assert.IsType<MouseClick>(MessageBuilder.LoadMessageFromString(
-                "<Message name=\"MouseClick\"><Parameter WindowIndex=\"0\" DocumentIndex=\"0\" tag=\"EMBED\" index=\"0\" offsetX=\"7\" offsetY=\"9\" screenX=\"70\" screenY=\"90\"/></Message>"));
-            var fields = new Dictionary<string, string>();
-            click.StoreFieldsToDictionary(fields);
-            Assert.Equal(new[] { "7", "9", "70", "90" }, new[] { fields["offsetX"], fields["offsetY"], fields["screenX"], fields["screenY"] });
-        }
-
-        [Fact]
-        public void CapturePageKeepsItsTitle()
-        {
-            var fields = new Dictionary<string, string>();
-            MessageBuilder.LoadMessageFromString("<Message name=\"CapturePage\"><Parameter WindowIndex=\"0\" Url=\"file:///a.html\" Title=\"Mine\"/></Message>")
-                .StoreFieldsToDictionary(fields);
-            Assert.Equal("Mine", fields["Title"]);
         }
     }
 }

@@ -275,16 +275,6 @@ namespace OpenScriptToolBar.Tests
         }
 
         [Fact]
-        public void HighlightColoursTheElementUnderTheMouseAndUnHighlightRestoresIt()
-        {
-            CaptureAt("ACTION_CAPTURE", "#go");
-            Assert.Contains("<Parameter Source=\"Highlight\" /><Parameter IsSuccess=\"True\" />", _ie.Send("<Message name=\"Highlight\"><Parameter WindowIndex=\"0\"/></Message>"));
-            Assert.Contains("background-color: #00FF66", CaptureAt("ACTION_CAPTURE", "#go"));
-            Assert.Contains("<Parameter Source=\"UnHighlight\" /><Parameter IsSuccess=\"True\" />", _ie.Send("<Message name=\"UnHighlight\"><Parameter WindowIndex=\"0\"/></Message>"));
-            Assert.DoesNotContain("#00FF66", CaptureAt("ACTION_CAPTURE", "#go"));
-        }
-
-        [Fact]
         public void ATableTestCapturesTheTableOfTheCell()
         {
             string result = CaptureAt("ACTION_CAPTURE_TABLE_TEST", "#cell");

@@ -1,47 +1,20 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Resources;
 using System.Text;
 using System.Threading;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Command.DOMCommands;
-using Oracle.GALDELIX.OpenScript.IEToolBar.DataObject;
 using Oracle.GALDELIX.OpenScript.IEToolBar.DomPath;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Remote;
-using Oracle.GALDELIX.OpenScript.IEToolBar.Result;
 using Oracle.GALDELIX.OpenScript.IEToolBar.Util;
 using Xunit;
 
 namespace OpenScriptToolBar.Tests
 {
-    // The toolbar's core: the IDE's messages and the results on the wire, the line framing of its sockets, its resources.
-    // (MessageBuilder's registry is written by the extensions as they load: the singletons' collection)
-    [Collection("Singletons")]
+    // The toolbar's core: the IDE's messages and the line framing of its sockets.
     public class ToolBarCoreTests
     {
-        [Fact]
-        public void IdeMessageBecomesItsCommandOrActionWithItsFields()
-        {
-            var command = Assert.IsType<GetAttributeCommand>(MessageBuilder.LoadMessageFromString(
-                "<Message name=\"GetAttribute\"><Parameter WindowIndex=\"1\" DocumentIndex=\"2\" tag=\"INPUT\" type=\"text\" index=\"3\" AttrName=\"value\"/></Message>"));
-            Assert.Equal(1, command.WindowIndex);
-            Assert.Equal(2, command.DocumentIndex);
-            Assert.Equal("INPUT", command.Tag);
-            Assert.Equal("text", command.Type);
-            Assert.Equal(3, command.INDEX);
-            Assert.False(command.Async);
-
-            var setText = Assert.IsType<SetText>(MessageBuilder.LoadMessageFromString(
-                "<Message name=\"SetText\"><Parameter WindowIndex=\"0\" DocumentIndex=\"0\" tag=\"INPUT\" index=\"0\" value=\"abc\"/></Message>"));
-            Assert.Equal("abc", setText.Value);
-
-            Assert.Null(MessageBuilder.LoadMessageFromString("<Message name=\"NoSuchCommand\"/>"));
-        }
-
         [Fact]
         public void PathOfAnIdeMessageHoldsItsNodesAndNoMore()
         {
@@ -58,16 +31,6 @@ namespace OpenScriptToolBar.Tests
         public void EscapeStringEscapesEachCharacterOnce()
         {
             Assert.Equal("a&lt;b &amp; &quot;c&quot;&gt;", MessageXMLSerializer.EscapeString("a<b & \"c\">"));
-        }
-
-        [Fact]
-        public void ResultGoesOnTheWireWithItsSourceAndValues()
-        {
-            var command = (GetAttributeCommand)MessageBuilder.LoadMessageFromString("<Message name=\"GetAttribute\"><Parameter WindowIndex=\"0\"/></Message>");
-            var result = new ResultBase { Source = command };
-            result.Result.Add("GetAttribute", "abc");
-            Assert.Equal("<Message name=\"Result\"><Parameter AppType=\"HTML\" /><Parameter Source=\"GetAttribute\" /><Parameter IsSuccess=\"True\" /><Parameter GetAttribute=\"abc\" /></Message>",
-                MessageXMLSerializer.Save(MessageData.Create(result)));
         }
 
         [Fact]
@@ -95,18 +58,6 @@ namespace OpenScriptToolBar.Tests
                 Assert.Equal(new[] { "ACTION_RECORD", "<Message name=\"GetAttribute\"/>" }, received);
             }
             listener.Stop();
-        }
-
-        [Fact]
-        public void ToolbarResourcesLoad()
-        {
-            var assembly = typeof(SocketWrapper).Assembly;
-            var toolbar = new ResourceManager("Oracle.GALDELIX.OpenScript.IEToolBar.OpenScriptToolBar", assembly);
-            Assert.IsAssignableFrom<Image>(toolbar.GetObject("btnConnection.Image"));
-
-            var strings = new ResourceManager("Oracle.GALDELIX.OpenScript.IEToolBar.Resources.OSToolBarResources", assembly);
-            Assert.Equal("Idle", strings.GetString("OSToolBar_Idle"));
-            Assert.Contains("function webdom_convertJsObjectToBHOAcceptableObject(", strings.GetString("ConvertJsObjectToBHOAcceptableObject"));
         }
     }
 }

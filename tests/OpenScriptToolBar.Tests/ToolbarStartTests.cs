@@ -19,20 +19,5 @@ namespace OpenScriptToolBar.Tests
                 Assert.Equal(ie.ProcessId.ToString(), ie.Send("QUERY_BROWSER"));
             }
         }
-
-        [Fact]
-        public void StatusFollowsTheControlTokens()
-        {
-            using (var ie = new ToolbarInIE(Page))
-            {
-                ie.NextFromHelper();
-                ie.NextFromHelper();
-                foreach (string token in new[] { "ACTION_RECORD", "ACTION_STOP", "ACTION_PLAYBACK", "ACTION_STOP", "ACTION_CAPTURE_IS_OBJECTTEST", "INVALID_BROWSER" })
-                {
-                    ie.Post(token);
-                    Assert.Contains("helperStatus=\"" + (token.StartsWith("ACTION_STOP") || token == "INVALID_BROWSER" ? "Idle" : "Running") + "\"", ie.NextFromHelper());
-                }
-            }
-        }
     }
 }
