@@ -93,7 +93,10 @@ namespace DotNetParser
             {
                 Trace.WriteLine("File not found", m_sdkPath + "wsdl.exe");
             }
-            if (regKey != null) regKey.Close();
+            if (regKey != null)
+            {
+                regKey.Close();
+            }
         }
         #endregion
 

@@ -52,7 +52,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.BandObjectLib
         public virtual void SetSite(object pUnkSite)
         {
             if (_site != null && _site != Explorer)
+            {
                 ComUtil.SafeReleaseComObject(_site);
+            }
             ComUtil.SafeReleaseComObject(Explorer);
             _site = pUnkSite;
             _inputObjectSite = pUnkSite as IInputObjectSite;
@@ -60,19 +62,25 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.BandObjectLib
             ExplorerPtr = IntPtr.Zero;
             TabWindowHandle = IntPtr.Zero;
             if (pUnkSite == null)
+            {
                 return;
+            }
 
             ComInterfaces.IServiceProvider provider = pUnkSite as ComInterfaces.IServiceProvider;
             object browser = pUnkSite;
             if (!(pUnkSite is IWebBrowser2) && provider != null)
+            {
                 browser = QueryService(provider, ComUtil.IID_IWebBrowserApp, ComUtil.IID_IWebBrowser2);
+            }
             Explorer = ComUtil.GetWebBrowserClass(browser);
             ExplorerPtr = ComUtil.GetWrappedObjectPtr(Explorer);
 
             IOleWindow tabWindow = provider == null ? null : QueryService(provider, SID_SShellBrowser, typeof(IOleWindow).GUID) as IOleWindow;
             IntPtr tabHandle = IntPtr.Zero;
             if (tabWindow != null)
+            {
                 tabWindow.GetWindow(out tabHandle);
+            }
             TabWindowHandle = tabHandle != IntPtr.Zero ? tabHandle : BrowserHandle;
 
             // the band's window goes into the window of its site
@@ -89,7 +97,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.BandObjectLib
         {
             ppvSite = IntPtr.Zero;
             if (_site == null)
+            {
                 throw new COMException("The band has no site.", E_FAIL);
+            }
             IntPtr unknown = Marshal.GetIUnknownForObject(_site);
             try
             {
@@ -123,9 +133,13 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.BandObjectLib
         public virtual void ShowDW(bool fShow)
         {
             if (fShow)
+            {
                 Show();
+            }
             else
+            {
                 Hide();
+            }
         }
 
         public virtual void CloseDW(UInt32 dwReserved)
@@ -145,7 +159,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.BandObjectLib
         public virtual void UIActivateIO(Int32 fActivate, ref MSG msg)
         {
             if (fActivate != 0)
+            {
                 Select();
+            }
         }
 
         public virtual Int32 HasFocusIO()
@@ -163,14 +179,18 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.BandObjectLib
         {
             base.OnGotFocus(e);
             if (_inputObjectSite != null)
+            {
                 _inputObjectSite.OnFocusChangeIS(this, 1);
+            }
         }
 
         protected override void OnLostFocus(EventArgs e)
         {
             base.OnLostFocus(e);
             if (_inputObjectSite != null && !ContainsFocus)
+            {
                 _inputObjectSite.OnFocusChangeIS(this, 0);
+            }
         }
 
         #endregion

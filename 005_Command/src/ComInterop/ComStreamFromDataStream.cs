@@ -18,7 +18,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop
         public ComStreamFromDataStream(Stream dataStream)
         {
             if (dataStream == null)
+            {
                 throw new ArgumentNullException("dataStream");
+            }
             _dataStream = dataStream;
         }
 

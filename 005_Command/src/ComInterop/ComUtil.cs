@@ -341,18 +341,24 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop
         {
 
             if ((Object)element == null)
+            {
                 return null;
+            }
 
             ComInterfaces.IServiceProvider provider = (Object)element as ComInterfaces.IServiceProvider;
 
             if (provider == null)
+            {
                 return null;
+            }
             Object accObj;
             Guid accGuid = typeof(IAccessible).GUID;
             int hr = provider.QueryService(ref accGuid, ref accGuid, out accObj);
 
             if (hr != 0)
+            {
                 return null;
+            }
             return accObj as IAccessible;
         }
 
@@ -360,20 +366,26 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop
         public static IAccessible IHTMLDocumentToMSAA(IHTMLDocument document)
         {
             if ((Object)document == null)
+            {
                 return null;
+            }
 
             Oracle.GALDELIX.OpenScript.IEToolBar.ComInterfaces.IServiceProvider provider = 
                 (Object)document as Oracle.GALDELIX.OpenScript.IEToolBar.ComInterfaces.IServiceProvider;
 
             if ((Object)provider == null)
+            {
                 return null;
+            }
 
             Object accObj = new Object();
             Guid accGuid = typeof(IAccessible).GUID;
             int hr = provider.QueryService(ref accGuid, ref accGuid, out accObj);
 
             if (hr != 0)
+            {
                 return null;
+            }
 
             return accObj as IAccessible;
 
@@ -387,18 +399,24 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.ComInterop
         {
 
             if (pacc == null)
+            {
                 return null;
+            }
 
             Oracle.GALDELIX.OpenScript.IEToolBar.ComInterfaces.IServiceProvider provider = (Object)pacc as Oracle.GALDELIX.OpenScript.IEToolBar.ComInterfaces.IServiceProvider;
             if (provider == null)
+            {
                 return null;
+            }
 
             Object elementObj = new Object();
             Guid mshtmlGuid = typeof(IHTMLElement).GUID;
             int hr = provider.QueryService(ref mshtmlGuid, ref mshtmlGuid, out elementObj);
 
             if (hr != 0)
+            {
                 return null;
+            }
 
             return elementObj as IHTMLElement;
         }

@@ -417,7 +417,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                 cur.Type = (DOMPathNode.NodeType)Enum.Parse(typeof(DOMPathNode.NodeType), child.Attributes["type"].Value);
                 cur.Attributes = MessageUtil.XML2Attributes(child);
                 if (i == node.ChildNodes.Count - 1)
+                {
                     break;
+                }
                 prev = cur;
                 cur = new DOMPathNode();
                 prev.Next = cur;

@@ -55,13 +55,17 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Settings
         {
             XmlElement root = LoadRoot(message);
             if (root == null || !root.Name.Equals(SettingsTag))
+            {
                 return;
+            }
 
             foreach (XmlNode node in root.ChildNodes)
             {
                 XmlElement setting = node as XmlElement;
                 if (setting == null || !setting.Name.Equals(SettingTag) || !setting.HasAttribute(NameAttr))
+                {
                     continue;
+                }
 
                 string name = setting.GetAttribute(NameAttr);
                 string value = setting.GetAttribute(ValueAttr);
@@ -69,7 +73,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Settings
 
                 SettingsReceivedHandler handler = OnSettingsReceived;
                 if (handler != null)
+                {
                     handler(name, value);
+                }
             }
         }
 
@@ -94,7 +100,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Settings
                         foreach (string id in value.Split(','))
                         {
                             if (id.Trim().Length > 0)
+                            {
                                 _bugWorkarounds.Add(id.Trim());
+                            }
                         }
                     }
                     break;
@@ -105,7 +113,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Settings
         private static XmlElement LoadRoot(string message)
         {
             if (string.IsNullOrEmpty(message) || message.IndexOf("<" + SettingsTag) < 0)
+            {
                 return null;
+            }
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;

@@ -56,6 +56,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
         {
             // an exception drops the message at hand, not the sender thread
             while (_run)
+            {
             try
             {
                 while (_run)
@@ -107,6 +108,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
             catch (Exception e)
             {
                 _logger.Debug("Message send failed :", e);
+            }
             }
         }
 

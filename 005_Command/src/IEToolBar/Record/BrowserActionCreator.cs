@@ -44,7 +44,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
             IntPtr handle;
             IHTMLElement element = GetElementAt(x, y, out handle);
             if (element == null)
+            {
                 return;
+            }
 
             DOMActionCreator creator = GetActionCreator(element);
             if (button == RightButton)
@@ -69,7 +71,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
             IntPtr handle = Win32API.WindowFromPoint(x, y);
             DOMActionCreator creator = RootActionCreator;
             if (button != LeftButton || creator == null || !IsThisBrowser(handle))
+            {
                 return;
+            }
 
             creator.Win32OnMouseClick();
             creator.CreateMouseClickAction(handle, x, y);
@@ -90,14 +94,22 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         public void Win32KeyDownHandler(int keyCode)
         {
             if (!IsActiveBrowser(Win32API.GetForegroundWindow()))
+            {
                 return;
+            }
 
             if (keyCode == VK_F5 || keyCode == VK_BROWSER_REFRESH)
+            {
                 CollectBrowserAction(new BrowserRefresh());
+            }
             else if (keyCode == VK_BROWSER_BACK)
+            {
                 CollectBrowserAction(new BrowserBack());
+            }
             else if (keyCode == VK_BROWSER_FORWARD)
+            {
                 CollectBrowserAction(new BrowserForward());
+            }
         }
 
         /// <summary>
@@ -118,15 +130,23 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         public void Win32ButtonHandler(MSAAObject obj)
         {
             if (obj == null || !IsActiveBrowser(obj.Handle))
+            {
                 return;
+            }
 
             string name = obj.Name == null ? "" : obj.Name;
             if (name.StartsWith("Back", StringComparison.OrdinalIgnoreCase))
+            {
                 CollectBrowserAction(new BrowserBack());
+            }
             else if (name.StartsWith("Forward", StringComparison.OrdinalIgnoreCase))
+            {
                 CollectBrowserAction(new BrowserForward());
+            }
             else if (name.StartsWith("Refresh", StringComparison.OrdinalIgnoreCase))
+            {
                 CollectBrowserAction(new BrowserRefresh());
+            }
         }
 
         /// <summary>
@@ -145,7 +165,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         {
             IHTMLElement element = GetElement(obj);
             if (element == null)
+            {
                 return;
+            }
 
             DOMActionCreator creator = GetActionCreator(element);
             if ((element is IHTMLInputElement || element is IHTMLTextAreaElement) && creator.IsHandledByWin32Hook(element))
@@ -159,7 +181,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         {
             IHTMLElement element = GetElement(obj);
             if (element == null)
+            {
                 return;
+            }
 
             DOMActionCreator creator = GetActionCreator(element);
             IHTMLSelectElement select = element as IHTMLSelectElement;
@@ -177,7 +201,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
             get
             {
                 if (!IEManager.IsRecording || _collector.DOMActionCollectors.Count == 0)
+                {
                     return null;
+                }
                 return _collector.DOMActionCollectors[0].ActionCreator;
             }
         }
@@ -194,7 +220,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         {
             handle = Win32API.WindowFromPoint(x, y);
             if (RootActionCreator == null || !IsThisBrowser(handle))
+            {
                 return null;
+            }
 
             IHTMLElement element = null;
             IHTMLDocument2 doc = _collector.Browser.Document as IHTMLDocument2;
@@ -206,7 +234,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         private IHTMLElement GetElement(MSAAObject obj)
         {
             if (obj == null || RootActionCreator == null || !IsThisBrowser(obj.Handle))
+            {
                 return null;
+            }
             return ComUtil.MSAAToIHTMLElement(obj.GetIAccInterface());
         }
 
@@ -214,7 +244,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         private bool IsThisBrowser(IntPtr handle)
         {
             if (handle == IntPtr.Zero || _collector.Browser == null)
+            {
                 return false;
+            }
             using (MSAAObject obj = new MSAAObject(handle))
             {
                 return BrowserActionCollector.IsCurrentBrowserWindowsEvents(obj, _collector.BrowserIndex);
@@ -225,7 +257,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         private bool IsActiveBrowser(IntPtr handle)
         {
             if (!IEManager.IsRecording || handle == IntPtr.Zero || _collector.Browser == null)
+            {
                 return false;
+            }
             return Win32API.GetRoot(handle) == (IntPtr)_collector.Browser.HWND
                 && BrowserActionCollector.FocusedWindowIndex == _collector.BrowserIndex;
         }

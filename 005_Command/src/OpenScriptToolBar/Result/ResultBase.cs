@@ -141,13 +141,19 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Result
         {
             base.StoreFieldsToDictionary(attributes);
             if (attributes == null)
+            {
                 return;
+            }
 
             if (_source != null && _source.Name != null)
+            {
                 attributes[AttrSource] = _source.Name;
+            }
             attributes[AttrIsSuccess] = _isSuccess.ToString();
             if (_errorMessage != null)
+            {
                 attributes[AttrErrorMessage] = _errorMessage;
+            }
             if (_result != null)
             {
                 foreach (KeyValuePair<string, string> pair in _result)

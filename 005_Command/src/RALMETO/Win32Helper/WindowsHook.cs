@@ -55,9 +55,13 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
         public static void Uninstall()
         {
             if (_mouseHook != IntPtr.Zero)
+            {
                 Win32API.UnhookWindowsHookEx(_mouseHook);
+            }
             if (_keyboardHook != IntPtr.Zero)
+            {
                 Win32API.UnhookWindowsHookEx(_keyboardHook);
+            }
             _mouseHook = _keyboardHook = IntPtr.Zero;
         }
 
@@ -96,9 +100,13 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                 int message = wParam.ToInt32();
                 int virtualKey = Marshal.ReadInt32(lParam, 0); // KBDLLHOOKSTRUCT.vkCode
                 if (message == WM_KEYDOWN || message == WM_SYSKEYDOWN)
+                {
                     Win32API.PostMessage(_target, MSG_KEYDOWN, virtualKey, 0);
+                }
                 else if (message == WM_KEYUP || message == WM_SYSKEYUP)
+                {
                     Win32API.PostMessage(_target, MSG_KEYUP, virtualKey, 0);
+                }
             }
             return Win32API.CallNextHookEx(_keyboardHook, nCode, wParam, lParam);
         }

@@ -75,7 +75,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
             lock (_lock)
             {
                 if (_instance == null)
+                {
                     _instance = new WindowsMonitor();
+                }
                 return _instance;
             }
         }
@@ -98,7 +100,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
         public void InstallEventHook()
         {
             if (!_started)
+            {
                 return;
+            }
             RemoveHooks();
             _eventHook = new MSAAEventHook(EVENT_SYSTEM_MENUPOPUPSTART, EVENT_OBJECT_INVOKED);
             _eventHook.OnWindowsEvent += new MSAAEventHook.WindowsEventHandler(OnWindowsEvent);
@@ -109,7 +113,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                 try
                 {
                     if (toolbarWindow != IntPtr.Zero)
+                    {
                         WindowsHook.Install(toolbarWindow);
+                    }
                 }
                 catch (DllNotFoundException e)
                 {
@@ -146,7 +152,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
             {
                 OpenScriptToolBar toolbar = container as OpenScriptToolBar;
                 if (toolbar != null)
+                {
                     return toolbar.OpenScriptToolBarHwnd;
+                }
             }
             return IntPtr.Zero;
         }
@@ -157,37 +165,53 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
             {
                 case EVENT_SYSTEM_MENUPOPUPSTART:
                     if (OnPopupMenuStart != null)
+                    {
                         OnPopupMenuStart(hwnd, new MSAAObject(hwnd, dwObjectID, dwChildID));
+                    }
                     break;
                 case EVENT_OBJECT_CREATE:
                     if (OnObjectCreate != null)
+                    {
                         OnObjectCreate(new MSAAObject(hwnd, dwObjectID, dwChildID));
+                    }
                     break;
                 case EVENT_OBJECT_DESTROY:
                     if (OnObjectDestroy != null)
+                    {
                         OnObjectDestroy(hwnd, dwObjectID, dwChildID);
+                    }
                     break;
                 case EVENT_OBJECT_SHOW:
                     // a top-level window appears
                     if (OnNewWindowPopup != null && dwObjectID == 0 && dwChildID == 0 && Win32API.GetParent(hwnd) == IntPtr.Zero)
+                    {
                         OnNewWindowPopup(hwnd);
+                    }
                     break;
                 case EVENT_OBJECT_FOCUS:
                     if (OnObjectFocus != null)
+                    {
                         OnObjectFocus(new MSAAObject(hwnd, dwObjectID, dwChildID));
+                    }
                     break;
                 case EVENT_OBJECT_SELECTION:
                     if (OnSelectChange != null)
+                    {
                         OnSelectChange(new MSAAObject(hwnd, dwObjectID, dwChildID));
+                    }
                     break;
                 case EVENT_OBJECT_VALUECHANGE:
                     if (OnValueChange != null || OnTextChange != null)
                     {
                         MSAAObject obj = new MSAAObject(hwnd, dwObjectID, dwChildID);
                         if (OnValueChange != null)
+                        {
                             OnValueChange(obj);
+                        }
                         if (OnTextChange != null && obj.Role == AccRole.RoleType.Text)
+                        {
                             OnTextChange(obj);
+                        }
                     }
                     break;
                 case EVENT_OBJECT_INVOKED:
@@ -195,7 +219,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                     {
                         MSAAObject item = new MSAAObject(hwnd, dwObjectID, dwChildID);
                         if (item.Role == AccRole.RoleType.MenuItem)
+                        {
                             OnPopupMenuClick(hwnd, item);
+                        }
                     }
                     break;
             }
@@ -206,43 +232,57 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
         public void OnMouseDownHandler(int x, int y, int button)
         {
             if (OnMouseDown != null)
+            {
                 OnMouseDown(x, y, button);
+            }
         }
 
         public void OnMouseUpHandler(int x, int y, int button)
         {
             if (OnMouseUp != null)
+            {
                 OnMouseUp(x, y, button);
+            }
         }
 
         public void OnMouseClickHandler(int x, int y, int button)
         {
             if (OnMouseClick != null)
+            {
                 OnMouseClick(x, y, button);
+            }
             if (OnButtonClick != null && button == 0)
             {
                 MSAAObject obj = new MSAAObject(x, y);
                 if (obj.Role == AccRole.RoleType.PushButton)
+                {
                     OnButtonClick(obj);
+                }
             }
         }
 
         public void OnMouseDblClickHandler(int x, int y, int button)
         {
             if (OnMouseDblClick != null)
+            {
                 OnMouseDblClick(x, y, button);
+            }
         }
 
         public void OnKeyDownHandler(int keyCode)
         {
             if (OnKeyDown != null)
+            {
                 OnKeyDown(keyCode);
+            }
         }
 
         public void OnKeyUpHandler(int keyCode)
         {
             if (OnKeyUp != null)
+            {
                 OnKeyUp(keyCode);
+            }
         }
 
         #endregion

@@ -34,7 +34,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
                 lock (_locker)
                 {
                     if (_instance == null)
+                    {
                         _instance = new OpenScriptController();
+                    }
                     return _instance;
                 }
             }
@@ -75,7 +77,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
                 return;
             }
             if (IsConnected)
+            {
                 return;
+            }
 
             SocketWrapper socket = new SocketWrapper(OPENSCRIPT_ADDR, port);
             socket.OnNewMessage += new SocketWrapper.MessageHandler(HandleMessage);
@@ -97,7 +101,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
             ExtensionManager.OnConnected();
             OnOpenScriptConnected handler = onOSConnected;
             if (handler != null)
+            {
                 handler();
+            }
         }
 
         public void SendMessage(string message)
@@ -114,7 +120,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
         public void SendMessage(MessageBase message)
         {
             if (message == null)
+            {
                 return;
+            }
             SendMessage(MessageXMLSerializer.Save(MessageData.Create(message)));
         }
 
@@ -122,7 +130,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
         {
             MessageHandler handler = OnMessage;
             if (handler != null)
+            {
                 handler(message);
+            }
         }
 
         /// <summary>
@@ -132,7 +142,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
         private void HandleDisconnected(SocketWrapper socket)
         {
             if (_socket != socket)
+            {
                 return;
+            }
             _logger.Info("Disconnected from OpenScript.");
             ExtensionManager.OnBeforeDisconnected();
             _socket = null;

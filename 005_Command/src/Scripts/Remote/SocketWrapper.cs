@@ -54,7 +54,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
         public void SendMessage(string msg)
         {
             if (msg == null || !IsConnected)
+            {
                 return;
+            }
 
             byte[] bytes = _encoding.GetBytes(msg.Replace("\r", "&#xD;").Replace("\n", "&#xA;") + "\n");
             try
@@ -92,7 +94,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
                 {
                     MessageHandler handler = OnNewMessage;
                     if (handler == null || line.Length == 0)
+                    {
                         continue;
+                    }
                     try
                     {
                         handler(line);
@@ -112,7 +116,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
             try
             {
                 if (disconnected != null)
+                {
                     disconnected();
+                }
             }
             catch (Exception e)
             {

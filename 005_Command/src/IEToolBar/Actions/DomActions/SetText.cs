@@ -42,13 +42,17 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
         {
             base.LoadFieldsFromDictionary(attributes);
             if (attributes.ContainsKey(_valueAttribute))
+            {
                 _value = attributes[_valueAttribute];
+            }
         }
 
         public override void Run()
         {
             if (Src == null)
+            {
                 return;
+            }
 
             HighLight();
             string text = _value == null ? "" : _value;

@@ -54,10 +54,22 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
         public override void LoadFieldsFromDictionary(Dictionary<string, string> attributes)
         {
             base.LoadFieldsFromDictionary(attributes);
-            if (attributes.ContainsKey(OffsetXAttr)) _offsetX = double.Parse(attributes[OffsetXAttr]);
-            if (attributes.ContainsKey(OffsetYAttr)) _offsetY = double.Parse(attributes[OffsetYAttr]);
-            if (attributes.ContainsKey(ScreenXAttr)) _screenX = double.Parse(attributes[ScreenXAttr]);
-            if (attributes.ContainsKey(ScreenYAttr)) _screenY = double.Parse(attributes[ScreenYAttr]);
+            if (attributes.ContainsKey(OffsetXAttr))
+            {
+                _offsetX = double.Parse(attributes[OffsetXAttr]);
+            }
+            if (attributes.ContainsKey(OffsetYAttr))
+            {
+                _offsetY = double.Parse(attributes[OffsetYAttr]);
+            }
+            if (attributes.ContainsKey(ScreenXAttr))
+            {
+                _screenX = double.Parse(attributes[ScreenXAttr]);
+            }
+            if (attributes.ContainsKey(ScreenYAttr))
+            {
+                _screenY = double.Parse(attributes[ScreenYAttr]);
+            }
         }
 
         // x, y: the element's centre in its document window; the recorded offsets are from its top left

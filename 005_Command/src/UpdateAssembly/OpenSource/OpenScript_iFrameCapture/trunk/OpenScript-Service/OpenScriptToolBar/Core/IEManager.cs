@@ -151,7 +151,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
                 {
                     if (value == BHOStatus.RECORD)
                     {
-                        if (_service != null) _service.SetBrowserStatus(BrowserStatus.Running);
+                        if (_service != null)
+                        {
+                            _service.SetBrowserStatus(BrowserStatus.Running);
+                        }
                         if (_instance._capturer != null)
                         {
                             _instance._capturer.Stop();
@@ -164,13 +167,19 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
                         value == BHOStatus.CAPTURE_IS_XML_TEST ||
                         value == BHOStatus.CAPTURE_IS_OBJECT_DETAILS_VIEW)
                     {
-                        if (_service != null) _service.SetBrowserStatus(BrowserStatus.Running);
+                        if (_service != null)
+                        {
+                            _service.SetBrowserStatus(BrowserStatus.Running);
+                        }
                         if (_instance._capturer == null)
                             InitCapturer();
                     }
                     else if (value == BHOStatus.IDLE)
                     {
-                        if (_service != null) _service.SetBrowserStatus(BrowserStatus.Idle);
+                        if (_service != null)
+                        {
+                            _service.SetBrowserStatus(BrowserStatus.Idle);
+                        }
                         ActionRecorder.IsAfterNavigate = false;
                         UnattachDialog();
                         if (_instance._capturer != null)
@@ -180,7 +189,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Core
                     }
                     else if (value == BHOStatus.PLAYBACK)
                     {
-                        if (_service != null) _service.SetBrowserStatus(BrowserStatus.Running);
+                        if (_service != null)
+                        {
+                            _service.SetBrowserStatus(BrowserStatus.Running);
+                        }
                     }
 
                     _status = value;
