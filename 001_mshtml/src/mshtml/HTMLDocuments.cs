@@ -94,6 +94,8 @@ namespace mshtml
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IMarkupContainer2
     {
+        void OwningDoc(out IHTMLDocument2 ppDoc);
+        void CreateChangeLog(IHTMLChangeSink pChangeSink, out IHTMLChangeLog ppChangeLog, int fForward, int fBackward);
         void RegisterForDirtyRange(IHTMLChangeSink pChangeSink, out uint pdwCookie);
         void UnRegisterForDirtyRange(uint dwCookie);
     }

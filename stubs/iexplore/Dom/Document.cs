@@ -263,6 +263,17 @@ namespace IEStandIn
             return new EventObject((EventObject)null);
         }
 
+        public void OwningDoc(out IHTMLDocument2 ppDoc)
+        {
+            ppDoc = this;
+        }
+
+        /// <summary>The stand-in keeps no change log; nothing asks for one.</summary>
+        public void CreateChangeLog(IHTMLChangeSink pChangeSink, out IHTMLChangeLog ppChangeLog, int fForward, int fBackward)
+        {
+            throw new NotImplementedException();
+        }
+
         public void RegisterForDirtyRange(IHTMLChangeSink pChangeSink, out uint pdwCookie)
         {
             pdwCookie = ++_lastCookie;
