@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Diagnostics;
+using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Web.Services.Description;
 using System.CodeDom;
@@ -17,6 +18,7 @@ namespace DotNetParser
         #region private instance variables
         private string m_sdkPath = null;
         private string m_dotNetPath = null;
+        private List<Type> m_typesInProgress = new List<Type>();
         #endregion     
 
         #region Constructor
@@ -281,7 +283,7 @@ namespace DotNetParser
 
             arg = arg.Replace("%WSDLFILE%", serviceName);
             arg = arg.Replace("%PROTOCOL%", protocol);
-            arg = arg.Replace("%CODEFILE%", codeFile);
+            arg = arg.Replace("%CODEFILE%", "\"" + codeFile + "\"");
             arg = arg.Replace("%WSDL%", wsdl.Replace(" ", "%20"));
 
             string[] argArray = arg.Split(' ');
@@ -308,8 +310,8 @@ namespace DotNetParser
             string outputDll = servicePath + ".dll";
             string command = m_dotNetPath + Path.DirectorySeparatorChar + "csc.exe";
             string arg = "/nologo /out:%OUTLIB% /target:library /r:System.Xml.dll /r:System.dll /r:System.Web.Services.dll %INDIR%\\*.cs";
-            arg = arg.Replace("%OUTLIB%", outputDll);
-            arg = arg.Replace("%INDIR%\\", outDir + Path.DirectorySeparatorChar);
+            arg = arg.Replace("%OUTLIB%", "\"" + outputDll + "\"");
+            arg = arg.Replace("%INDIR%\\*.cs", "\"" + outDir + Path.DirectorySeparatorChar + "*.cs\"");
 
             Process p = UtilProcess.LaunchProcess(command, arg);
             p.WaitForExit();
@@ -471,49 +473,61 @@ namespace DotNetParser
             ConstructorInfo constructor = type.GetConstructor(Type.EmptyTypes);
             if (constructor != null)
             {
-                object obj = constructor.Invoke(new object[] { });
-                FieldInfo[] fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public);
-                foreach (FieldInfo field in fields)
+                if (m_typesInProgress.Contains(type))
                 {
-                    object val = GenerateValue(field.FieldType);
-                    field.SetValue(obj, ConvertValue(val, field.FieldType));
+                    return null;
                 }
-
-                PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
-                foreach (PropertyInfo prop in properties)
+                m_typesInProgress.Add(type);
+                try
                 {
-                    if (prop.CanWrite)
+                    object obj = constructor.Invoke(new object[] { });
+                    FieldInfo[] fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public);
+                    foreach (FieldInfo field in fields)
                     {
-                        object val = null;
-                        if (prop.Name.EndsWith("Specified") && prop.PropertyType.Equals(typeof(System.Boolean)))
+                        object val = GenerateValue(field.FieldType);
+                        field.SetValue(obj, ConvertValue(val, field.FieldType));
+                    }
+
+                    PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
+                    foreach (PropertyInfo prop in properties)
+                    {
+                        if (prop.CanWrite)
                         {
-                            val = true;
-                        }
-                        else
-                        {
-                            if (prop.Name.EndsWith("MustUnderstand") || prop.Name.EndsWith("MustUnderstand12") || prop.Name.EndsWith("Relay"))
+                            object val = null;
+                            if (prop.Name.EndsWith("Specified") && prop.PropertyType.Equals(typeof(System.Boolean)))
                             {
-                                //if value is 0 for relay, then we get an error about setting relay only to 1
-                                if (prop.PropertyType.Equals(typeof(System.Boolean)))
+                                val = true;
+                            }
+                            else
+                            {
+                                if (prop.Name.EndsWith("MustUnderstand") || prop.Name.EndsWith("MustUnderstand12") || prop.Name.EndsWith("Relay"))
                                 {
-                                    val = false;
+                                    //if value is 0 for relay, then we get an error about setting relay only to 1
+                                    if (prop.PropertyType.Equals(typeof(System.Boolean)))
+                                    {
+                                        val = false;
+                                    }
+                                    else
+                                    {
+                                        val = "0";
+                                    }
+                                    prop.SetValue(obj, val, null);
+                                    continue;
                                 }
-                                else
-                                {
-                                    val = "0";
-                                }
-                                prop.SetValue(obj, val, null);
-                                continue;
+
+                                //Call GenerateValue on the Property's type
+                                val = GenerateValue(prop.PropertyType);
                             }
 
-                            //Call GenerateValue on the Property's type
-                            val = GenerateValue(prop.PropertyType);
+                            prop.SetValue(obj, ConvertValue(val, prop.PropertyType), null);
                         }
-
-                        prop.SetValue(obj, ConvertValue(val, prop.PropertyType), null);
                     }
+                    return obj;
                 }
-                return obj;
+                finally
+                {
+                    m_typesInProgress.Remove(type);
+                }
             }
             return null;
         }
