@@ -314,8 +314,8 @@ namespace DotNetParser
             arg = arg.Replace("%INDIR%\\*.cs", "\"" + outDir + Path.DirectorySeparatorChar + "*.cs\"");
 
             Process p = UtilProcess.LaunchProcess(command, arg);
-            p.WaitForExit();
             UtilProcess.TraceFromProcess(p);
+            p.WaitForExit();
             p = null;
 
             return outputDll;

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Collections.Specialized;
+using System.Threading.Tasks;
 
 namespace DotNetParser
 {
@@ -84,7 +85,9 @@ namespace DotNetParser
 
         public static string ReadFromProcess(Process p)
         {
-            string output = p.StandardError.ReadToEnd() + Environment.NewLine + p.StandardOutput.ReadToEnd();
+            Task<string> errorTask = p.StandardError.ReadToEndAsync();
+            string standardOutput = p.StandardOutput.ReadToEnd();
+            string output = errorTask.Result + Environment.NewLine + standardOutput;
             p.StandardError.Close();
             p.StandardOutput.Close();
             return output;
