@@ -600,7 +600,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                     if (acc == null)
                     {
                         newID = _childID - 1;
-                        if (newID >= 0)
+                        if (newID > 0)
                         {
                             acc = _iAcc;
                         }
@@ -635,7 +635,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension
                     if (acc == null)
                     {
                         newID = _childID + 1;
-                        if (newID <= _iAcc.accChildCount)
+                        if (_childID > 0 && newID <= _iAcc.accChildCount)
                         {
                             acc = _iAcc;
                         }
