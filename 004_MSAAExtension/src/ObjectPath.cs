@@ -188,7 +188,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
             indexInfo.currentRect = new Rectangle(0, 0, 9999, 9999);
             indexInfo.indexTable = new Dictionary<AccRole.RoleType, int>();
             int last = GetChildIndexByRole(parent, child, ref index, ref indexInfo, true);
-            if (last < 0)
+            if (last < 0 && indexInfo.msaaObj != null)
             {
                 child = indexInfo.msaaObj;
                 last = indexInfo.index;
