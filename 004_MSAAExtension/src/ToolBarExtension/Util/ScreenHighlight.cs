@@ -258,7 +258,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Util
 
             private void UpdateLayeredWindow()
             {
-                Bitmap dibitmap = new Bitmap(Size.Width, Size.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                using (Bitmap dibitmap = new Bitmap(Size.Width, Size.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
                 using (Graphics graphicsFromImage = System.Drawing.Graphics.FromImage(dibitmap))
                 {
                     System.Drawing.Rectangle clipRect = new System.Drawing.Rectangle(0, 0, Size.Width, Size.Height);
