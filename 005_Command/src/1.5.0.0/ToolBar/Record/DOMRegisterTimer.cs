@@ -15,8 +15,6 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         BrowserActionCollector _browserActionCollector;
         static ILog _logger = LogManager.GetLogger(typeof(DOMRegisterTimer));
 
-        private IHTMLDocument2 _targetDoc;
-
         private Dictionary<DOMActionCollector, System.Timers.Timer> _registry = new Dictionary<DOMActionCollector, System.Timers.Timer>();
 
         public DOMRegisterTimer(BrowserActionCollector collector)
@@ -85,30 +83,25 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         {
             System.Timers.Timer t = sender as System.Timers.Timer;
             System.Timers.Timer otherTimer;
+            IHTMLDocument2 targetDoc = null;
             foreach (DOMActionCollector DOMKey in _registry.Keys)
             {
                 otherTimer = null;
                 _registry.TryGetValue(DOMKey,out otherTimer);
                 if (otherTimer == t)
                     {
-                        _targetDoc = DOMKey.Document;
+                        targetDoc = DOMKey.Document;
                         break;
                     }
             }
-            if (_targetDoc != null)
+            if (targetDoc != null)
             {
                 if (_browserActionCollector.BrowserIndex >= 0 && _browserActionCollector.BrowserIndex < IEManager.UIContainers.Count)
                 {
                     ContainerControl control = IEManager.UIContainers[_browserActionCollector.BrowserIndex] as ContainerControl;
-                    control.Invoke(new IEManager.UIJob(register));
+                    control.Invoke(new MethodInvoker(delegate { _browserActionCollector.RegisterDOMActions(targetDoc, false); }));
                 }
             }
-        }
-
-        private void register()
-        {
-            _browserActionCollector.RegisterDOMActions(_targetDoc, false);
-            _targetDoc = null;
         }
 
         /// <summary>
