@@ -370,10 +370,6 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 Object tmp = Marshal.GetObjectForIUnknown(ptrUnknown);//cause RCW++
                 Marshal.Release(ptrUnknown);
                 int count = Marshal.ReleaseComObject(iunk);//cause -1, and also RCW--
-                if (count == 1)//this object has destroyed, restore from loss   
-                {
-                    Marshal.Release(ptrUnknown);//should be the second cause RCW++
-                }
                 return count;
             }
             catch (Exception ex)
