@@ -105,13 +105,13 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                             // get present lock timeout (SPI_GETFOREGROUNDLOCKTIMEOUT)
                             Win32API.SystemParametersInfo(0x2000u, 0, ref ptr1, 0);
                             // set lock timeout to zero (SPI_SETFOREGROUNDLOCKTIMEOUT, SPIF_SENDWININICHANGE)
-                            Win32API.SystemParametersInfo(0x2001u, 0, ref ptr2, 2u);
+                            Win32API.SystemParametersInfo(0x2001u, 0, new IntPtr(ptr2), 2u);
                             // bring browser to top
                             Win32API.BringWindowToTop((int)hwnd);
                             // try to set it to foreground again
                             Win32API.SetForegroundWindow(hwnd);
                             // now restore the original lock timeout
-                            Win32API.SystemParametersInfo(0x2001u, 0, ref ptr1, 2u);
+                            Win32API.SystemParametersInfo(0x2001u, 0, new IntPtr(ptr1), 2u);
                         }
 
 
@@ -140,8 +140,11 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 }
 
                 hwnd = IntPtr.Zero;
-                _instance = null;
-                _initialized = false;
+                if (_instance == this)
+                {
+                    _instance = null;
+                    _initialized = false;
+                }
 
                 _isLastEnd = true;
 

@@ -238,6 +238,9 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
         [DllImport("user32.dll")]
         public static extern bool SystemParametersInfo(uint uiAction, int uiParam, ref uint pvParam, uint fWinIni);
 
+        [DllImport("user32.dll")]
+        public static extern bool SystemParametersInfo(uint uiAction, int uiParam, IntPtr pvParam, uint fWinIni);
+
         #endregion
 
         #region user32 and gdi32: focus, cursor, layered windows
