@@ -86,6 +86,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
 
         public IHTMLElement GetChildElementById(IHTMLElement src, string id)
         {
+            if (src == null)
+            {
+                return null;
+            }
             IHTMLElementCollection children = src.children as IHTMLElementCollection;
             if (children.length == 0)
                 return null;
