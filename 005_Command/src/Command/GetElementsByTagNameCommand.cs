@@ -71,7 +71,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
             {
                 IHTMLElement element = DOMPathSearcher.SearchElement(this.Document, Tag, Type, INDEX);
                 IHTMLElement2 element2 = element as IHTMLElement2;
-                this._elements = element2.getElementsByTagName(_targetTag); 
+                this._elements = element2 != null ? element2.getElementsByTagName(_targetTag) : null;
             }
             else
             {
