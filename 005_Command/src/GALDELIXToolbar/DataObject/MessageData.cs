@@ -531,6 +531,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DataObject
                                     break;
                                 }
                             }
+                            if (node.Attributes == null)
+                            {
+                                node.Attributes = new Dictionary<string, string>();
+                            }
                             node.Attributes.Add("index", index.ToString());
                         }
                         ret.Add(node);
