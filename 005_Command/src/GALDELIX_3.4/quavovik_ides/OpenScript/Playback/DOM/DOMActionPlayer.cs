@@ -274,6 +274,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
 
             while (dialog.Browser.Document == null)
             {
+                System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(100);
             }
             return dialog.Browser.Document.Window.DomWindow;
