@@ -296,11 +296,14 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                     IHTMLFrameBase2 f = ele as IHTMLFrameBase2;
                     IHTMLWindow2 contentWindow = f.contentWindow;
                     IHTMLDocument2 frameDoc = ComUtil.getFrameDocument(contentWindow);
-                    ComUtil.SafeReleaseComObject(ele);
                      
                     ComUtil.SafeReleaseComObject(contentWindow); 
                     IHTMLElement frameEle = GetDeepestActiveElement(frameDoc);
-                    if (frameEle != null) ele = frameEle;
+                    if (frameEle != null)
+                    {
+                        ComUtil.SafeReleaseComObject(ele);
+                        ele = frameEle;
+                    }
                     ComUtil.SafeReleaseComObject(frameDoc);
                       
                 }
