@@ -104,6 +104,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                     if (string.Compare(childName, MenuItem, true) == 0)
                     {
                         pModeMenu.DoDefaultAction(CurChild);
+                        break;
                     }
                 }
             }
@@ -369,6 +370,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
             _menuItemIndex = menuIndex;
             if (buttonIndex >= _controlList.Count || buttonIndex < 0)
             {
+                monitor.OnPopupMenuStart -= new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
                 disposeList();
                 return false;
             }
@@ -377,6 +379,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                 MSAAObject btn = _controlList[buttonIndex].GetChild(0);
                 if (btn.Role != AccRole.RoleType.ButtonDropDown)
                 {
+                    monitor.OnPopupMenuStart -= new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
                     disposeList();
                     return false;
                 }
@@ -387,6 +390,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                     i++;
                     System.Threading.Thread.Sleep(500);
                 }
+                monitor.OnPopupMenuStart -= new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
                 disposeList();
                 return _isMenuOpened ? true : false;
             }
@@ -410,6 +414,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                     MSAAObject btn = obj.GetChild(0);
                     if (btn.Role != AccRole.RoleType.ButtonDropDown)
                     {
+                        monitor.OnPopupMenuStart -= new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
                         disposeList();
                         return false;
                     }
@@ -420,12 +425,14 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                         i++;
                         System.Threading.Thread.Sleep(500);
                     }
+                    monitor.OnPopupMenuStart -= new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
                     disposeList();
                     if (_isMenuOpened)
                         return true;
                     return false;
                 }
             }
+            monitor.OnPopupMenuStart -= new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
             disposeList();
             return false;
 
