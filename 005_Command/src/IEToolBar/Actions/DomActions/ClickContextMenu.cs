@@ -105,13 +105,14 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
                 MSAAObject tempRootObj = new MSAAObject(handle);
                 if (!String.IsNullOrEmpty(_menuItem))
                 {
-                    for (int i = 0; i < tempRootObj.ChildCount; i++)
+                    for (int i = 1; i <= tempRootObj.ChildCount; i++)
                     {
                         Object id = i;
                         string name = tempRootObj.GetName(id);
                         if (String.Compare(name, MenuItem, true) == 0)
                         {
                             tempRootObj.DoDefaultAction(id);
+                            break;
                         }
                     }
                 }
