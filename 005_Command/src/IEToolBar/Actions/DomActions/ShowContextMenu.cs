@@ -64,15 +64,22 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
 
         private void DisplayContextMenu(Object state)
         {
-            IHTMLElement3 element = Src as IHTMLElement3;
-            IHTMLElement2 element2 = Src as IHTMLElement2;
-            IHTMLDocument4 doc = Src.document as IHTMLDocument4;
-            object Event = null;
-            object obj = doc.CreateEventObject(ref Event);
+            try
+            {
+                IHTMLElement3 element = Src as IHTMLElement3;
+                IHTMLElement2 element2 = Src as IHTMLElement2;
+                IHTMLDocument4 doc = Src.document as IHTMLDocument4;
+                object Event = null;
+                object obj = doc.CreateEventObject(ref Event);
 
-            element2.focus();
-            element.FireEvent("oncontextmenu", ref obj);
-            ComUtil.SafeReleaseComObject(doc);
+                element2.focus();
+                element.FireEvent("oncontextmenu", ref obj);
+                ComUtil.SafeReleaseComObject(doc);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error("Failed to display context menu", ex);
+            }
         }
 
         private void DisplayContextMenu_DispathEvent(Object state)
