@@ -927,7 +927,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
             if (Browser != null)
             {
                 IHTMLDocument2 doc2 = Browser.Document as IHTMLDocument2;
-                Oracle.GALDELIX.OpenScript.IEToolBar.Actions.BrowserActions.PageComplete pc = new Oracle.GALDELIX.OpenScript.IEToolBar.Actions.BrowserActions.PageComplete(url, doc2.title);
+                Oracle.GALDELIX.OpenScript.IEToolBar.Actions.BrowserActions.PageComplete pc = new Oracle.GALDELIX.OpenScript.IEToolBar.Actions.BrowserActions.PageComplete(url, doc2 == null ? "" : doc2.title);
                 pc.WindowIndex = BrowserIndex;
                 CollectAction(pc);
                 ComUtil.SafeReleaseComObject(doc2);
