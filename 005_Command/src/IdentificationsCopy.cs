@@ -64,7 +64,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DataObject
                     identification.IsXmlTest = Boolean.Parse(docElement.Attributes["isXmlTest"].Value);
             }
 
-            if (IdentificationMap.ContainsKey(identification.Name))
+            if (identification.Name != null && IdentificationMap.ContainsKey(identification.Name))
                 IdentificationMap.Remove(identification.Name);
             if(identification.Name != null )
                 IdentificationMap.Add(identification.Name, identification);
