@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Diagnostics;
+using System.Globalization;
 using System.Security.Principal;
 using Microsoft.Win32;
 using mshtml;
@@ -325,7 +326,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                     majorVersion = version.Substring(0, 3);
 
                 float nextVersion = 0;
-                if (Single.TryParse(majorVersion, out nextVersion))
+                if (Single.TryParse(majorVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out nextVersion))
                 {
                     if (nextVersion < netVersion)
                         netVersion = nextVersion;
