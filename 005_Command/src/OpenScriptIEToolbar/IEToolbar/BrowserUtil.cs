@@ -117,7 +117,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 browserIdx++;
             }
             int tabIndex = GetActiveTabIndex(browserHandle);
-            return browserIdx + tabIndex;
+            return browserIdx + Math.Max(tabIndex, 0);
         }
 
         /// <summary>
@@ -359,7 +359,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             if (TryGetBrowserAndHandle(windowIndex, out browser, out handle))
             {
                 int tabIndex = 0;
-                for (int i = 0; i < IEManager.UIContainers.Count; i++)
+                for (int i = 0; i < windowIndex; i++)
                 {
                     ContainerControl cc = IEManager.UIContainers[i];
                     if (cc is OpenScriptToolBar)
