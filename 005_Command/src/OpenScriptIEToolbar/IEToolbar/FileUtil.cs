@@ -80,7 +80,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                         continue;
 
                     // split the file, file format: key data=value data  
-                    string[] pair = line.Split(new char[] { '=' });
+                    string[] pair = line.Split(new char[] { '=' }, 2);
                     if (pair.Length == 2)
                     {
                         string key = pair[0];
