@@ -214,12 +214,12 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             {
                 ptrGroupEntry = FindFirstUrlCacheGroup(CACHEGROUP_SEARCH_ALL, 0, IntPtr.Zero, 0, ref groupID, IntPtr.Zero);
 
-                if (ptrGroupEntry != IntPtr.Zero && ERROR_NO_MORE_ITEMS == Marshal.GetLastWin32Error())
+                if (ptrGroupEntry == IntPtr.Zero && ERROR_NO_MORE_ITEMS == Marshal.GetLastWin32Error())
                     return;
                 DeleteFiles(groupID, domainName);
                 while (true)
                 {
-                    if (!FindNextUrlCacheGroup(ptrGroupEntry, ref groupID, IntPtr.Zero) && (ERROR_NO_MORE_ITEMS == Marshal.GetLastWin32Error() || ERROR_FILE_NOT_FOUND == Marshal.GetLastWin32Error()))
+                    if (!FindNextUrlCacheGroup(ptrGroupEntry, ref groupID, IntPtr.Zero))
                     {
                         break;
                     }
@@ -308,7 +308,11 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                     {
                         cacheEntryInfoBufferSize = cacheEntryInfoBufferSizeInitial;
                         cacheEntryInfoBuffer = Marshal.ReAllocHGlobal(cacheEntryInfoBuffer, (IntPtr)cacheEntryInfoBufferSize);
-                        FindNextUrlCacheEntryEx(enumHandle, cacheEntryInfoBuffer, ref cacheEntryInfoBufferSize, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+                        returnValue = FindNextUrlCacheEntryEx(enumHandle, cacheEntryInfoBuffer, ref cacheEntryInfoBufferSize, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+                    }
+                    if (!returnValue)
+                    {
+                        return false;
                     }
                 }
             }
@@ -358,6 +362,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                         entryBufferLengthToBeRetrieved = entryBufferLengthToBeInitialized;
                         entryBufferPtr = Marshal.ReAllocHGlobal(entryBufferPtr, (IntPtr)entryBufferLengthToBeRetrieved);
                         returnValue = FindNextUrlCacheEntry(enumHandle, entryBufferPtr, ref entryBufferLengthToBeInitialized);
+                    }
+                    if (!returnValue)
+                    {
+                        break;
                     }
                 }
             }
