@@ -49,9 +49,12 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                             {
                                 item = item.Substring(1);
                                 item = item.Substring(0, item.Length - 1);
-                                item = System.Uri.UnescapeDataString(item);
 
                                 string[] arrayElements = item.Split(",".ToCharArray());
+                                for (int j = 0; j < arrayElements.Length; j++)
+                                {
+                                    arrayElements[j] = System.Uri.UnescapeDataString(arrayElements[j]);
+                                }
                                 ArrayObject paramArray = GlobalObject.Array.ConstructArray(arrayElements);
 
                                 try
@@ -193,9 +196,12 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                             {
                                 item = item.Substring(1);
                                 item = item.Substring(0, item.Length - 1);
-                                item = System.Uri.UnescapeDataString(item);
 
                                 string[] arrayElements = item.Split(",".ToCharArray());
+                                for (int j = 0; j < arrayElements.Length; j++)
+                                {
+                                    arrayElements[j] = System.Uri.UnescapeDataString(arrayElements[j]);
+                                }
                                 ArrayObject paramArray = GlobalObject.Array.ConstructArray(arrayElements);
 
                                 try
