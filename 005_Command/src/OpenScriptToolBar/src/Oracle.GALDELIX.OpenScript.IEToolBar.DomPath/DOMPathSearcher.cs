@@ -31,6 +31,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                             new IEManager.ParametersUIJob9(SearchElement),
                             document2, tag, type, index) as IHTMLElement;
                 }
+                return SearchElement(document2, tag, type, index);
             }
             catch (Exception ee)
             {
@@ -314,7 +315,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
             }
             //If refresh or reload, no BrowserActionCollector for new document,
             //Then treate it as window 0,
-            return windowIndex;
+            return 0;
         }
 
 
@@ -565,7 +566,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DomPath
                 int absIndex = 0;
                 foreach (IHTMLElement e in elements)
                 {
-                    if (uidAbsIndex.ContainsKey(e) || e.tagName != tag)
+                    if (e == null || uidAbsIndex.ContainsKey(e) || e.tagName != tag)
                     {
                         continue;
                     }
