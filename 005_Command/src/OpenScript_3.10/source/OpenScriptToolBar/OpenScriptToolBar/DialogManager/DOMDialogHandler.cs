@@ -168,7 +168,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.DialogManager
                         {
                             ckbxs[0].Check(Convert.ToBoolean(rememberPwd));
                         }
-                        else 
+                        else if (pwds != null && pwds.Count > 0)
                         {
                             //try MSAA method
                             MSAAObject accPassword = pwds[0].MSAAObject;
