@@ -15,7 +15,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Dialogs
                 case Win32API.WM_PARENTNOTIFY:
                     if (!DesignMode)
                     {
-                        if (Win32API.LOWORD(Convert.ToUInt32(m.WParam.ToInt32())) == Win32API.WM_DESTROY)
+                        if (Win32API.LOWORD(unchecked((uint)m.WParam.ToInt64())) == Win32API.WM_DESTROY)
                         {
                             ExternalDialogForm dlg = Parent as ExternalDialogForm;
                             if (dlg != null)
