@@ -453,6 +453,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
             IHTMLElement form = getForm(element);
             if (form == null)
             {
+                if (element == null)
+                {
+                    return null;
+                }
                 IHTMLDocument2 doc = element.document as IHTMLDocument2;
                 form = findFormInDocument(doc, location, url);
             }
