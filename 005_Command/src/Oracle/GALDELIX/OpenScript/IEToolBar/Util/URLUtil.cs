@@ -30,6 +30,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             {
                 return url;
             }
+            else if (url.StartsWith(_doubleSprit))
+            {
+                return parentLocation.protocol + url;
+            }
             else if (url.StartsWith(_sprit))
             {
                 StringBuilder sb = new StringBuilder();
@@ -46,6 +50,11 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             else
             {
                 string href = parentLocation.href;
+                int cut = href.IndexOfAny(new char[] { '?', '#' });
+                if (cut >= 0)
+                {
+                    href = href.Substring(0, cut);
+                }
                 href = href.Substring(0, href.LastIndexOf(_sprit) + 1);
                 return href + url;
             }
@@ -95,7 +104,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                         return false;
                     }
                 case MatchOption.Wildcard:
-                    expectedUrl = expectedUrl.Replace("*", "(.*)").Replace("?", "(.?)");
+                    expectedUrl = "^" + Regex.Escape(expectedUrl).Replace("\\*", "(.*)").Replace("\\?", "(.?)") + "$";
                     try
                     {
                         Regex regex = new Regex(expectedUrl);
