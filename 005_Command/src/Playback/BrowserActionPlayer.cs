@@ -565,7 +565,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
                 return;
             }
 
-            IHTMLElement2 element2 = document.body as IHTMLElement2;
+            IHTMLElement2 element2 = document == null ? null : document.body as IHTMLElement2;
             if (element2 != null)
             {
                 element2.scrollTop = 0;
@@ -573,7 +573,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Playback
                 ComUtil.SafeReleaseComObject(element2);
             }
 
-            UpdateDOMActionPlayersAndSort(document);
+            if (document != null)
+            {
+                UpdateDOMActionPlayersAndSort(document);
+            }
 
             lock (((ICollection)_completedURL).SyncRoot)
             {
