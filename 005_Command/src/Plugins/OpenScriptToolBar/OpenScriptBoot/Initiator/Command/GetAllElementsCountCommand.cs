@@ -66,7 +66,15 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
             {
                 WebBrowserClass webBrowser = null;
                 BrowserUtil.TryGetBrowserAndHandle(windowIndex, out webBrowser);
+                if (webBrowser == null)
+                {
+                    return result;
+                }
                 IHTMLDocument2 mainDocument = webBrowser.Document as IHTMLDocument2;
+                if (mainDocument == null)
+                {
+                    return result;
+                }
                 List<IHTMLDocument2> iframeDocuments = FrameUtil.GetAllFrameDocuments(mainDocument);
                 List<IHTMLDocument2> allDocuments = new List<IHTMLDocument2>();
                 allDocuments.Add(mainDocument);
