@@ -97,7 +97,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                 List<IHTMLDocument2> allDocuments = GetDocumentsByBrowser(webBrowser);
                 if (IsSearchingNext)
                 {
-                    for (int i = DocumentIndex; i < allDocuments.Count; i++)
+                    for (int i = (windowIndex == WindowIndex ? DocumentIndex : 0); i < allDocuments.Count; i++)
                     {
                         Dictionary<string, string> temp = SearchingElement(allDocuments, i, windowIndex);
                         if (temp != null)
@@ -109,7 +109,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                 }
                 else
                 {
-                    for (int i = DocumentIndex; i >= 0; i--)
+                    for (int i = (windowIndex == WindowIndex ? DocumentIndex : allDocuments.Count - 1); i >= 0; i--)
                     {
                         Dictionary<string, string> temp = SearchingElement(allDocuments, i, windowIndex);
                         if (temp != null)
@@ -160,7 +160,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
 
                 if (IsSearchingNext)
                 {
-                    if (documentIndex > DocumentIndex) //new document need start from beginning.
+                    if (documentIndex > DocumentIndex || windowIndex > WindowIndex) //new document need start from beginning.
                     {
                         Index = -1;
                     }
@@ -195,7 +195,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                 }
                 else
                 {
-                    if (documentIndex < DocumentIndex) //new document need start from beginning.
+                    if (documentIndex < DocumentIndex || windowIndex < WindowIndex) //new document need start from beginning.
                     {
                         Index = allComponents.Count;
                     }
