@@ -301,8 +301,14 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
         /// </summary>
         public void Dispose()
         {
-            ComUtil.SafeReleaseComObject(_iAcc);
-            ComUtil.SafeReleaseComObject(_parent);
+            if (_childID == 0)
+            {
+                ComUtil.SafeReleaseComObject(_iAcc);
+            }
+            if (_parent != _iAcc)
+            {
+                ComUtil.SafeReleaseComObject(_parent);
+            }
             _iAcc = null;
             _parent = null;
         }
@@ -350,6 +356,14 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                 parent = acc;
                 // avoid memory leak caused by Parent
                 acc = acc.accParent as IAccessible;
+                if (acc == null)
+                {
+                    if (step > 0)
+                    {
+                        ComUtil.SafeReleaseComObject(parent);
+                    }
+                    return false;
+                }
                 Win32API.WindowFromAccessibleObjectInSTA(acc, ref hwnd);
                 className = Win32API.GetWindowClass(hwnd);
 
@@ -571,7 +585,15 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                         MSAAObject ac = null;
                         try
                         {
-                            ac = new MSAAObject((IAccessible)_iAcc.get_accChild(childID));                            
+                            IAccessible childAcc = _iAcc.get_accChild(childID) as IAccessible;
+                            if (childAcc != null)
+                            {
+                                ac = new MSAAObject(childAcc);
+                            }
+                            else
+                            {
+                                ac = new MSAAObject(_iAcc, childID);
+                            }
                         }
                         catch(Exception)
                         {
