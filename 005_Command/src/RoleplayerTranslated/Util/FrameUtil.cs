@@ -150,6 +150,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
             if (browser != null)
             {
                 IHTMLDocument2 rootDoc = browser.Document as IHTMLDocument2;
+                if (rootDoc == null)
+                {
+                    return docs;
+                }
                 List<IHTMLDocument2> frameDocs = FrameUtil.GetAllFrameDocuments(rootDoc);
                 docs.Add(rootDoc);
                 docs.AddRange(frameDocs);
