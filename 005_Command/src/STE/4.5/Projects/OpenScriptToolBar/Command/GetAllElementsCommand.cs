@@ -150,7 +150,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
 
                     if (_isSearchingNext)
                     {
-                        for (int documentIndex = DocumentIndex; documentIndex < documents.Count; documentIndex++)
+                        for (int documentIndex = windowIndex == WindowIndex ? DocumentIndex : 0; documentIndex < documents.Count; documentIndex++)
                         {
                             IHTMLDocument2 document = documents[documentIndex];
 
@@ -158,7 +158,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                             IHTMLElementCollection collection = root.all as IHTMLElementCollection;
                             Dictionary<string, string> attrs = new Dictionary<string, string>();
 
-                            if (documentIndex > DocumentIndex)
+                            if (documentIndex > DocumentIndex || windowIndex != WindowIndex)
                             {
                                 _index = -1;
                             }
@@ -215,7 +215,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                     else
                     {
 
-                        for (int documentIndex = DocumentIndex; documentIndex >= 0; documentIndex--)
+                        for (int documentIndex = windowIndex == WindowIndex ? DocumentIndex : documents.Count - 1; documentIndex >= 0; documentIndex--)
                         {
                             IHTMLDocument2 document = documents[documentIndex];
 
@@ -224,7 +224,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
 
                             bool isFound = false;
 
-                            if (documentIndex < DocumentIndex)
+                            if (documentIndex < DocumentIndex || windowIndex != WindowIndex)
                             {
                                 _index = collection.length + 1;
                             }
