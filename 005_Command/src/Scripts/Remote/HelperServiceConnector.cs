@@ -56,7 +56,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Remote
                 // Service endpoint
                 string servicePortVal = Environment.GetEnvironmentVariable("HELPER_SERVICE_PORT", EnvironmentVariableTarget.Machine);
                 if( servicePortVal != null ) {
-                    _socket = new SocketWrapper(SERVICE_ADDR, Int16.Parse(servicePortVal));
+                    _socket = new SocketWrapper(SERVICE_ADDR, Int32.Parse(servicePortVal));
                 }
                 else {
                     _socket = new SocketWrapper(SERVICE_ADDR, SERVICE_PORT);
