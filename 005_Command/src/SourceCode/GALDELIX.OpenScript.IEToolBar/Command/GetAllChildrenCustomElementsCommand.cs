@@ -317,7 +317,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Command
                                 }
                             }
                             customObject.CustomObjectElement = jsResultArrayList[i].getProperty("element").getHTMLElement();
-                            customObject.CustomObjectElementWindowIndex = base.WindowIndex;
+                            customObject.CustomObjectElementWindowIndex = windowIndex;
                             result.Add(customObject);
                         }
                     }
