@@ -82,7 +82,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Util
                 }
             }
 
-            return VibrationSearch(startIndex, 0, elementsCount - 1);
+            return elementsCount > 0 ? VibrationSearch(startIndex, 0, elementsCount - 1) : new int[0];
         }
 
 
