@@ -29,7 +29,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Record
         private static int _uniqueDocID;
 
         private static Regex _nonRegisteredElement =
-            new Regex("(?<=<)[^/][^(" + Oracle_OpenScript_WebDOM_ElementID + ")]+>", RegexOptions.Compiled);
+            new Regex("(?<=<)(?!/)(?:(?!" + Oracle_OpenScript_WebDOM_ElementID + ")[^>])+>", RegexOptions.Compiled);
 
         private static string[] _ignoreTags = {"option", "script", "object", "applet", "embed", "noscript"};
 
