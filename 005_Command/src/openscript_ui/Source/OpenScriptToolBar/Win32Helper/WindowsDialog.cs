@@ -330,6 +330,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
             
             _logger.Debug("GetSubWindows2" );
             Win32API.EnumWindows(callback, (IntPtr)callbackParam);
+            callbackParam.Free();
             _logger.Debug("GetSubWindows3" ); 
             
             // Removes the windows of unrelated processes and the Internet Explorer main windows.
@@ -379,6 +380,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
             Win32API.EnumThreadDelegate threadCallback = new Win32API.EnumThreadDelegate(EnumThreadCallback);
 
             Win32API.EnumThreadWindows(threadID, threadCallback, (IntPtr)newHwnd);
+            newHwnd.Free();
         
             return lstHandles;
         }
@@ -392,6 +394,7 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
             Win32API.EnumWindowsCallback callback = new Win32API.EnumWindowsCallback(EnumChildren);
 
             Win32API.EnumChildWindows(handle, callback, (IntPtr)newHwnd);
+            newHwnd.Free();
 
             return children;
         }
