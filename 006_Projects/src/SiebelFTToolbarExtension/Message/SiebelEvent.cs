@@ -49,7 +49,7 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
                     for (int i = 0; i < ar.Length; i++)
                         ar_1[i] = ar.GetValue(i);
 
-                    this.m_args = args;
+                    this.m_args = ar_1;
                 }
                 else
                     this.m_args = args;
@@ -86,7 +86,7 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
             foreach (string key in _properties.Keys)
             {
                 string val = _properties[key];
-                sb.Append(" " + key + "=\"" + val + "\"");
+                sb.Append(" " + key + "=\"" + System.Security.SecurityElement.Escape(val) + "\"");
             }
             sb.Append("/>");
             return sb.ToString();
