@@ -761,47 +761,53 @@ namespace Oracle.Galdelix.Scripting.Modules.SiebelFT.ToolbarExtension
 			// Stop and dispose of the timer.  It its no longer needed.
 			m_casTimer.Dispose();
 			m_casTimer = null;
-
-			// Cast the arguments.
-			CASInitArgs args = (CASInitArgs) o;
-
-			// Get the ISSCASAutomation object out of the element.
-			cascomLib.ISSCASAutomation cas = args.m_casElement as cascomLib.ISSCASAutomation;
-
-			// Do any setup to the cascomLib.
-			if ( cas != null )
+			try
 			{
-				this.m_webBrowser = args.m_webBrowser;
-				this.m_cas = cas;
-				this.casAdvise();
-				this.sendCASDefinitions();
-				// Start the cas logging.
-				string cas_log = System.IO.Path.Combine(m_folder, "cas.log");
-				string cas_msg = null;
-				int ret = cas.StartLogging( cas_log, true, out cas_msg );
-				if ( ret != 0 )
-				{
-					_logger.Info("Error initialization CAS logfile(create cas.log to enable CAS logging): " +
-						cas_log + ", ErrorCode:" + ret + ", ErrorMessage:" + cas_msg );
-				}
+				// Cast the arguments.
+				CASInitArgs args = (CASInitArgs) o;
 
-				// Start the recorder.
-				if ( RecordMode || RecordPaused )
+				// Get the ISSCASAutomation object out of the element.
+				cascomLib.ISSCASAutomation cas = args.m_casElement as cascomLib.ISSCASAutomation;
+
+				// Do any setup to the cascomLib.
+				if ( cas != null )
 				{
-					StartCASRecorder();
+					this.m_webBrowser = args.m_webBrowser;
+					this.m_cas = cas;
+					this.casAdvise();
+					this.sendCASDefinitions();
+					// Start the cas logging.
+					string cas_log = System.IO.Path.Combine(m_folder, "cas.log");
+					string cas_msg = null;
+					int ret = cas.StartLogging( cas_log, true, out cas_msg );
+					if ( ret != 0 )
+					{
+						_logger.Info("Error initialization CAS logfile(create cas.log to enable CAS logging): " +
+							cas_log + ", ErrorCode:" + ret + ", ErrorMessage:" + cas_msg );
+					}
+
+					// Start the recorder.
+					if ( RecordMode || RecordPaused )
+					{
+						StartCASRecorder();
+					}
+					else if ( PlaybackMode )
+					{
+						_InitPlayback();
+					}
+					else
+					{	// Idle mode.
+						StopCASRecorder();
+					}
 				}
-				else if ( PlaybackMode )
-				{
-                    _InitPlayback();
-                }
 				else
-				{	// Idle mode.
-					StopCASRecorder();
+				{
+					_logger.Error("Unable to connect to CAS element");
 				}
 			}
-			else
+			catch ( System.Exception x )
 			{
-				_logger.Error("Unable to connect to CAS element");
+				_logger.Error( "Unhandled exception", x );
 			}
 		}
 
