@@ -78,18 +78,25 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
 
         public void RunCheckbyDOM(Object state)
         {
-            FireEvent("onmousemove");
-            FireEvent("onmouseover");
-            FireEvent("onmouseenter");
-            FireEvent("onmousedown");
-            IHTMLInputElement checkBox = Src as IHTMLInputElement;
-            if (_checkboxAttribute.Equals(checkBox.type.ToLower()))
+            try
             {
-                checkBox.@checked = _isChecked;
+                FireEvent("onmousemove");
+                FireEvent("onmouseover");
+                FireEvent("onmouseenter");
+                FireEvent("onmousedown");
+                IHTMLInputElement checkBox = Src as IHTMLInputElement;
+                if (_checkboxAttribute.Equals(checkBox.type.ToLower()))
+                {
+                    checkBox.@checked = _isChecked;
+                }
+                FireEvent("onmouseup");
+                FireEvent("onpropertychange", "checked");
+                FireEvent("onclick");
             }
-            FireEvent("onmouseup");
-            FireEvent("onpropertychange", "checked");
-            FireEvent("onclick");
+            catch (Exception e)
+            {
+                _logger.Debug("RunCheckbyDOM", e);
+            }
         }
 
         public void RunCheckbyDOM_IE9StandardMode(Object state)

@@ -40,21 +40,29 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Actions.DOMActions
         // the key of the action (EnterPressed, TabPressed) goes down, is pressed and comes up on the element
         private void FireKeyEvents(Object state)
         {
-            int keyCode = this is TabPressed ? TabPressed.KeyCode : EnterPressed.KeyCode;
-            foreach (string eventName in new string[] { "onkeydown", "onkeypress", "onkeyup" })
+            try
             {
-                IHTMLDocument4 doc = Src.document as IHTMLDocument4;
-                object template = null;
-                IHTMLEventObj2 keyEvent = doc.CreateEventObject(ref template) as IHTMLEventObj2;
-                keyEvent.keyCode = keyCode;
-                object eventObject = keyEvent;
-                (Src as IHTMLElement3).FireEvent(eventName, ref eventObject);
-                ComUtil.SafeReleaseComObject(doc);
+                int keyCode = this is TabPressed ? TabPressed.KeyCode : EnterPressed.KeyCode;
+                foreach (string eventName in new string[] { "onkeydown", "onkeypress", "onkeyup" })
+                {
+                    IHTMLDocument4 doc = Src.document as IHTMLDocument4;
+                    object template = null;
+                    IHTMLEventObj2 keyEvent = doc.CreateEventObject(ref template) as IHTMLEventObj2;
+                    keyEvent.keyCode = keyCode;
+                    object eventObject = keyEvent;
+                    (Src as IHTMLElement3).FireEvent(eventName, ref eventObject);
+                    ComUtil.SafeReleaseComObject(doc);
+                }
+            }
+            catch (Exception e)
+            {
+                _logger.Debug("FireKeyEvents", e);
             }
         }
 
         #endregion
 
+        private static ILog _logger = LogManager.GetLogger(typeof(KeyPressed));
     }
 
     class EnterPressed : KeyPressed
