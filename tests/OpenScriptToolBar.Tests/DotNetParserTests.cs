@@ -19,17 +19,22 @@ namespace OpenScriptToolBar.Tests
   <s:element name='Add'><s:complexType><s:sequence><s:element name='a' type='s:int'/><s:element name='b' type='s:int'/></s:sequence></s:complexType></s:element>
   <s:element name='Echo'><s:complexType><s:sequence><s:element name='text' type='s:string'/></s:sequence></s:complexType></s:element>
   <s:element name='Done'><s:complexType/></s:element>
+  <s:complexType name='Node'><s:sequence><s:element name='name' type='s:string'/><s:element minOccurs='0' name='next' type='tns:Node'/></s:sequence></s:complexType>
+  <s:element name='Link'><s:complexType><s:sequence><s:element name='node' type='tns:Node'/></s:sequence></s:complexType></s:element>
  </s:schema></types>
  <message name='AddIn'><part name='p' element='tns:Add'/></message>
  <message name='EchoIn'><part name='p' element='tns:Echo'/></message>
+ <message name='LinkIn'><part name='p' element='tns:Link'/></message>
  <message name='Out'><part name='p' element='tns:Done'/></message>
  <portType name='CalcSoap'>
   <operation name='Add'><input message='tns:AddIn'/><output message='tns:Out'/></operation>
   <operation name='Echo'><input message='tns:EchoIn'/><output message='tns:Out'/></operation>
+  <operation name='Link'><input message='tns:LinkIn'/><output message='tns:Out'/></operation>
  </portType>
  <binding name='CalcSoap' type='tns:CalcSoap'><soap:binding transport='http://schemas.xmlsoap.org/soap/http'/>
   <operation name='Add'><soap:operation soapAction='urn:calc/Add'/><input><soap:body use='literal'/></input><output><soap:body use='literal'/></output></operation>
   <operation name='Echo'><soap:operation soapAction='urn:calc/Echo'/><input><soap:body use='literal'/></input><output><soap:body use='literal'/></output></operation>
+  <operation name='Link'><soap:operation soapAction='urn:calc/Link'/><input><soap:body use='literal'/></input><output><soap:body use='literal'/></output></operation>
  </binding>
  <service name='Calc'><port name='CalcSoap' binding='tns:CalcSoap'><soap:address location='http://localhost:PORT/Calc.asmx'/></port></service>
 </definitions>";
@@ -42,6 +47,7 @@ namespace OpenScriptToolBar.Tests
                 Directory.Delete(m_dir, true);
         }
 
+        // the output folder's name has a space, and Link's Node holds a Node
         [Fact]
         public void EachWebMethodOfTheWsdlIsCalledOnce()
         {
@@ -63,8 +69,9 @@ namespace OpenScriptToolBar.Tests
             listener.Close();
 
             requests.Sort();
-            Assert.Equal(new[] { "<Add xmlns=\"urn:calc\"><a>0</a><b>0</b></Add>", "<Echo xmlns=\"urn:calc\"><text>string</text></Echo>" }, requests);
-            Assert.True(File.Exists(Path.Combine(m_dir, "out", "Calc.dll")), output);
+            Assert.Equal(new[] { "<Add xmlns=\"urn:calc\"><a>0</a><b>0</b></Add>", "<Echo xmlns=\"urn:calc\"><text>string</text></Echo>",
+                "<Link xmlns=\"urn:calc\"><node><name>string</name></node></Link>" }, requests);
+            Assert.True(File.Exists(Path.Combine(m_dir, "out dir", "Calc.dll")), output);
         }
 
         [Fact]
@@ -72,7 +79,7 @@ namespace OpenScriptToolBar.Tests
         {
             string output = Run("mono", ParserArgs(Path.Combine(m_dir, "Missing.wsdl")), SetUpSdk());
             Assert.Contains("Error: ExerciseType", output);
-            Assert.False(File.Exists(Path.Combine(m_dir, "out", "Missing.dll")), output);
+            Assert.False(File.Exists(Path.Combine(m_dir, "out dir", "Missing.dll")), output);
         }
 
         [Fact]
@@ -91,7 +98,7 @@ namespace OpenScriptToolBar.Tests
 
         string ParserArgs(string wsdl)
         {
-            return "\"" + typeof(UtilWSDL).Assembly.Location + "\" \"" + wsdl + "\" \"" + Path.Combine(m_dir, "out") + "\"";
+            return "\"" + typeof(UtilWSDL).Assembly.Location + "\" \"" + wsdl + "\" \"" + Path.Combine(m_dir, "out dir") + "\"";
         }
 
         string SetUpSdk()

@@ -99,6 +99,7 @@ namespace OpenScriptToolBar.Tests
         public void ExecJSFunctionPassesABracketedParameterAsAnArrayAndReturnsAnArrayEscapedAndJoined()
         {
             Assert.Equal("2:q", ToolbarInIE.Param(Call("ExecJSFunction", "second", "param_0=\"[p,q]\""), "ExecJSFunction"));
+            Assert.Equal("2:q,r", ToolbarInIE.Param(Call("ExecJSFunction", "second", "param_0=\"[p,q%2Cr]\""), "ExecJSFunction"));
             Assert.Equal("[x,y%2Cz]", ToolbarInIE.Param(Call("ExecJSFunction", "pair"), "ExecJSFunction"));
         }
 
