@@ -365,12 +365,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
         public bool selectOption(int buttonIndex, int menuIndex)
         {
             WindowsMonitor monitor = WindowsMonitor.GetInstance();
-            monitor.OnPopupMenuStart += new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
             _isMenuOpened = false;
             _menuItemIndex = menuIndex;
             if (buttonIndex >= _controlList.Count || buttonIndex < 0)
             {
-                monitor.OnPopupMenuStart -= new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
                 disposeList();
                 return false;
             }
@@ -379,10 +377,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                 MSAAObject btn = _controlList[buttonIndex].GetChild(0);
                 if (btn.Role != AccRole.RoleType.ButtonDropDown)
                 {
-                    monitor.OnPopupMenuStart -= new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
                     disposeList();
                     return false;
                 }
+                monitor.OnPopupMenuStart += new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
                 int i = 0;
                 while (!(_isMenuOpened) && i <= MAX_TIMEOUT)
                 {
@@ -404,7 +402,6 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
         public bool selectOption(string buttonName, string menuName)
         {
             WindowsMonitor monitor = WindowsMonitor.GetInstance();
-            monitor.OnPopupMenuStart += new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
             _isMenuOpened = false;
             _menuItem = menuName;
             foreach (MSAAObject obj in _controlList)
@@ -414,10 +411,10 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                     MSAAObject btn = obj.GetChild(0);
                     if (btn.Role != AccRole.RoleType.ButtonDropDown)
                     {
-                        monitor.OnPopupMenuStart -= new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
                         disposeList();
                         return false;
                     }
+                    monitor.OnPopupMenuStart += new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
                     int i = 0;
                     while (!(_isMenuOpened) && i <= MAX_TIMEOUT)
                     {
@@ -432,7 +429,6 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.Win32Helper
                     return false;
                 }
             }
-            monitor.OnPopupMenuStart -= new WindowsMonitor.PopupMenuHandler(ClickOnMenuItem);
             disposeList();
             return false;
 
