@@ -151,31 +151,31 @@ namespace Oracle.GALDELIX.OpenScript.IEToolBar.MSAAExtension.Recorder
                             }
                         }
                     }
-                    else if (String.Compare("Internet Explorer_TridentCmboBx", windowClass, true) == 0
-                        || String.Compare("Internet Explorer_TridentLstBox", windowClass, true) == 0)
+                }
+                else if (String.Compare("Internet Explorer_TridentCmboBx", windowClass, true) == 0
+                    || String.Compare("Internet Explorer_TridentLstBox", windowClass, true) == 0)
+                {
+                    return true;
+                }
+                else if (String.Compare("ComboLBox", windowClass, true) == 0)
+                {
+                    Rectangle rect = Win32API.GetWindowRect(handle);
+                    int x1 = rect.Left + 2;
+                    int y1 = rect.Top - 2;
+                    handle = Win32API.WindowFromPoint(x1, y1);
+                    windowClass = Win32API.GetWindowClass(handle);
+                    if (String.Compare("Internet Explorer_TridentCmboBx", windowClass, true) == 0)
                     {
                         return true;
                     }
-                    else if (String.Compare("ComboLBox", windowClass, true) == 0)
-                    {
-                        Rectangle rect = Win32API.GetWindowRect(handle);
-                        int x1 = rect.Left + 2;
-                        int y1 = rect.Top - 2;
-                        handle = Win32API.WindowFromPoint(x1, y1);
-                        windowClass = Win32API.GetWindowClass(handle);
-                        if (String.Compare("Internet Explorer_TridentCmboBx", windowClass, true) == 0)
-                        {
-                            return true;
-                        }
-                    }
-                    else if (String.Compare("#32768", windowClass, true) == 0)
-                    {
-                        return true;
-                    }
-                    else if (String.Compare("Auto-Suggest Dropdown", windowClass, true) == 0)
-                    {
-                        return true;
-                    }
+                }
+                else if (String.Compare("#32768", windowClass, true) == 0)
+                {
+                    return true;
+                }
+                else if (String.Compare("Auto-Suggest Dropdown", windowClass, true) == 0)
+                {
+                    return true;
                 }
             }
             return false;
